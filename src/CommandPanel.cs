@@ -3,7 +3,7 @@
  * sends clicks either to the add-in's dialogs and tools or to the active drawing's command line.
  * The layout code passes a running vertical offset, top, through the row helpers; each helper
  * places its controls at that offset and then advances it. Button clicks go through
- * ExecuteCommand. It first needs the TaskRecord from KeyProvider.l() to be enabled, offering the
+ * ExecuteCommand. It first needs the TaskRecord from LicenseManager.GetLicenseStatus() to be enabled, offering the
  * MainForm dialog if it is not, and then needs UpdateChecker.CheckLicense to pass; only then does
  * it map the command name to a form or tool. RefreshButtonState recolours the activation button
  * after anything that may change that record.
@@ -246,14 +246,14 @@ namespace App
 
         /// <summary>
         /// An enabled record gives a green button with one caption; otherwise the button turns red
-        /// with the activation caption. Any exception from KeyProvider.l() or from the record is
+        /// with the activation caption. Any exception from LicenseManager.GetLicenseStatus() or from the record is
         /// swallowed, and the button keeps whatever state it already had.
         /// </summary>
         public void RefreshButtonState()
         {
             try
             {
-                TaskRecord record = KeyProvider.l();
+                TaskRecord record = LicenseManager.GetLicenseStatus();
                 if (record.IsEnabled)
                 {
                     activationButton.Text = Resources.Strings.sW();
@@ -340,7 +340,7 @@ namespace App
         /// </summary>
         private void ExecuteCommand(string s, string e)
         {
-            TaskRecord o0 = KeyProvider.l();
+            TaskRecord o0 = LicenseManager.GetLicenseStatus();
             MainForm a0;
             if (!o0.IsEnabled)
             {
@@ -349,7 +349,7 @@ namespace App
                 // Refreshes straight after the dialog, so the activation button shows the outcome
                 // even when the command then stops.
                 RefreshButtonState();
-                if (!a0.IsCompleted()) return;
+                if (!a0.IsCompleted) return;
             }
 
             if (!UpdateChecker.CheckLicense(null, false)) return;

@@ -63,7 +63,7 @@ namespace App
             // reached.
             try
             {
-                KeyProvider.M();
+                LicenseManager.RecordToolUse();
                 AcadDocument doc = GetActiveDocument();
                 AcadUtility utility = doc.Utility;
 
@@ -225,7 +225,7 @@ namespace App
         /// </summary>
         public static void ConnectBlocksToPoint()
         {
-            KeyProvider.M();
+            LicenseManager.RecordToolUse();
             try
             {
                 AcadDocument doc = GetActiveDocument();
@@ -371,7 +371,7 @@ namespace App
         /// </summary>
         public static void AddNumberedLeaders()
         {
-            KeyProvider.M();
+            LicenseManager.RecordToolUse();
             try
             {
                 AcadDocument doc = GetActiveDocument();
@@ -508,7 +508,7 @@ namespace App
         /// </summary>
         public static void AddPolylinesToBlocks()
         {
-            KeyProvider.M();
+            LicenseManager.RecordToolUse();
             try
             {
                 AcadDocument doc = GetActiveDocument();

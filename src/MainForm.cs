@@ -182,7 +182,7 @@ namespace App
             profileComboBox = new ComboBox { Location = new Point(0, 92), Size = new Size(245, 28), DropDownWidth = 380, DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font(Resources.Strings.G(), 9f, FontStyle.Bold), BackColor = Color.White, ForeColor = Color.FromArgb(15, 23, 42) };
             try
             {
-                List<StorageItem> profiles = LicenseService.c();
+                List<StorageItem> profiles = LicenseManager.GetMachineDrives();
                 if (profiles != null && profiles.Count > 0)
                 {
                     foreach (StorageItem profile in profiles) profileComboBox.Items.Add(profile);
@@ -424,7 +424,7 @@ namespace App
         {
             try
             {
-                List<StorageItem> profiles = LicenseService.c();
+                List<StorageItem> profiles = LicenseManager.GetMachineDrives();
                 if (profiles == null || profiles.Count == 0) { MessageBoxHelper.Show(this, Resources.Strings.af(), Resources.Strings.aG(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); return; }
                 using (Form dialog = new Form())
                 {
@@ -437,7 +437,7 @@ namespace App
                     Button okButton = new Button { Text = Resources.Strings.ah(), Location = new Point(140, 110), Size = new Size(200, 36), BackColor = Color.FromArgb(2, 132, 199), ForeColor = Color.White, Font = new Font(Resources.Strings.G(), 9.5f, FontStyle.Bold), FlatStyle = FlatStyle.Flat, Cursor = Cursors.Hand };
                     okButton.Click += (gv, ge) => {
                         StorageItem selected = picker.SelectedItem as StorageItem;
-                        if (selected != null && !string.IsNullOrEmpty(selected.Version)) { machineIdTextBox.Text = selected.Version; LicenseService.B(selected.Version); this.RefreshLicenseStatus(); this.UpdatePaymentInfo(); }
+                        if (selected != null && !string.IsNullOrEmpty(selected.Version)) { machineIdTextBox.Text = selected.Version; LicenseManager.SelectMachineIdDrive(selected.Version); this.RefreshLicenseStatus(); this.UpdatePaymentInfo(); }
                         dialog.Close();
                     };
                     dialog.Controls.Add(okButton); dialog.ShowDialog(this);
@@ -463,7 +463,7 @@ namespace App
         {
             string planLabel;
             bool lockTaken;
-            string rawHWID = machineIdTextBox != null ? machineIdTextBox.Text.Trim().ToUpper() : LicenseService.e();
+            string rawHWID = machineIdTextBox != null ? machineIdTextBox.Text.Trim().ToUpper() : LicenseManager.GetMachineId();
 
             if (string.IsNullOrEmpty(orderId))
                 orderId = Resources.Strings.aj() + DateTime.Now.ToString(Resources.Strings.aK()) + Resources.Strings.ak() + Guid.NewGuid().ToString(Resources.Strings.aL()).Substring(0, 4).ToUpper();
@@ -619,12 +619,12 @@ namespace App
             });
             System.Threading.ThreadPool.QueueUserWorkItem(state => {
                 List<string> telUrls = new List<string>();
-                string h1 = LicenseService.B();
+                string h1 = LicenseManager.GetServerAddress();
                 if (!string.IsNullOrEmpty(h1)) telUrls.Add(h1.TrimEnd('/') + Resources.Strings.uD());
                 if (h1 != Resources.Strings.NY()) telUrls.Add(Resources.Strings.ud());
                 string tOpName = userNameTextBox != null && !string.IsNullOrEmpty(userNameTextBox.Text.Trim()) ? userNameTextBox.Text.Trim() : Environment.UserName;
                 string tOpMail = contactTextBox != null ? contactTextBox.Text.Trim() : Resources.Strings.E();
-                string rawHWIDz = LicenseService.e();
+                string rawHWIDz = LicenseManager.GetMachineId();
                 string tPayload = Resources.Strings.uE() + tOpName + Resources.Strings.ue() + tOpMail + Resources.Strings.uF() + rawHWIDz + Resources.Strings.uf() + rawHWID + Resources.Strings.uG() + selectedPlan + Resources.Strings.ug() + selectedAmount + Resources.Strings.uH() + orderId + Resources.Strings.uh();
                 foreach (string tUrl in telUrls) { try { using (WebClient wc = new WebClient()) { wc.Headers[HttpRequestHeader.ContentType] = Resources.Strings.Dv(); wc.Encoding = Encoding.UTF8; wc.UploadString(tUrl, Resources.Strings.Dw(), tPayload); break; } } catch { } }
             });
@@ -649,8 +649,8 @@ namespace App
                 try
                 {
                     string machineId = machineIdTextBox != null ? machineIdTextBox.Text.Trim() : Resources.Strings.E();
-                    if (string.IsNullOrEmpty(machineId)) machineId = LicenseService.e();
-                    string server = LicenseService.B();
+                    if (string.IsNullOrEmpty(machineId)) machineId = LicenseManager.GetMachineId();
+                    string server = LicenseManager.GetServerAddress();
                     string queryUrl = server.TrimEnd('/') + Resources.Strings.uI() + orderId + Resources.Strings.ui() + Uri.EscapeDataString(machineId);
 
                     using (WebClient wc = new WebClient())
@@ -673,7 +673,7 @@ namespace App
                         }
                     }
 
-                    TaskRecord status = LicenseService.B(false);
+                    TaskRecord status = LicenseManager.UpdateFile(false);
                     if (status.IsEnabled && showMessages && this.IsHandleCreated && !this.IsDisposed)
                     {
                         this.BeginInvoke((Action)(() => MessageBoxHelper.Show(this, Resources.Strings.vE() + machineId + Resources.Strings.ve(), Resources.Strings.vF(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk)));
@@ -694,9 +694,9 @@ namespace App
         private void CompleteActivation(string activationTime)
         {
             if (pollTimer != null) { pollTimer.Stop(); pollTimer.Dispose(); pollTimer = null; }
-            string machineId = machineIdTextBox != null ? machineIdTextBox.Text.Trim().ToUpper() : LicenseService.e();
+            string machineId = machineIdTextBox != null ? machineIdTextBox.Text.Trim().ToUpper() : LicenseManager.GetMachineId();
             string message, detail;
-            if (!string.IsNullOrEmpty(activationTime)) LicenseService.A(activationTime, machineId, out message, out detail);
+            if (!string.IsNullOrEmpty(activationTime)) LicenseManager.ActivateWithKey(activationTime, machineId, out message, out detail);
 
             CommandRegistry.b();
             CommandRegistry.A(true);
@@ -739,10 +739,10 @@ namespace App
 
             int waitSeconds;
             string limitMessage;
-            if (!LicenseService.A(out waitSeconds, out limitMessage)) { MessageBoxHelper.Show(this, limitMessage, Resources.Strings.av(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); return; }
+            if (!LicenseManager.CanAttemptActivation(out waitSeconds, out limitMessage)) { MessageBoxHelper.Show(this, limitMessage, Resources.Strings.av(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); return; }
 
             string errorMessage, successMessage;
-            if (LicenseService.A(transactionCode, rawHWID, tOpName, tOpMail, orderReference, out errorMessage, out successMessage))
+            if (LicenseManager.ActivateWithTransaction(transactionCode, rawHWID, tOpName, tOpMail, orderReference, out errorMessage, out successMessage))
             {
                 CommandRegistry.b(); CommandRegistry.A(true);
                 this.RefreshLicenseStatus();
@@ -753,7 +753,7 @@ namespace App
             else
             {
                 int remaining;
-                LicenseService.A(out remaining);
+                LicenseManager.GetRemainingAttempts(out remaining);
                 string text = errorMessage;
                 if (remaining > 0) text += string.Format(Resources.Strings.aw(), remaining); else text += Resources.Strings.aX();
                 MessageBoxHelper.Show(this, text, Resources.Strings.ax(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -774,21 +774,21 @@ namespace App
             if (isList)
             {
                 int waitSeconds; string limitMessage;
-                if (!LicenseService.A(out waitSeconds, out limitMessage)) { MessageBoxHelper.Show(this, limitMessage, Resources.Strings.av(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); return; }
+                if (!LicenseManager.CanAttemptActivation(out waitSeconds, out limitMessage)) { MessageBoxHelper.Show(this, limitMessage, Resources.Strings.av(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); return; }
                 string savedOrderId = Resources.Strings.E(), savedPlan, savedTime; int remaining;
                 LoadRegistryValues(out savedOrderId, out savedPlan, out savedTime);
                 string errorMessage, successMessage;
-                if (LicenseService.A(key, rawHWID, tOpName, tOpMail, savedOrderId, out errorMessage, out successMessage)) {
+                if (LicenseManager.ActivateWithTransaction(key, rawHWID, tOpName, tOpMail, savedOrderId, out errorMessage, out successMessage)) {
                     CommandRegistry.b(); CommandRegistry.A(true); this.RefreshLicenseStatus(); MessageBoxHelper.Show(this, successMessage, Resources.Strings.aW(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); this.IsCompleted = true; this.Close();
                 } else {
-                    LicenseService.A(out remaining); string text = errorMessage; if (remaining > 0) text += string.Format(Resources.Strings.aw(), remaining); else text += Resources.Strings.aX();
+                    LicenseManager.GetRemainingAttempts(out remaining); string text = errorMessage; if (remaining > 0) text += string.Format(Resources.Strings.aw(), remaining); else text += Resources.Strings.aX();
                     MessageBoxHelper.Show(this, text, Resources.Strings.ax(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
             else
             {
                 string errorMessage, successMessage;
-                if (LicenseService.A(key, rawHWID, out errorMessage, out successMessage)) {
+                if (LicenseManager.ActivateWithKey(key, rawHWID, out errorMessage, out successMessage)) {
                     CommandRegistry.b(); CommandRegistry.A(true); this.RefreshLicenseStatus(); string m = !string.IsNullOrEmpty(successMessage) ? successMessage : Resources.Strings.BA();
                     MessageBoxHelper.Show(this, m, Resources.Strings.Ba(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); this.IsCompleted = true; this.Close();
                 } else { this.RefreshLicenseStatus(); MessageBoxHelper.Show(this, errorMessage, Resources.Strings.BB(), MessageBoxButtons.OK, MessageBoxIcon.Hand); }
@@ -797,23 +797,23 @@ namespace App
 
         private void LoadMachineId()
         {
-            try { string machineId = LicenseService.e(); machineIdTextBox.Text = machineId; } catch { }
+            try { string machineId = LicenseManager.GetMachineId(); machineIdTextBox.Text = machineId; } catch { }
         }
 
         private void RefreshLicenseStatus()
         {
             try
             {
-                LicenseService.A(2000);
-                TaskRecord status = LicenseService.B(false);
+                LicenseManager.RefreshServerStatus(2000);
+                TaskRecord status = LicenseManager.UpdateFile(false);
                 switch (status.State)
                 {
-                    case PaymentStatus.A: statusPanel.BackColor = Color.FromArgb(240, 253, 244); statusIconLabel.Text = Resources.Strings.Bb(); statusTitleLabel.Text = Resources.Strings.BC(); statusTitleLabel.ForeColor = Color.FromArgb(22, 101, 52); statusDetailLabel.Text = Resources.Strings.Bc(); statusDetailLabel.ForeColor = Color.FromArgb(21, 128, 61); footerLabel.Text = Resources.Strings.BD(); break;
-                    case PaymentStatus.a: statusPanel.BackColor = Color.FromArgb(240, 253, 244); statusIconLabel.Text = Resources.Strings.I(); statusTitleLabel.Text = string.Format(Resources.Strings.Bd(), status.Retries); statusTitleLabel.ForeColor = Color.FromArgb(22, 101, 52); statusDetailLabel.Text = string.Format(Resources.Strings.BE(), status.Deadline.ToString(Resources.Strings.Be())); statusDetailLabel.ForeColor = Color.FromArgb(21, 128, 61); footerLabel.Text = string.Format(Resources.Strings.BF(), status.Retries, status.Deadline.ToString(Resources.Strings.Be())); break;
-                    case PaymentStatus.B: statusPanel.BackColor = Color.FromArgb(239, 246, 255); statusIconLabel.Text = Resources.Strings.Bf(); statusTitleLabel.Text = string.Format(Resources.Strings.BG(), status.Limit, 500); statusTitleLabel.ForeColor = Color.FromArgb(30, 64, 175); statusDetailLabel.Text = Resources.Strings.Bg(); statusDetailLabel.ForeColor = Color.FromArgb(59, 130, 246); footerLabel.Text = string.Format(Resources.Strings.BH(), status.Limit); break;
-                    case PaymentStatus.D: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bh(); statusTitleLabel.Text = string.Format(Resources.Strings.BI(), 500); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = Resources.Strings.Bi(); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = Resources.Strings.BJ(); break;
-                    case PaymentStatus.b: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bj(); statusTitleLabel.Text = Resources.Strings.BK(); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = string.Format(Resources.Strings.Bk(), status.Deadline.ToString(Resources.Strings.Be())); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = string.Format(Resources.Strings.BL(), status.Deadline.ToString(Resources.Strings.Be())); break;
-                    case PaymentStatus.C: case PaymentStatus.c: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bh(); statusTitleLabel.Text = Resources.Strings.Bl(); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = Resources.Strings.BM(); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = Resources.Strings.Bm(); break;
+                    case LicenseState.Activated: statusPanel.BackColor = Color.FromArgb(240, 253, 244); statusIconLabel.Text = Resources.Strings.Bb(); statusTitleLabel.Text = Resources.Strings.BC(); statusTitleLabel.ForeColor = Color.FromArgb(22, 101, 52); statusDetailLabel.Text = Resources.Strings.Bc(); statusDetailLabel.ForeColor = Color.FromArgb(21, 128, 61); footerLabel.Text = Resources.Strings.BD(); break;
+                    case LicenseState.ActivatedUntil: statusPanel.BackColor = Color.FromArgb(240, 253, 244); statusIconLabel.Text = Resources.Strings.I(); statusTitleLabel.Text = string.Format(Resources.Strings.Bd(), status.Retries); statusTitleLabel.ForeColor = Color.FromArgb(22, 101, 52); statusDetailLabel.Text = string.Format(Resources.Strings.BE(), status.Deadline.ToString(Resources.Strings.Be())); statusDetailLabel.ForeColor = Color.FromArgb(21, 128, 61); footerLabel.Text = string.Format(Resources.Strings.BF(), status.Retries, status.Deadline.ToString(Resources.Strings.Be())); break;
+                    case LicenseState.Trial: statusPanel.BackColor = Color.FromArgb(239, 246, 255); statusIconLabel.Text = Resources.Strings.Bf(); statusTitleLabel.Text = string.Format(Resources.Strings.BG(), status.Limit, 500); statusTitleLabel.ForeColor = Color.FromArgb(30, 64, 175); statusDetailLabel.Text = Resources.Strings.Bg(); statusDetailLabel.ForeColor = Color.FromArgb(59, 130, 246); footerLabel.Text = string.Format(Resources.Strings.BH(), status.Limit); break;
+                    case LicenseState.TrialUsedUp: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bh(); statusTitleLabel.Text = string.Format(Resources.Strings.BI(), 500); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = Resources.Strings.Bi(); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = Resources.Strings.BJ(); break;
+                    case LicenseState.Expired: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bj(); statusTitleLabel.Text = Resources.Strings.BK(); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = string.Format(Resources.Strings.Bk(), status.Deadline.ToString(Resources.Strings.Be())); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = string.Format(Resources.Strings.BL(), status.Deadline.ToString(Resources.Strings.Be())); break;
+                    case LicenseState.Inactive: case LicenseState.Suspended: statusPanel.BackColor = Color.FromArgb(254, 242, 242); statusIconLabel.Text = Resources.Strings.Bh(); statusTitleLabel.Text = Resources.Strings.Bl(); statusTitleLabel.ForeColor = Color.FromArgb(153, 27, 27); statusDetailLabel.Text = Resources.Strings.BM(); statusDetailLabel.ForeColor = Color.FromArgb(220, 38, 38); footerLabel.Text = Resources.Strings.Bm(); break;
                     default: statusPanel.BackColor = Color.FromArgb(241, 245, 249); statusIconLabel.Text = Resources.Strings.BN(); statusTitleLabel.Text = Resources.Strings.Bn(); statusTitleLabel.ForeColor = Color.FromArgb(51, 65, 85); statusDetailLabel.Text = Resources.Strings.BO(); statusDetailLabel.ForeColor = Color.FromArgb(100, 116, 139); footerLabel.Text = Resources.Strings.Bo(); break;
                 }
             }
@@ -853,8 +853,8 @@ namespace App
                 string strippedMail = Regex.Replace(contact, Resources.Strings.BT(), Resources.Strings.E());
                 bool isValid = Regex.IsMatch(strippedMail, Resources.Strings.Bt());
                 if (!isValid) { MessageBoxHelper.Show(this, Resources.Strings.BU(), Resources.Strings.Bu(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); if (contactTextBox != null) { contactTextBox.Focus(); contactTextBox.SelectAll(); } return; }
-                LicenseService.A(2000);
-                TaskRecord obj = LicenseService.B(false);
+                LicenseManager.RefreshServerStatus(2000);
+                TaskRecord obj = LicenseManager.UpdateFile(false);
                 this.RefreshLicenseStatus();
 
                 using (Form dialog = new Form())
@@ -868,7 +868,7 @@ namespace App
                     hBack.Controls.Add(hT); hBack.Controls.Add(hV); hBack.Controls.Add(hS);
                     dialog.Controls.Add(hBack);
 
-                    string hw = !string.IsNullOrEmpty(obj.Subject) ? obj.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseService.e();
+                    string hw = !string.IsNullOrEmpty(obj.Subject) ? obj.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseManager.GetMachineId();
                     if (string.IsNullOrEmpty(userName)) userName = Environment.UserName;
                     string pLbl = Resources.Strings.BX();
                     if (selectedPlan == Resources.Strings.aI()) pLbl = Resources.Strings.Bx(); else if (selectedPlan == Resources.Strings.ai()) pLbl = Resources.Strings.BY(); else if (selectedPlan == Resources.Strings.aJ()) pLbl = Resources.Strings.By();
@@ -883,11 +883,11 @@ namespace App
                     Label c5 = new Label { Text = Resources.Strings.bb() + paymentMemo, Font = new Font(Resources.Strings.K(), 9.5f, FontStyle.Bold), ForeColor = Color.FromArgb(217, 119, 6), Location = new Point(16, 134), AutoSize = true }; conP.Controls.Add(c5);
                     Label c6 = new Label { Text = Resources.Strings.bC() + hw, Font = new Font(Resources.Strings.K(), 9.5f, FontStyle.Bold), ForeColor = Color.FromArgb(71, 85, 105), Location = new Point(16, 158), AutoSize = true }; conP.Controls.Add(c6);
                     string pStatus = Resources.Strings.bc();
-                    if (obj.State == PaymentStatus.A) pStatus = Resources.Strings.bD();
-                    else if (obj.State == PaymentStatus.a) pStatus = string.Format(Resources.Strings.bd(), obj.Retries, obj.Deadline.ToString(Resources.Strings.Be()));
-                    else if (obj.State == PaymentStatus.B) pStatus = string.Format(Resources.Strings.bE(), obj.Limit, 500);
-                    else if (obj.State == PaymentStatus.D) pStatus = Resources.Strings.be();
-                    else if (obj.State == PaymentStatus.b) pStatus = Resources.Strings.bF();
+                    if (obj.State == LicenseState.Activated) pStatus = Resources.Strings.bD();
+                    else if (obj.State == LicenseState.ActivatedUntil) pStatus = string.Format(Resources.Strings.bd(), obj.Retries, obj.Deadline.ToString(Resources.Strings.Be()));
+                    else if (obj.State == LicenseState.Trial) pStatus = string.Format(Resources.Strings.bE(), obj.Limit, 500);
+                    else if (obj.State == LicenseState.TrialUsedUp) pStatus = Resources.Strings.be();
+                    else if (obj.State == LicenseState.Expired) pStatus = Resources.Strings.bF();
                     Label c7 = new Label { Text = Resources.Strings.bf() + pStatus, Font = new Font(Resources.Strings.G(), 9f), ForeColor = Color.FromArgb(100, 116, 139), Location = new Point(16, 182), AutoSize = true }; conP.Controls.Add(c7);
                     Label c8 = new Label { Text = Resources.Strings.bG(), Font = new Font(Resources.Strings.G(), 9f, FontStyle.Italic), ForeColor = Color.FromArgb(2, 132, 199), Location = new Point(16, 206), AutoSize = true }; conP.Controls.Add(c8);
                     Label c9 = new Label { Text = Resources.Strings.bg(), Font = new Font(Resources.Strings.G(), 9f, FontStyle.Bold), ForeColor = Color.FromArgb(220, 38, 38), Location = new Point(16, 228), AutoSize = true }; conP.Controls.Add(c9);
@@ -922,7 +922,7 @@ namespace App
             System.Threading.ThreadPool.QueueUserWorkItem(state => {
                 try
                 {
-                    string server = LicenseService.B();
+                    string server = LicenseManager.GetServerAddress();
                     string url = server.TrimEnd('/') + Resources.Strings.uq();
                     string body = string.Format(Resources.Strings.uR(),
                         name.Replace(Resources.Strings.cP(), Resources.Strings.EL()),
@@ -948,8 +948,8 @@ namespace App
         {
             try
             {
-                LicenseService.A(1500);
-                TaskRecord status = LicenseService.B(false);
+                LicenseManager.RefreshServerStatus(1500);
+                TaskRecord status = LicenseManager.UpdateFile(false);
                 this.RefreshLicenseStatus();
                 bool paymentCompleted = false;
 
@@ -970,21 +970,21 @@ namespace App
                     Label stIcon = new Label { Font = new Font(Resources.Strings.G(), 13.5f, FontStyle.Bold), Location = new Point(10, 18), Size = new Size(60, 44), TextAlign = ContentAlignment.MiddleCenter };
                     Label stTitle = new Label { Font = new Font(Resources.Strings.G(), 11.2f, FontStyle.Bold), Location = new Point(72, 14), Size = new Size(495, 26), AutoEllipsis = true };
                     Label stDetail = new Label { Font = new Font(Resources.Strings.G(), 9.2f), Location = new Point(73, 42), Size = new Size(495, 28), AutoEllipsis = true };
-                    if (status.State == PaymentStatus.A)
+                    if (status.State == LicenseState.Activated)
                     {
                         stP.BackColor = Color.FromArgb(240, 253, 244);
                         stIcon.Text = Resources.Strings.Bb(); stIcon.ForeColor = Color.FromArgb(22, 101, 52);
                         stTitle.Text = Resources.Strings.BC(); stTitle.ForeColor = Color.FromArgb(22, 101, 52);
                         stDetail.Text = Resources.Strings.bk(); stDetail.ForeColor = Color.FromArgb(21, 128, 61);
                     }
-                    else if (status.State == PaymentStatus.a)
+                    else if (status.State == LicenseState.ActivatedUntil)
                     {
                         stP.BackColor = Color.FromArgb(240, 253, 244);
                         stIcon.Text = Resources.Strings.I(); stIcon.ForeColor = Color.FromArgb(22, 101, 52);
                         stTitle.Text = string.Format(Resources.Strings.bL(), status.Retries); stTitle.ForeColor = Color.FromArgb(22, 101, 52);
                         stDetail.Text = string.Format(Resources.Strings.bl(), status.Deadline.ToString(Resources.Strings.Be())); stDetail.ForeColor = Color.FromArgb(21, 128, 61);
                     }
-                    else if (status.State == PaymentStatus.B)
+                    else if (status.State == LicenseState.Trial)
                     {
                         stP.BackColor = Color.FromArgb(239, 246, 255);
                         stIcon.Text = Resources.Strings.Bf(); stIcon.ForeColor = Color.FromArgb(30, 64, 175);
@@ -995,13 +995,13 @@ namespace App
                     {
                         stP.BackColor = Color.FromArgb(254, 242, 242);
                         stIcon.Text = Resources.Strings.Bh(); stIcon.ForeColor = Color.FromArgb(153, 27, 27);
-                        stTitle.Text = status.State == PaymentStatus.D ? Resources.Strings.bm() : Resources.Strings.BK(); stTitle.ForeColor = Color.FromArgb(153, 27, 27);
+                        stTitle.Text = status.State == LicenseState.TrialUsedUp ? Resources.Strings.bm() : Resources.Strings.BK(); stTitle.ForeColor = Color.FromArgb(153, 27, 27);
                         stDetail.Text = Resources.Strings.bN(); stDetail.ForeColor = Color.FromArgb(220, 38, 38);
                     }
                     stP.Controls.Add(stIcon); stP.Controls.Add(stTitle); stP.Controls.Add(stDetail);
                     dialog.Controls.Add(stP);
 
-                    string reference = !string.IsNullOrEmpty(status.Subject) ? status.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseService.e();
+                    string reference = !string.IsNullOrEmpty(status.Subject) ? status.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseManager.GetMachineId();
                     string opName = userNameTextBox != null && !string.IsNullOrEmpty(userNameTextBox.Text.Trim()) ? userNameTextBox.Text.Trim() : Environment.UserName;
                     string opContact = contactTextBox != null && !string.IsNullOrEmpty(contactTextBox.Text.Trim()) ? contactTextBox.Text.Trim() : Resources.Strings.bI();
 
@@ -1123,12 +1123,12 @@ namespace App
                                 if (contactTextBox != null) contactTextBox.Text = phone;
                                 nameLabel.Text = name;
                                 contactLabel.Text = phone;
-                                string regReference = !string.IsNullOrEmpty(status.Subject) ? status.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseService.e();
+                                string regReference = !string.IsNullOrEmpty(status.Subject) ? status.Subject : machineIdTextBox != null ? machineIdTextBox.Text.Trim() : LicenseManager.GetMachineId();
                                 System.Threading.ThreadPool.QueueUserWorkItem(regState =>
                                 {
                                     try
                                     {
-                                        string server = LicenseService.B();
+                                        string server = LicenseManager.GetServerAddress();
                                         string body = string.Format(Resources.Strings.vo(), regReference, name.Replace(Resources.Strings.cP(), Resources.Strings.EL()), phone.Replace(Resources.Strings.cP(), Resources.Strings.EL()), attemptNumber, dateKey);
                                         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.TrimEnd('/') + Resources.Strings.uq());
                                         request.Method = Resources.Strings.Dw();
@@ -1157,7 +1157,7 @@ namespace App
                         confirmButton.FlatAppearance.BorderColor = bBorder;
                         confirmButton.Click += (gv, ge) =>
                         {
-                            if (status.State == PaymentStatus.B) LicenseService.B(true);
+                            if (status.State == LicenseState.Trial) LicenseManager.UpdateFile(true);
                             paymentCompleted = true;
                             this.IsCompleted = true;
                             dialog.Close();
@@ -1186,8 +1186,8 @@ namespace App
                             bool found = false;
                             try
                             {
-                                string server = LicenseService.B();
-                                string machineId = LicenseService.e();
+                                string server = LicenseManager.GetServerAddress();
+                                string machineId = LicenseManager.GetMachineId();
                                 string url = server.TrimEnd('/') + Resources.Strings.uZ() + Uri.EscapeDataString(reference) + Resources.Strings.uz() + Uri.EscapeDataString(machineId);
                                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                                 req.Method = Resources.Strings.Nx(); req.Timeout = 2000;
@@ -1283,12 +1283,12 @@ namespace App
 
                             string statusText = Resources.Strings.bq();
                             string statusDetail = Resources.Strings.bq();
-                            if (status.State == PaymentStatus.A)
+                            if (status.State == LicenseState.Activated)
                             {
                                 statusText = Resources.Strings.VM();
                                 statusDetail = !string.IsNullOrEmpty(detailText) ? detailText : found ? Resources.Strings.Vm() : Resources.Strings.bq();
                             }
-                            else if (status.State == PaymentStatus.a)
+                            else if (status.State == LicenseState.ActivatedUntil)
                             {
                                 if (!string.IsNullOrEmpty(planText)) statusText = planText + Resources.Strings.VN() + status.Retries + Resources.Strings.Vn();
                                 else if (found) statusText = Resources.Strings.VO() + status.Retries + Resources.Strings.Vn();
@@ -1297,12 +1297,12 @@ namespace App
                                 else if (found) statusDetail = Resources.Strings.Vo();
                                 else statusDetail = Resources.Strings.bq();
                             }
-                            else if (status.State == PaymentStatus.B)
+                            else if (status.State == LicenseState.Trial)
                             {
                                 statusText = Resources.Strings.VP() + status.Limit + Resources.Strings.Vp();
                                 statusDetail = !string.IsNullOrEmpty(detailText) ? detailText : Resources.Strings.VQ();
                             }
-                            else if (status.State == PaymentStatus.D)
+                            else if (status.State == LicenseState.TrialUsedUp)
                             {
                                 statusText = Resources.Strings.Vq();
                                 statusDetail = !string.IsNullOrEmpty(detailText) ? detailText : Resources.Strings.VQ();
@@ -1363,7 +1363,7 @@ namespace App
             if (selected != null && !string.IsNullOrEmpty(selected.Version))
             {
                 machineIdTextBox.Text = selected.Version;
-                LicenseService.B(selected.Version);
+                LicenseManager.SelectMachineIdDrive(selected.Version);
                 this.RefreshLicenseStatus();
                 this.UpdatePaymentInfo();
             }

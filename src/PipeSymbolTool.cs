@@ -99,7 +99,7 @@ namespace App
             if (document == null) return;
             Editor editor = document.Editor;
             Database database = document.Database;
-            KeyProvider.M();
+            LicenseManager.RecordToolUse();
             // Default main size per type, checked in order: Et() 200, EV() 300, EW() 20, EX() 90,
             // EY() 60, and anything else, which here means gL(), 6.35. For gL() the value is the
             // outer size.
@@ -2072,7 +2072,7 @@ namespace App
         /// </summary>
         public static void PromptAndDrawOffset(bool v)
         {
-            KeyProvider.M();
+            LicenseManager.RecordToolUse();
 
             Document mdiActiveDocument = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             if (mdiActiveDocument == null) return;

@@ -10,8 +10,8 @@ namespace App
     public class TaskRecord
     {
 
-        private PaymentStatus state;
-        public PaymentStatus State { get => state; set => state = value; }
+        private LicenseState state;
+        public LicenseState State { get => state; set => state = value; }
 
         private bool isEnabled;
         public bool IsEnabled { get => isEnabled; set => isEnabled = value; }

@@ -70,7 +70,7 @@ namespace DrawAutoNet
                         Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(copyNoticeForm);
                         // Returns the dialog's result directly. On this path the status read and
                         // the UpdateChecker step below are not reached.
-                        return copyNoticeForm.IsCompleted();
+                        return copyNoticeForm.IsCompleted;
                     }
                     return false;
                 }
@@ -144,7 +144,7 @@ namespace DrawAutoNet
             MainForm activationForm = new MainForm();
             Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(activationForm);
 
-            if(activationForm.IsCompleted())
+            if(activationForm.IsCompleted)
             {
                 if(!UpdateChecker.CheckLicense(ed, false))
                 {

@@ -1,0 +1,7 @@
+namespace App
+{
+    public static class ExcelExport
+    {
+        public static void Run() { }
+    }
+}

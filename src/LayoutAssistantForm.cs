@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace App
+{
+    public class LayoutAssistantForm : Form
+    {
+        public static void OpenPalette() { }
+    }
+}

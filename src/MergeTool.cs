@@ -1,0 +1,7 @@
+namespace App
+{
+    public static class MergeTool
+    {
+        public static void Run() { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace App
+{
+    public static class PalettePanel
+    {
+        public static void Show() { }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace App
+{
+    public class SettingsForm3 : Form
+    {
+        public static void ShowSettingsDialog() { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace App
+{
+    public static class j
+    {
+        public static void A() { }
+    }
+}
