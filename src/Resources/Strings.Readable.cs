@@ -134,5 +134,7 @@ namespace Resources
         public static string TextTagGroupingAssignment() => "TextTagGroupingAssignment";
         public static string Title() => "Title";
         public static string VerticalLabel() => "VerticalLabel";
+        public static string UpdateBlockedMessageTemplate => "Phiên bản {0} đã hết hạn sử dụng. Vui lòng cập nhật lên phiên bản {1}.";
+        public static string UpdateCheckFailedText => "Không kiểm tra được bản cập nhật: không kết nối được máy chủ.";
     }
 }
