@@ -31,7 +31,8 @@ namespace App
 
     public static class o
     {
-        public static void A(System.Threading.SynchronizationContext context) { }
+        public static System.Threading.SynchronizationContext Context { get; private set; }
+        public static void A(System.Threading.SynchronizationContext context) { Context = context; }
         public static void b() { }
         public static void C() { }
     }
