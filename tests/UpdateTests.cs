@@ -1,0 +1,199 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using App;
+using Xunit;
+
+namespace DrawAutoNet.Tests
+{
+    public class UpdateTests
+    {
+        static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        static readonly string Installed = typeof(UpdateChecker).Assembly.GetName().Version.ToString(3);
+
+        // The licence server stand-in with an update data file of the test's own; the add-in is
+        // pointed at it for the test's lifetime and the stored address is restored afterwards.
+        sealed class UpdateServer : IDisposable
+        {
+            readonly string data = Path.GetTempFileName();
+            readonly string oldAddress = LicenseManager.GetServerAddress();
+            Process process;
+            public readonly int Port;
+
+            public UpdateServer(DateTime expiry, bool exempt = false)
+            {
+                Write("9.9.9", expiry, exempt);
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start(); Port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
+                var start = new ProcessStartInfo("python3", $"\"{Repo}/stubs/LicenseServer/server.py\" {Port}") { UseShellExecute = false, RedirectStandardError = true };
+                start.EnvironmentVariables["DRAWAUTO_UPDATES"] = data;
+                process = Process.Start(start);
+                process.ErrorDataReceived += (s, e) => { };
+                process.BeginErrorReadLine();
+                Until(() => { try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } });
+                LicenseManager.SetEncryptedServer("http://127.0.0.1:" + Port);
+            }
+
+            public void Write(string latest, DateTime expiry, bool exempt) => File.WriteAllText(data,
+                $"{{\"latest\": \"{latest}\", \"expiry\": {{\"{Installed}\": \"{expiry:yyyy-MM-dd}\"}}, \"exempt\": [{(exempt ? "\"" + Installed + "\"" : "")}]," +
+                " \"file\": \"src/bin/Debug/net48/DrawAutoNet.dll\", \"urls\": [\"http://127.0.0.1:9/new.dll\", \"{server}/download/new.dll\"]}");
+
+            public void Stop() { if (!process.HasExited) process.Kill(); process.WaitForExit(); }
+
+            public void Dispose() { Stop(); LicenseManager.SetEncryptedServer(oldAddress); File.Delete(data); }
+        }
+
+        static void Until(Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(20); !done(); Thread.Sleep(20))
+            {
+                Application.DoEvents();
+                Assert.True(DateTime.Now < end, "timed out");
+            }
+        }
+
+        static void Forget() => typeof(UpdateChecker).GetProperty(nameof(UpdateChecker.Current)).SetValue(null, null);
+
+        static UpdateInfo Check(bool forceRefresh)
+        {
+            UpdateInfo got = null; bool done = false;
+            UpdateChecker.CheckAsync(info => { got = info; done = true; }, forceRefresh, false);
+            Until(() => done);
+            return got;
+        }
+
+        static Control Find(Control parent, string text) =>
+            parent.Text == text ? parent : parent.Controls.Cast<Control>().Select(c => Find(c, text)).FirstOrDefault(c => c != null);
+
+        static Form Showing(string text) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => Find(f, text) != null);
+
+        // Clicks later from the message loop, so a modal window the click opens does not run
+        // inside the timer tick that drives the steps.
+        static bool Click(string buttonText)
+        {
+            Form form = Showing(buttonText);
+            Control button = form == null ? null : Find(form, buttonText);
+            if (button == null || !button.Enabled) return false;
+            form.BeginInvoke(new Action(((Button)button).PerformClick));
+            return true;
+        }
+
+        // Opens a modal window through show() while a timer on the same thread runs the steps in
+        // turn (each returns true once done), then closes every window left open.
+        static void Drive(Action show, params Func<bool>[] steps)
+        {
+            o.A(new WindowsFormsSynchronizationContext());
+            int next = 0;
+            DateTime end = DateTime.Now.AddSeconds(30);
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    if (next < steps.Length && DateTime.Now < end) { if (steps[next]()) next++; return; }
+                    timer.Stop();
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList()) f.Close();
+                };
+                timer.Start();
+                show();
+            }
+            Assert.Equal(steps.Length, next);
+        }
+
+        [Fact]
+        public void ExpiryPassedBlocksOnlyALicensedVersionThatIsNotExempt()
+        {
+            UpdateInfo Rule(bool licensed, bool exempt, int days)
+            {
+                var info = new UpdateInfo { CurrentVersion = "1.0.0", LatestVersion = "1.1.0", IsLicensed = licensed, IsExempt = exempt, ExpiryDate = DateTime.Now.AddDays(days) };
+                UpdateChecker.UpdateStatusMessage(info);
+                return info;
+            }
+            UpdateInfo expired = Rule(true, false, -1);
+            Assert.True(expired.IsBlocked);
+            Assert.Contains("1.1.0", expired.Message);
+            Assert.False(Rule(true, false, 1).IsBlocked);
+            Assert.False(Rule(true, true, -1).IsBlocked);
+            Assert.False(Rule(false, false, -1).IsBlocked);
+        }
+
+        [Fact]
+        public void HeldRecordIsReusedUnlessForcedAndKeptWhenTheServerIsDown()
+        {
+            using (var server = new UpdateServer(DateTime.Today.AddDays(30)))
+            {
+                UpdateInfo first = Check(true);
+                Assert.Equal(Installed, first.CurrentVersion);
+                Assert.Equal("9.9.9", first.LatestVersion);
+                Assert.Equal(DateTime.Today.AddDays(30).AddHours(23).AddMinutes(59).AddSeconds(59), first.ExpiryDate);
+                Assert.False(first.IsLicensed);
+                Assert.Equal(2, first.CandidateUrls.Count);
+                server.Stop();
+                Assert.Same(first, Check(false));
+                Assert.Null(Check(true));
+                Assert.Same(first, UpdateChecker.Current);
+            }
+        }
+
+        [Fact]
+        public void BlockedVersionMakesTheGateRefuseAndOpensTheEnforcingForm()
+        {
+            using (new UpdateServer(DateTime.Today.AddDays(-1)))
+            {
+                Forget();
+                bool passed = true;
+                Drive(() => passed = UpdateChecker.CheckLicense(null, false),
+                    () => Showing(Resources.Strings.tA()) != null,
+                    () => Click(Resources.Strings.Jw()),
+                    () => Showing(Resources.Strings.kS() + Resources.Strings.tl()) != null);
+                Assert.False(passed);
+                Assert.True(UpdateChecker.Current.IsBlocked);
+            }
+        }
+
+        [Fact]
+        public void ExemptVersionPassesTheGateThoughItsDateHasPassedAndTheFormSaysSo()
+        {
+            using (new UpdateServer(DateTime.Today.AddDays(-1), exempt: true))
+            {
+                Forget();
+                Assert.True(UpdateChecker.CheckLicense(null, false));
+                Drive(new DrawAutoCommands().Command_Update, () => Showing(Resources.Strings.TX()) != null);
+            }
+        }
+
+        [Fact]
+        public void UpdateCommandShowsTheRecordRefreshesAndDownloadsPastADeadMirror()
+        {
+            string saved = Path.Combine(Path.GetTempPath(), Resources.Strings.th());
+            File.Delete(saved);
+            using (var server = new UpdateServer(DateTime.Today.AddDays(30)))
+            {
+                Forget();
+                Drive(new DrawAutoCommands().Command_Update,
+                    () => Showing(Resources.Strings.Tv() + Installed) != null && Showing(Resources.Strings.TW() + "9.9.9") != null && Showing(Resources.Strings.td()) != null,
+                    () => { server.Write("9.9.10", DateTime.Today.AddDays(30), false); return Click(Resources.Strings.Tu()); },
+                    () => Click(Resources.Strings.tc() + "9.9.10"),
+                    () => Showing(Resources.Strings.vN()) != null);
+            }
+            Assert.Equal(new FileInfo(Path.Combine(Repo, "src/bin/Debug/net48/DrawAutoNet.dll")).Length, new FileInfo(saved).Length);
+        }
+
+        [Fact]
+        public void WithTheServerStoppedTheFormSaysTheCheckFailed()
+        {
+            using (var server = new UpdateServer(DateTime.Today))
+            {
+                server.Stop();
+                Forget();
+                Drive(new DrawAutoCommands().Command_Update,
+                    () => Click(Resources.Strings.Tu()),
+                    () => Showing(Resources.Strings.UpdateCheckFailedText) != null);
+            }
+        }
+    }
+}
