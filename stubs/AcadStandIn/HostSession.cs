@@ -1,0 +1,181 @@
+// Stand-in for AutoCAD's user side: the drawing that is open, the lines a user types, the text
+// queued to run next and the windows on screen. Used by the host example and by in-process tests.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DocumentCollection = Autodesk.AutoCAD.ApplicationServices.DocumentCollection;
+using Document = Autodesk.AutoCAD.ApplicationServices.Document;
+using Autodesk.AutoCAD.DatabaseServices;
+
+namespace AcadStandIn
+{
+    public static class HostSession
+    {
+        private static readonly LinkedList<string> answers = new LinkedList<string>();
+        private static BlockingCollection<string> input;
+        private static bool atLineStart = true, pump = true;
+        private static System.Windows.Forms.Timer dialogTimer;
+        private static readonly HashSet<Form> reported = new HashSet<Form>();
+
+        /// <summary>Where WriteMessage, prompts, queued text and reported windows are printed.</summary>
+        public static TextWriter Output { get; set; } = Console.Out;
+
+        /// <summary>Text queued by SendStringToExecute or SendCommand, oldest first.</summary>
+        public static Queue<string> Queued { get; } = new Queue<string>();
+
+        public static Document Open(string path)
+        {
+            var db = new Database(false, true);
+            db.ReadDwgFile(path, FileShare.Read, true, "");
+            return Activate(new Document(db, path));
+        }
+
+        public static Document New() => Activate(new Document(new Database(true, true), "Drawing1.txt"));
+
+        public static void Close() => Activate(null);
+
+        public static void Save(string path) => DocumentCollection.Instance.MdiActiveDocument.Database.SaveAs(path);
+
+        private static Document Activate(Document document)
+        {
+            DocumentCollection.Instance.MdiActiveDocument = document;
+            Database.Working = document?.Database;
+            return document;
+        }
+
+        /// <summary>Queues answers for the prompts to come, after those already queued.</summary>
+        public static void Answer(params string[] lines)
+        {
+            foreach (string line in lines) answers.AddLast(line);
+        }
+
+        /// <summary>Puts lines ahead of the queued answers (queued command text runs before the user's next line).</summary>
+        public static void Insert(params string[] lines)
+        {
+            for (int i = lines.Length - 1; i >= 0; i--) answers.AddFirst(lines[i]);
+        }
+
+        /// <summary>After the queued answers, lines come from this reader, read on a thread of its own.</summary>
+        public static void ReadInputFrom(TextReader reader)
+        {
+            var lines = new BlockingCollection<string>();
+            input = lines;
+            new Thread(() =>
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// The next queued answer, else the next input line, pumping WinForms messages while it
+        /// waits (posted callbacks and modeless windows keep running); null when input is over.
+        /// </summary>
+        public static string NextLine()
+        {
+            if (answers.Count > 0)
+            {
+                string first = answers.First.Value;
+                answers.RemoveFirst();
+                return first;
+            }
+            if (input == null) return null;
+            while (!input.IsCompleted)
+            {
+                if (input.TryTake(out string line, 20)) return line;
+                try { if (pump) Application.DoEvents(); }
+                catch (Exception) { pump = false; }   // no display: nothing to pump
+            }
+            return null;
+        }
+
+        /// <summary>Prints the prompt, then the answer it gets (or *Cancel* when input is over).</summary>
+        internal static string Prompt(string message)
+        {
+            if (!atLineStart) Output.WriteLine();
+            Output.Write(message + " ");
+            string answer = NextLine();
+            Output.WriteLine(answer ?? "*Cancel*");
+            atLineStart = true;
+            return answer;
+        }
+
+        internal static void Enqueue(string text)
+        {
+            WriteLine("[queued] " + text.TrimEnd());
+            Queued.Enqueue(text);
+        }
+
+        internal static void Write(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return;
+            Output.Write(text);
+            atLineStart = text.EndsWith("\n");
+        }
+
+        /// <summary>Writes text on a line of its own.</summary>
+        public static void WriteLine(string text)
+        {
+            if (!atLineStart) Output.WriteLine();
+            Output.WriteLine(text);
+            atLineStart = true;
+        }
+
+        /// <summary>
+        /// When true, every window the add-in opens is reported as "[window] title" with its
+        /// label texts and then closed as a user would close it. A WinForms timer made on the
+        /// calling thread watches the open forms; it ticks inside modal loops too.
+        /// </summary>
+        public static bool CloseDialogs
+        {
+            get => dialogTimer != null;
+            set
+            {
+                dialogTimer?.Dispose();
+                dialogTimer = null;
+                if (!value) return;
+                dialogTimer = new System.Windows.Forms.Timer { Interval = 100 };
+                dialogTimer.Tick += (s, e) => CloseOpenForms();
+                dialogTimer.Start();
+            }
+        }
+
+        private static void CloseOpenForms()
+        {
+            reported.RemoveWhere(f => f.IsDisposed);
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+            {
+                if (reported.Add(form))
+                {
+                    WriteLine("[window] " + form.Text);
+                    foreach (string text in LabelTexts(form)) WriteLine("  " + text);
+                }
+                form.Close();
+            }
+        }
+
+        private static IEnumerable<string> LabelTexts(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => (c is Label && !string.IsNullOrWhiteSpace(c.Text) ? new[] { c.Text.Trim() } : new string[0]).Concat(LabelTexts(c)));
+
+        /// <summary>One line telling what the entity is, as the drawing file writes it.</summary>
+        public static string Describe(Entity entity) => DrawingFile.Describe(entity);
+
+        /// <summary>The active drawing as the lines of its drawing file.</summary>
+        public static IList<string> Snapshot() => DrawingFile.Write(DocumentCollection.Instance.MdiActiveDocument.Database).ToList();
+
+        /// <summary>"- line" for each line lost and "+ line" for each line gained between two snapshots.</summary>
+        public static IList<string> Changes(IList<string> before, IList<string> after)
+        {
+            var left = before.ToList();
+            var gained = new List<string>();
+            foreach (string line in after)
+                if (!left.Remove(line)) gained.Add("+ " + line);
+            return left.Select(l => "- " + l).Concat(gained).ToList();
+        }
+    }
+}
