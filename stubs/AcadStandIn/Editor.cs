@@ -28,21 +28,18 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public PromptPointResult GetPoint(PromptPointOptions options)
         {
-            var result = new PromptPointResult();
-            Ask(options, result, answer =>
+            return Ask<PromptPointResult>(options, (result, answer) =>
             {
                 if (answer.Length == 0) return options.AllowNone ? Done(result, PromptStatus.None) : false;
                 if (!TryParsePoint(answer, out Point3d point)) return false;
                 result.Value = point;
                 return Done(result, PromptStatus.OK);
             });
-            return result;
         }
 
         public PromptDoubleResult GetDouble(PromptDoubleOptions options)
         {
-            var result = new PromptDoubleResult();
-            Ask(options, result, answer =>
+            return Ask<PromptDoubleResult>(options, (result, answer) =>
             {
                 if (answer.Length == 0 && options.UseDefaultValue) { result.Value = options.DefaultValue; return Done(result, PromptStatus.OK); }
                 if (!double.TryParse(answer, NumberStyles.Float, CultureInfo.InvariantCulture, out double value)) return false;
@@ -51,24 +48,20 @@ namespace Autodesk.AutoCAD.EditorInput
                 result.Value = value;
                 return Done(result, PromptStatus.OK);
             });
-            return result;
         }
 
         public PromptResult GetString(PromptStringOptions options)
         {
-            var result = new PromptResult();
-            Ask(options, result, answer =>
+            return Ask<PromptResult>(options, (result, answer) =>
             {
                 result.StringResult = options.AllowSpaces ? answer : answer.Split(' ')[0];
                 return Done(result, PromptStatus.OK);
             });
-            return result;
         }
 
         public PromptEntityResult GetEntity(PromptEntityOptions options)
         {
-            var result = new PromptEntityResult();
-            Ask(options, result, answer =>
+            return Ask<PromptEntityResult>(options, (result, answer) =>
             {
                 string[] parts = answer.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length == 0 || !(InModelSpace(parts[0]) is Entity entity)) { HostSession.WriteLine("Nothing selected."); return false; }
@@ -78,14 +71,12 @@ namespace Autodesk.AutoCAD.EditorInput
                 result.PickedPoint = entity is Curve curve ? curve.GetClosestPointTo(pick, false) : pick;
                 return Done(result, PromptStatus.OK);
             });
-            return result;
         }
 
         /// <summary>Takes the named model-space entities that pass the filter; none is an error, as in AutoCAD.</summary>
         public PromptSelectionResult GetSelection(PromptSelectionOptions options, SelectionFilter filter)
         {
-            var result = new PromptSelectionResult();
-            Ask(null, result, answer =>
+            return Ask<PromptSelectionResult>(null, (result, answer) =>
             {
                 var ids = new List<ObjectId>();
                 try
@@ -102,7 +93,6 @@ namespace Autodesk.AutoCAD.EditorInput
                 result.Value = ids.Count > 0 ? new IdSelectionSet(ids) : null;
                 return Done(result, ids.Count > 0 ? PromptStatus.OK : PromptStatus.Error);
             }, options.MessageForAdding ?? "Select objects:");
-            return result;
         }
 
         private Entity InModelSpace(string handle) =>
@@ -117,17 +107,18 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         /// <summary>Reads answers until accept takes one; keywords, Esc and the end of input are handled here.</summary>
-        private static void Ask(PromptOptions options, PromptResult result, Func<string, bool> accept, string message = null)
+        private static T Ask<T>(PromptOptions options, Func<T, string, bool> accept, string message = null) where T : PromptResult, new()
         {
+            var result = new T();
             message = message ?? options.FullMessage;
             while (true)
             {
                 string answer = HostSession.Prompt(message);
-                if (answer == null || answer.Trim().Equals("*cancel*", StringComparison.OrdinalIgnoreCase)) { Done(result, PromptStatus.Cancel); return; }
+                if (answer == null || answer.Trim().Equals("*cancel*", StringComparison.OrdinalIgnoreCase)) { Done(result, PromptStatus.Cancel); return result; }
                 answer = answer.Trim();
                 string keyword = options?.Keywords.Match(answer);
-                if (keyword != null) { result.StringResult = keyword; Done(result, PromptStatus.Keyword); return; }
-                if (accept(answer)) return;
+                if (keyword != null) { result.StringResult = keyword; Done(result, PromptStatus.Keyword); return result; }
+                if (accept(result, answer)) return result;
                 HostSession.WriteLine("Invalid input.");
             }
         }

@@ -18,7 +18,7 @@ namespace AcadStandIn
         private static readonly LinkedList<string> answers = new LinkedList<string>();
         private static BlockingCollection<string> input;
         private static bool atLineStart = true, pump = true;
-        private static System.Windows.Forms.Timer dialogTimer;
+        private static System.Threading.Timer dialogTimer;
         private static readonly HashSet<Form> reported = new HashSet<Form>();
 
         /// <summary>Where WriteMessage, prompts, queued text and reported windows are printed.</summary>
@@ -127,9 +127,10 @@ namespace AcadStandIn
         }
 
         /// <summary>
-        /// When true, every window the add-in opens is reported as "[window] title" with its
-        /// label texts and then closed as a user would close it. A WinForms timer made on the
-        /// calling thread watches the open forms; it ticks inside modal loops too.
+        /// When true, every window the add-in opens (also with Form.ShowDialog) is reported as
+        /// "[window] title" with its label texts and then closed as a user would close it. A timer
+        /// watches Application.OpenForms and has each form close itself on its own thread, inside
+        /// its modal loop or the host's message pump, whichever thread set this.
         /// </summary>
         public static bool CloseDialogs
         {
@@ -137,26 +138,35 @@ namespace AcadStandIn
             set
             {
                 dialogTimer?.Dispose();
-                dialogTimer = null;
-                if (!value) return;
-                dialogTimer = new System.Windows.Forms.Timer { Interval = 100 };
-                dialogTimer.Tick += (s, e) => CloseOpenForms();
-                dialogTimer.Start();
+                dialogTimer = value ? new System.Threading.Timer(_ => CloseOpenForms(), null, 100, 100) : null;
             }
         }
 
         private static void CloseOpenForms()
         {
-            reported.RemoveWhere(f => f.IsDisposed);
-            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+            List<Form> forms;
+            try { forms = Application.OpenForms.Cast<Form>().ToList(); }
+            catch (InvalidOperationException) { return; }   // changed while read: next tick
+            foreach (Form form in forms.Where(f => f.IsHandleCreated && !f.IsDisposed))
             {
+                try { form.BeginInvoke((Action)(() => CloseForm(form))); }
+                catch (Exception) { }   // closed meanwhile
+            }
+        }
+
+        private static void CloseForm(Form form)
+        {
+            if (form.IsDisposed || !form.Visible) return;
+            lock (reported)
+            {
+                reported.RemoveWhere(f => f.IsDisposed);
                 if (reported.Add(form))
                 {
                     WriteLine("[window] " + form.Text);
                     foreach (string text in LabelTexts(form)) WriteLine("  " + text);
                 }
-                form.Close();
             }
+            form.Close();
         }
 
         private static IEnumerable<string> LabelTexts(Control parent) =>
