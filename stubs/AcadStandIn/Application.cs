@@ -42,14 +42,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public sealed partial class Document
     {
-        internal Document(Database database, string name)
+        internal Document(Database database)
         {
             Database = database;
-            Name = name;
             Editor = new Editor(this);
         }
 
-        public string Name { get; }
         public Editor Editor { get; }
         public Database Database { get; }
         public DocumentLock LockDocument() => new DocumentLock();

@@ -31,10 +31,10 @@ namespace AcadStandIn
         {
             var db = new Database(false, true);
             db.ReadDwgFile(path, FileShare.Read, true, "");
-            return Activate(new Document(db, path));
+            return Activate(new Document(db));
         }
 
-        public static Document New() => Activate(new Document(new Database(true, true), "Drawing1.txt"));
+        public static Document New() => Activate(new Document(new Database(true, true)));
 
         public static void Close() => Activate(null);
 
