@@ -4,8 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
+using AcadStandIn;
 using App;
 using Xunit;
 
@@ -33,9 +36,8 @@ namespace DrawAutoNet.Tests
                 var start = new ProcessStartInfo("python3", $"\"{Repo}/stubs/LicenseServer/server.py\" {Port}") { UseShellExecute = false, RedirectStandardError = true };
                 start.EnvironmentVariables["DRAWAUTO_UPDATES"] = data;
                 process = Process.Start(start);
-                process.ErrorDataReceived += (s, e) => { };
                 process.BeginErrorReadLine();
-                Until(() => { try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } });
+                Until(() => { Assert.False(process.HasExited, "the server stand-in did not start"); try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } });
                 LicenseManager.SetEncryptedServer("http://127.0.0.1:" + Port);
             }
 
@@ -102,6 +104,46 @@ namespace DrawAutoNet.Tests
                 show();
             }
             Assert.Equal(steps.Length, next);
+        }
+
+        [Fact]
+        public void LoadRunsTheCheckAndReportsOnlyALicensedRecordThatIsNotExempt()
+        {
+            var output = new StringWriter();
+            HostSession.Output = output;
+            HostSession.New();
+            try
+            {
+                using (new UpdateServer(DateTime.Today.AddDays(30)))
+                {
+                    Forget();
+                    var app = new DrawAutoApp();
+                    app.Initialize();
+                    Until(() => UpdateChecker.Current != null);
+                    app.Terminate();
+                }
+                Assert.Equal("9.9.9", UpdateChecker.Current.LatestVersion);
+                output.GetStringBuilder().Clear();
+                MethodInfo report = typeof(DrawAutoApp).GetMethod("ReportUpdateStatus", BindingFlags.NonPublic | BindingFlags.Static);
+                foreach (var info in new[] { UpdateChecker.Current, new UpdateInfo { IsLicensed = true }, new UpdateInfo { IsLicensed = true, IsBlocked = true }, new UpdateInfo { IsLicensed = true, IsExempt = true } })
+                    report.Invoke(null, new object[] { info });
+                Assert.Equal(Resources.Strings.Kf() + Resources.Strings.KF(), output.ToString());
+            }
+            finally
+            {
+                HostSession.Output = Console.Out;
+                HostSession.Close();
+            }
+        }
+
+        [Fact]
+        public void HostOpensTheUpdateWindowForEachOfItsThreeCommandNames()
+        {
+            using (new UpdateServer(DateTime.Today.AddDays(30)))
+            {
+                string printed = HostHarness.Run(HostHarness.ExampleDrawing, "UPDATE", "CAPNHAT", "DRAWAUTO_UPDATE");
+                Assert.Equal(3, Regex.Matches(printed, Regex.Escape("[window] " + Resources.Strings.TO())).Count);
+            }
         }
 
         [Fact]
