@@ -135,5 +135,13 @@ namespace Resources
         public static string TextTagGroupingAssignment() => "Theo nhãn chữ";
         public static string Title() => "In hàng loạt";
         public static string VerticalLabel() => "Dọc";
+        public static string LineLayerDialogTitle() => "Layer vẽ đường";
+        public static string LineLayerDialogSubtitle() => "Chọn layer cho các lệnh vẽ đường MR, CV, ZZ";
+        public static string OkButton() => "Đồng ý";
+        public static string LayoutAssistantTitle() => "Trợ lý bố trí";
+        public static string LayoutAssistantSubtitle() => "Bố trí block thành lưới trong một vùng";
+        public static string LayoutSpacingLabel() => "Khoảng cách:";
+        public static string LayoutRunButton() => "Bố trí";
+        public static string LayoutSpacingInvalid() => "Khoảng cách phải là một số dương.";
     }
 }

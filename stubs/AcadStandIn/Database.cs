@@ -57,6 +57,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (!File.Exists(fileName)) throw new FileNotFoundException("eFileNotFound", fileName);
             DrawingFile.Read(this, File.ReadAllLines(fileName));
+            Filename = fileName;
         }
 
         public void SaveAs(string fileName) => File.WriteAllLines(fileName, DrawingFile.Write(this));

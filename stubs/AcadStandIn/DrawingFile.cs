@@ -6,6 +6,7 @@
 //   LWPOLYLINE handle=20 layer=0 pts=0,0;100,0;100,50 bulges=0;0.5;0 closed=0
 //   INSERT handle=30 layer=0 block=VALVE at=10,10 rot=90 | ATTRIB handle=31 tag=SIZE text=DN50 at=10,13
 // Also LINE (from, to), POLYLINE (pts, bulges, closed), TEXT (text, at, height, rot, h, v, align).
+// Any entity may carry its own color= (colour index, 256 = ByLayer) and ltype= (linetype name).
 // Angles are in degrees; dyn types are d/s/i/f/t (double, short, int, float, text), upper case
 // for read-only; values with spaces are quoted. Lines starting with # are comments.
 using System;
@@ -44,6 +45,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (e.Handle != null) f.Add("handle=" + e.Handle);
             f.Add("layer=" + Quote(e.LayerName));
             if (e.LinetypeScale != 1.0) f.Add("ltscale=" + Num(e.LinetypeScale));
+            if (e.ColorIndexValue != 256) f.Add("color=" + e.ColorIndexValue);
+            if (e.LinetypeName != "ByLayer") f.Add("ltype=" + Quote(e.LinetypeName));
             switch (e)
             {
                 case Line l:
@@ -175,6 +178,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             e.LayerName = Get(f, "layer", s => s, "0");
             e.LinetypeScale = Get(f, "ltscale", D, 1.0);
+            e.ColorIndexValue = Get(f, "color", s => int.Parse(s, Inv), 256);
+            e.LinetypeName = Get(f, "ltype", s => s, "ByLayer");
             return e;
         }
 
