@@ -172,13 +172,13 @@ namespace App
         {
             if (points == null || points.Count < 2) return;
             string layer = Setting(LineLayerValue, "0");
-            Modify((tr, db) =>
+            if (Modify((tr, db) =>
             {
                 if (!((LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead)).Has(layer)) layer = "0";
                 BlockTableRecord space = ModelSpace(tr, db);
                 for (int i = 1; i < points.Count; i++) AddEntity(tr, space, new Line(points[i - 1], points[i]), layer);
-            });
-            Message(string.Format("\nĐã vẽ {0} line.", points.Count - 1));
+            }))
+                Message(string.Format("\nĐã vẽ {0} line.", points.Count - 1));
         }
 
         // ---- Helpers shared by the back-ends ----
