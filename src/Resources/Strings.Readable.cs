@@ -134,5 +134,18 @@ namespace Resources
         public static string TextTagGroupingAssignment() => "TextTagGroupingAssignment";
         public static string Title() => "Title";
         public static string VerticalLabel() => "VerticalLabel";
+        public static string BlockLibraryFolder => "ThuVienKhoi";
+        public static string BlockInsertTitle => "Chèn khối từ thư viện";
+        public static string BlockInsertButtonText => "Chèn";
+        public static string BlockInsertPointPrompt => "\nChọn điểm chèn khối: ";
+        public static string BlockNotFoundTextTemplate => "\nKhông tìm thấy khối {0} trong thư viện.\n";
+        public static string LeaderSettingsTitle => "Cài đặt AutoLeaders";
+        public static string LeaderSettingsSubtitle => "Đường nối giữa các khối đã chọn";
+        public static string LeaderRouteTypeLabel => "Kiểu đường nối:";
+        public static string LeaderRouteLengthLabel => "Chiều dài đường nối:";
+        public static string LeaderDynamicLengthText => "Chiều dài động (lùi theo nửa kích thước khối)";
+        public static string LeaderSortText => "Sắp xếp khối theo đường ngắn nhất";
+        public static string LeaderLengthInvalidText => "Chiều dài phải là một số dương.";
+        public static string SaveButtonText => "Lưu";
     }
 }
