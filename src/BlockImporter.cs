@@ -87,7 +87,12 @@ namespace App
                 }
                 string file = GetBlockFiles(null).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
                 if (file == null) return false;
-                return false; // loading from the file follows once the stand-in reads drawings
+                using (Database source = new Database(false, true))
+                {
+                    source.ReadDwgFile(file, FileShare.Read, true, "");
+                    db.Insert(name, source, true);
+                }
+                return true;
             }
             catch
             {
@@ -111,6 +116,22 @@ namespace App
 
     public static class DrawingUtilities
     {
-        public static void A(Transaction tr, Database db, Entity entity) { }
+        /// <summary>
+        /// Called on each new pipe entity right after it joins the drawing; labels are never
+        /// passed. A failure leaves the draw order as it was.
+        /// </summary>
+        public static void A(Transaction tr, Database db, Entity entity)
+        {
+            // Sends the new geometry to the back of its space's draw order, so labels stay on top.
+            try
+            {
+                BlockTableRecord space = (BlockTableRecord)tr.GetObject(entity.BlockId, OpenMode.ForRead);
+                DrawOrderTable drawOrder = (DrawOrderTable)tr.GetObject(space.DrawOrderTableId, OpenMode.ForWrite);
+                drawOrder.MoveToBottom(new ObjectIdCollection(new[] { entity.ObjectId }));
+            }
+            catch
+            {
+            }
+        }
     }
 }
