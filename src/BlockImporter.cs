@@ -18,9 +18,10 @@ namespace App
         private const string BlockFileExtension = ".dwg";
 
         /// <summary>
-        /// The library folder beside the add-in assembly; it need not exist.
+        /// The library folder beside the add-in assembly where it was loaded from (also when the
+        /// host runs a shadow copy); it need not exist.
         /// </summary>
-        public static string LibraryFolder => Path.Combine(Path.GetDirectoryName(typeof(BlockImporter).Assembly.Location), Resources.Strings.BlockLibraryFolder);
+        public static string LibraryFolder => Path.Combine(Path.GetDirectoryName(new Uri(typeof(BlockImporter).Assembly.CodeBase).LocalPath), Resources.Strings.BlockLibraryFolder);
 
         /// <summary>
         /// Maps a pipe-type key to its block set as CommandPanel.RunCommand groups them; any other
@@ -70,9 +71,9 @@ namespace App
 
         /// <summary>
         /// True when the block, by its own or its normalised name, is defined in db or has just
-        /// been loaded from the library under the normalised name; false, never an exception,
-        /// otherwise. The check and the load join the caller's open transaction, if any, so the
-        /// new definition is visible through it.
+        /// been loaded from the library file of that name (block names ignore case); false, never
+        /// an exception, otherwise. The load joins the caller's open transaction, if any, so the
+        /// new definition is visible through it and goes if that transaction is not committed.
         /// </summary>
         public static bool EnsureBlockLoaded(Database db, string blockName)
         {
@@ -83,14 +84,14 @@ namespace App
                 using (Transaction transaction = db.TransactionManager.StartTransaction())
                 {
                     BlockTable blockTable = (BlockTable)transaction.GetObject(db.BlockTableId, OpenMode.ForRead);
-                    if (blockTable.Has(name) || (!string.IsNullOrWhiteSpace(blockName) && blockTable.Has(blockName))) return true;
+                    if (blockTable.Has(name) || blockTable.Has(blockName)) return true;
                 }
                 string file = GetBlockFiles(null).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
                 if (file == null) return false;
                 using (Database source = new Database(false, true))
                 {
                     source.ReadDwgFile(file, FileShare.Read, true, "");
-                    db.Insert(name, source, true);
+                    db.Insert(Path.GetFileNameWithoutExtension(file), source, true);
                 }
                 return true;
             }

@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AcadStandIn;
+using App;
+using Autodesk.AutoCAD.DatabaseServices;
+using Microsoft.Win32;
+using Xunit;
+using S = Resources.Strings;
+
+namespace DrawAutoNet.Tests
+{
+    /// <summary>
+    /// Pipe, connector and block-library tools on the example drawing, with a block library the
+    /// test makes beside the add-in and removes afterwards. The tools behind the licence gate are
+    /// called directly.
+    /// </summary>
+    public class ToolsTests : IDisposable
+    {
+        private readonly StringWriter output = new StringWriter();
+        private readonly List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
+
+        // Once the pipe settings key GS() exists, each type's three drawing toggles read off
+        // unless stored (their default gX() lowercases to the "off" text gx()): the tests store
+        // them on, and remove them and Ht() (EW size) afterwards.
+        private static readonly string[] PipeValues = { S.gw(), S.gY(), S.gy(), S.HH(), S.Hh(), S.HI(), S.HO(), S.Ho(), S.HP(), S.Hx(), S.HY(), S.Hy(), S.hf(), S.hG(), S.hg(), S.ho(), S.hP(), S.hp(), S.Ht() };
+        private readonly bool settingsKeyExisted;
+
+        public ToolsTests()
+        {
+            HostSession.Output = output;
+            HostSession.Open(HostHarness.ExampleDrawing);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(S.GS())) settingsKeyExisted = key != null;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(S.GS()))
+                foreach (string name in PipeValues.Take(PipeValues.Length - 1)) key.SetValue(name, "on");
+        }
+
+        public void Dispose()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(S.GS()))
+            {
+                foreach (string name in PipeValues) key.DeleteValue(name, false);
+                if (!settingsKeyExisted && key.ValueCount == 0 && key.SubKeyCount == 0) Registry.CurrentUser.DeleteSubKey(S.GS(), false);
+            }
+            timers.ForEach(t => t.Dispose());
+            HostSession.CloseDialogs = false;
+            HostSession.Output = Console.Out;
+            HostSession.Queued.Clear();
+            while (HostSession.NextLine() != null) { }
+            HostSession.Close();
+            if (Directory.Exists(BlockImporter.LibraryFolder)) Directory.Delete(BlockImporter.LibraryFolder, true);
+        }
+
+        private static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
+
+        /// <summary>Writes one block file per name (a single line) into the set's library folder.</summary>
+        private static void Library(string blockSet, params string[] blocks)
+        {
+            string folder = Path.Combine(BlockImporter.LibraryFolder, blockSet);
+            Directory.CreateDirectory(folder);
+            foreach (string name in blocks) File.WriteAllText(Path.Combine(folder, name + ".dwg"), "LINE from=-10,0 to=10,0\n");
+        }
+
+        /// <summary>Runs the tool and returns the drawing lines it added, as "KIND rest" without handles.</summary>
+        private static List<string> Added(Action tool)
+        {
+            var before = HostSession.Snapshot();
+            tool();
+            return HostSession.Changes(before, HostSession.Snapshot()).Where(c => c.StartsWith("+ "))
+                .Select(c => System.Text.RegularExpressions.Regex.Replace(c.Substring(2), @" handle=\w+", "")).ToList();
+        }
+
+        /// <summary>Once a form that matches shows, runs act on it (inside its modal loop).</summary>
+        private void OnForm(Func<Form, bool> which, Action<Form> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timers.Add(timer);
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && which(f));
+                if (form == null) return;
+                timer.Stop();
+                act(form);
+            };
+            timer.Start();
+        }
+
+        private static T Find<T>(Control parent, string text = null) where T : Control =>
+            parent.Controls.OfType<T>().First(c => text == null || c.Text == text);
+
+        [Theory]
+        [InlineData(nameof(PipeSymbolTool.DrawElbowsStandard), "dz", 300.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawElbowsMetric), null, null)]
+        [InlineData(nameof(PipeSymbolTool.DrawTeesStandard), "ID", 200.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawTeesMetric), "dz", 23.1287)]
+        [InlineData(nameof(PipeSymbolTool.DrawReducersStandard), null, 0.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawReducersMetric), "dz", 57.0)]
+        public void PipeCommandDrawsPickedRunWithTheFittingsTheLibraryHolds(string command, string fitting, double? trim)
+        {
+            // The library holds dz and ID only, so the reducers' own fittings are missing.
+            Library(S.EU(), S.dz());
+            Library(S.ET(), S.ID());
+            HostSession.Answer("0,0", "2000,0", "2000,2000", "");
+            var added = Added(() => typeof(PipeSymbolTool).GetMethod(command).Invoke(null, null));
+
+            Assert.Contains(added, a => a.StartsWith("LWPOLYLINE ") && a.EndsWith(" pts=0,0;2000,0;2000,2000 closed=0"));
+            Assert.Equal(2, added.Count(a => a.StartsWith("TEXT ")));
+            var inserts = added.Where(a => a.StartsWith("INSERT ")).ToList();
+            if (fitting == null) Assert.Empty(inserts);
+            else Assert.Equal($"INSERT layer=0 block={fitting} at=2000,0 rot=90", Assert.Single(inserts));
+            // The outline's lines along the first run stop short of the bend by the fitting's trim.
+            var lines = added.Where(a => a.StartsWith("LINE ")).ToList();
+            Assert.Equal(trim == null ? 0 : 4, lines.Count);
+            if (trim != null) Assert.Contains(lines, l => l.EndsWith($" to={Math.Round(2000 - trim.Value, 4)},{l.Split(',')[1].Split(' ')[0]}"));
+
+            // New geometry goes under the drawing's own polylines; the labels stay on top.
+            var order = DrawOrder();
+            Assert.Equal(new[] { "LWPOLYLINE handle=20", "LWPOLYLINE handle=21", "TEXT", "TEXT" }, order.Skip(order.Count - 4).Select(o => o.StartsWith("TEXT") ? "TEXT" : string.Join(" ", o.Split(' ').Take(2))));
+        }
+
+        [Fact]
+        public void SelectingPolylinesStopsAtTheHiddenFilterAndOpensTheBlockForm()
+        {
+            // Enter switches to selection; the filter's scrambled operators make it invalid, so
+            // nothing is selected and the block insert form opens instead of drawing.
+            HostSession.CloseDialogs = true;
+            HostSession.Answer("", "20 21");
+            Assert.Empty(Added(PipeSymbolTool.DrawTeesMetric));
+            Assert.Contains("[window] " + S.BlockInsertTitle, output.ToString());
+        }
+
+        [Fact]
+        public void BendGetsTheFirstAvailableFittingForItsAngle()
+        {
+            // Straight at 2000,0, right angle at 4000,0, a 45-degree arm at 4000,2000.
+            Library(S.Ev(), "IE20", S.dz(), S.Fm());
+            BlockImporter.EnsureBlockLoaded(Db, S.dz());
+            HostSession.Answer("0,0", "2000,0", "4000,0", "4000,2000", "3000,1000", "");
+            var inserts = Added(PipeSymbolTool.DrawTeesMetric).Where(a => a.StartsWith("INSERT ")).ToList();
+            Assert.Equal(new[] { "INSERT layer=0 block=IE20 at=4000,0 rot=90", "INSERT layer=0 block=Fm at=4000,2000 rot=225" }, inserts);
+        }
+
+        [Fact]
+        public void PipeSizeComesFromAPositiveRegistryValueOrTheSourceLayer()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(S.GS()))
+            {
+                foreach (var (stored, half) in new[] { ("63", "31.5"), ("0", "10"), ("abc", "10") })
+                {
+                    key.SetValue(S.Ht(), stored);
+                    HostSession.Answer("0,0", "1000,0", "");
+                    Assert.Contains($"LINE layer=0 from=0,{half} to=1000,{half}", Added(PipeSymbolTool.DrawTeesMetric));
+                }
+            }
+
+            // A source layer named by a size takes that row of the type's table; another name
+            // leaves the run's values alone.
+            MethodInfo fromLayer = typeof(PipeSymbolTool).GetMethod("ApplySpecFromLayer", BindingFlags.NonPublic | BindingFlags.Static);
+            object[] Spec(string layer, string type)
+            {
+                var args = new object[] { layer, type, 1.0, 2.0, 3.0, 4.0, "label", "layer", 0 };
+                fromLayer.Invoke(null, args);
+                return args.Skip(2).ToArray();
+            }
+            Assert.Equal(new object[] { 63.0, 2.0, 65.5312, 36.9448, S.eX() + 63, "iv63", 0 }, Spec("iv63", S.EW()));
+            Assert.Equal(new object[] { 60.0, 2.0, 57.0, 29.1894, S.Ix() + 50, S.IX() + 50, 5 }, Spec(S.IX() + 50, S.EY()));
+            Assert.Equal(new object[] { 1.0, 2.0, 3.0, 4.0, "label", "layer", 0 }, Spec(S.IV() + 64, S.EW()));
+        }
+
+        [Fact]
+        public void LibraryBlockIsFoundLoadedOrRefusedWithoutError()
+        {
+            Library(S.Ev(), "VAN 1");
+            File.WriteAllText(Path.Combine(BlockImporter.LibraryFolder, S.Ev(), "Hong.dwg"), "NOT A RECORD\n");
+            Assert.Equal("VAN 1", BlockImporter.NormalizeBlockName(@" C:\lib\VAN 1.DWG "));
+            using (Transaction tr = Db.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(Db.BlockTableId, OpenMode.ForRead);
+                Assert.True(BlockImporter.EnsureBlockLoaded(Db, "lib/van 1.dwg"));
+                Assert.True(blocks.Has("VAN 1"));
+                Assert.False(BlockImporter.EnsureBlockLoaded(Db, "Hong"));
+                Assert.False(BlockImporter.EnsureBlockLoaded(Db, "IE20"));
+                Assert.False(BlockImporter.EnsureBlockLoaded(Db, null));
+            }
+            // Not committed: the load went with the transaction.
+            Assert.DoesNotContain(HostSession.Snapshot(), l => l.StartsWith("BLOCK "));
+
+            // A pipe type loads its block set; a defined block needs the library no more.
+            BlockImporter.ImportBlockFromLibrary(Db, S.EW());
+            Directory.Delete(BlockImporter.LibraryFolder, true);
+            Assert.Contains(HostSession.Snapshot(), l => l.StartsWith("BLOCK name=\"VAN 1\" base=0,0 | LINE "));
+            Assert.True(BlockImporter.EnsureBlockLoaded(Db, "VAN 1"));
+        }
+
+        [Fact]
+        public void BlockInsertFormListsTheSetAndInsertsTheChosenBlockAtThePickedPoint()
+        {
+            Library(S.ClashFreeBlockSet, "B2", "A1");
+            Library(S.Ev(), "C3");
+            List<string> listed = null;
+            void Choose(string block, string button) => OnForm(f => f is BlockInsertForm, f =>
+            {
+                ListBox list = Find<ListBox>(f);
+                listed = list.Items.Cast<object>().Select(o => o.ToString()).ToList();
+                list.SelectedItem = block;
+                Find<Button>(f, button).PerformClick();
+            });
+
+            // A pipe-type key lists its block set; closing inserts nothing.
+            Choose("C3", S.Jw());
+            Assert.Empty(Added(() => BlockInsertForm.ShowForm(S.EW())));
+            Assert.Equal(new[] { "C3" }, listed);
+
+            Choose("B2", S.BlockInsertButtonText);
+            HostSession.Answer("50,60");
+            var added = Added(() => BlockInsertForm.ShowForm(S.ClashFreeBlockSet));
+            Assert.Equal(new[] { "A1", "B2" }, listed);
+            Assert.Contains("INSERT layer=0 block=B2 at=50,60", added);
+        }
+
+        [Fact]
+        public void LeaderSettingsFormEditsTheValuesTheConnectCommandsRead()
+        {
+            string[] names = { "YönlendirmeTipi", "YönlendirmeUzunluğu", "DinamikUzunluk", "Sıralama" };
+            RegistryKey Key() => Registry.CurrentUser.CreateSubKey("Software\\VB and VBA Program Settings\\MyMacro\\Settings");
+            object[] saved;
+            using (RegistryKey key = Key()) saved = names.Select(n => key.GetValue(n)).ToArray();
+            try
+            {
+                string[] stored = { "Dış", "350", "True", "False" };
+                using (RegistryKey key = Key()) for (int i = 0; i < 4; i++) key.SetValue(names[i], stored[i]);
+                string[] shown = null;
+                string warning = null;
+                OnForm(f => f is SettingsForm5, f =>
+                {
+                    var checks = f.Controls.OfType<CheckBox>().ToList();
+                    shown = new[] { Find<ComboBox>(f).Text, Find<TextBox>(f).Text, checks[0].Checked.ToString(), checks[1].Checked.ToString() };
+                    Find<TextBox>(f).Text = "abc";
+                    OnForm(m => !(m is SettingsForm5), m => { warning = m.Text; m.Close(); });
+                    Find<Button>(f, S.SaveButtonText).PerformClick();
+                    Find<TextBox>(f).Text = "120";
+                    checks[1].Checked = true;
+                    Find<Button>(f, S.SaveButtonText).PerformClick();
+                });
+                SettingsForm5.ShowDialog();
+
+                Assert.Equal(stored, shown);
+                Assert.EndsWith(S.LeaderSettingsTitle, warning);
+                using (RegistryKey key = Key()) Assert.Equal(new[] { "Dış", "120", "True", "True" }, names.Select(n => key.GetValue(n)));
+            }
+            finally
+            {
+                using (RegistryKey key = Key())
+                    for (int i = 0; i < 4; i++)
+                        if (saved[i] == null) key.DeleteValue(names[i], false); else key.SetValue(names[i], saved[i]);
+            }
+        }
+
+        [Fact]
+        public void LibraryLockCommandsPrintTheirCountsThroughTheHost()
+        {
+            Library(S.EU(), S.dz(), "E1");
+            Library(S.ClashFreeBlockSet, "K1");
+            string drawing = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllLines(drawing, new[] { "BLOCK name=dz base=0,0 | LINE from=0,0 to=1,0", "BLOCK name=OWN base=0,0 | LINE from=0,0 to=1,0" });
+                string printed = HostHarness.Run(drawing, "LOCKLIB", "UNLOCKLIB", "LOCKBLOCK", "DA_LOCKBLOCK");
+                // Without a licence all three library blocks are locked, and the drawing holds one.
+                Assert.Contains(string.Format(S.LockedBlocksCountTextTemplate, 3).Trim(), printed);
+                Assert.Contains(S.UnlockRequiresActiveText.Trim(), printed);
+                Assert.Equal(2, printed.Split('\n').Count(l => l.Contains(string.Format(S.GlobalLockBlockCountTextTemplate, 1).Trim())));
+            }
+            finally
+            {
+                File.Delete(drawing);
+            }
+        }
+
+        /// <summary>Model space's entities in draw order, bottom first, as the drawing file describes them.</summary>
+        private static List<string> DrawOrder()
+        {
+            using (Transaction tr = Db.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(Db.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                var table = (DrawOrderTable)tr.GetObject(space.DrawOrderTableId, OpenMode.ForRead);
+                return table.GetFullDrawOrder(0).Select(id => HostSession.Describe((Entity)tr.GetObject(id, OpenMode.ForRead))).ToList();
+            }
+        }
+    }
+}
