@@ -5,7 +5,7 @@
 //   BLOCK name=VALVE base=0,0 dyn="Length:d:100;Flip:s:0" | LINE from=-5,0 to=5,0 | ATTDEF tag=SIZE text=DN50 at=0,3 height=2.5
 //   LWPOLYLINE handle=20 layer=0 pts=0,0;100,0;100,50 bulges=0;0.5;0 closed=0
 //   INSERT handle=30 layer=0 block=VALVE at=10,10 rot=90 | ATTRIB handle=31 tag=SIZE text=DN50 at=10,13
-// Also LINE (from, to), POLYLINE (pts, bulges, closed), TEXT (text, at, height, rot, h, v, align).
+// Also LINE (from, to), POLYLINE (pts, bulges, closed), LEADER (pts), TEXT (text, at, height, rot, h, v, align).
 // Angles are in degrees; dyn types are d/s/i/f/t (double, short, int, float, text), upper case
 // for read-only; values with spaces are quoted. Lines starting with # are comments.
 using System;
@@ -61,6 +61,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     f.Add("pts=" + string.Join(";", live.Select(v => Pt(v.Position))));
                     if (live.Any(v => v.Bulge != 0)) f.Add("bulges=" + string.Join(";", live.Select(v => Num(v.Bulge))));
                     f.Add("closed=" + (p.Closed ? 1 : 0));
+                    break;
+                case Leader l:
+                    f.Add("pts=" + string.Join(";", l.Vertices.Select(Pt)));
                     break;
                 case DBText t:
                     if (t is AttributeDefinition d) { f.Add("tag=" + Quote(d.Tag)); if (d.Constant) f.Add("const=1"); }
@@ -149,6 +152,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     for (int i = 0; i < vs.Count; i++) p2.AppendVertex(new Vertex2d { Position = vs[i], Bulge = vb[i] });
                     e = p2;
                     break;
+                case "LEADER": e = new Leader(Points(f, out _)); break;
                 case "TEXT": e = new DBText(); break;
                 case "ATTDEF": e = new AttributeDefinition { Tag = f["tag"], Constant = Get(f, "const", s => s == "1", false) }; break;
                 case "ATTRIB": e = new AttributeReference { Tag = f["tag"] }; break;
