@@ -45,6 +45,11 @@ namespace DrawAutoNet.Tests
                 foreach (string name in PipeValues) key.DeleteValue(name, false);
                 if (!settingsKeyExisted && key.ValueCount == 0 && key.SubKeyCount == 0) Registry.CurrentUser.DeleteSubKey(S.GS(), false);
             }
+            if (savedLeaderSettings != null)
+                using (RegistryKey key = LeaderKey())
+                    for (int i = 0; i < LeaderNames.Length; i++)
+                        if (savedLeaderSettings[i] == null) key.DeleteValue(LeaderNames[i], false); else key.SetValue(LeaderNames[i], savedLeaderSettings[i]);
+            if (drawing != null) File.Delete(drawing);
             timers.ForEach(t => t.Dispose());
             HostSession.CloseDialogs = false;
             HostSession.Output = Console.Out;
@@ -52,6 +57,36 @@ namespace DrawAutoNet.Tests
             while (HostSession.NextLine() != null) { }
             HostSession.Close();
             if (Directory.Exists(BlockImporter.LibraryFolder)) Directory.Delete(BlockImporter.LibraryFolder, true);
+        }
+
+        private const string LeaderKeyPath = "Software\\VB and VBA Program Settings\\MyMacro\\Settings";
+        private static readonly string[] LeaderNames = { "YönlendirmeTipi", "YönlendirmeUzunluğu", "DinamikUzunluk", "Sıralama" };
+        private object[] savedLeaderSettings;
+        private string drawing;
+
+        private static RegistryKey LeaderKey() => Registry.CurrentUser.CreateSubKey(LeaderKeyPath);
+
+        /// <summary>Stores the four AutoLeaders values; Dispose puts back what was there before.</summary>
+        private void LeaderSettings(params string[] values)
+        {
+            using (RegistryKey key = LeaderKey())
+            {
+                if (savedLeaderSettings == null) savedLeaderSettings = LeaderNames.Select(n => key.GetValue(n)).ToArray();
+                for (int i = 0; i < values.Length; i++) key.SetValue(LeaderNames[i], values[i]);
+            }
+        }
+
+        /// <summary>Opens a drawing of block references 30 (0,0), 31 (200,0), 32 (100,0) and 33 (300,150), each 10 wide, and polyline 34 at y 50.</summary>
+        private void OpenBlocks()
+        {
+            drawing = Path.GetTempFileName();
+            File.WriteAllLines(drawing, new[]
+            {
+                "BLOCK name=B base=0,0 | LINE from=-5,-2 to=5,2",
+                "INSERT handle=30 block=B at=0,0", "INSERT handle=31 block=B at=200,0", "INSERT handle=32 block=B at=100,0", "INSERT handle=33 block=B at=300,150",
+                "LWPOLYLINE handle=34 pts=0,50;400,50 closed=0",
+            });
+            HostSession.Open(drawing);
         }
 
         private static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
@@ -224,39 +259,91 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void LeaderSettingsFormEditsTheValuesTheConnectCommandsRead()
         {
-            string[] names = { "YönlendirmeTipi", "YönlendirmeUzunluğu", "DinamikUzunluk", "Sıralama" };
-            RegistryKey Key() => Registry.CurrentUser.CreateSubKey("Software\\VB and VBA Program Settings\\MyMacro\\Settings");
-            object[] saved;
-            using (RegistryKey key = Key()) saved = names.Select(n => key.GetValue(n)).ToArray();
-            try
+            string[] stored = { "Dış", "350", "True", "False" };
+            LeaderSettings(stored);
+            string[] shown = null;
+            string warning = null;
+            OnForm(f => f is SettingsForm5, f =>
             {
-                string[] stored = { "Dış", "350", "True", "False" };
-                using (RegistryKey key = Key()) for (int i = 0; i < 4; i++) key.SetValue(names[i], stored[i]);
-                string[] shown = null;
-                string warning = null;
-                OnForm(f => f is SettingsForm5, f =>
-                {
-                    var checks = f.Controls.OfType<CheckBox>().ToList();
-                    shown = new[] { Find<ComboBox>(f).Text, Find<TextBox>(f).Text, checks[0].Checked.ToString(), checks[1].Checked.ToString() };
-                    Find<TextBox>(f).Text = "abc";
-                    OnForm(m => !(m is SettingsForm5), m => { warning = m.Text; m.Close(); });
-                    Find<Button>(f, S.SaveButtonText).PerformClick();
-                    Find<TextBox>(f).Text = "120";
-                    checks[1].Checked = true;
-                    Find<Button>(f, S.SaveButtonText).PerformClick();
-                });
-                SettingsForm5.ShowDialog();
+                var checks = f.Controls.OfType<CheckBox>().ToList();
+                shown = new[] { Find<ComboBox>(f).Text, Find<TextBox>(f).Text, checks[0].Checked.ToString(), checks[1].Checked.ToString() };
+                Find<TextBox>(f).Text = "abc";
+                OnForm(m => !(m is SettingsForm5), m => { warning = m.Text; m.Close(); });
+                Find<Button>(f, S.SaveButtonText).PerformClick();
+                Find<TextBox>(f).Text = "120";
+                checks[1].Checked = true;
+                Find<Button>(f, S.SaveButtonText).PerformClick();
+            });
+            SettingsForm5.ShowDialog();
 
-                Assert.Equal(stored, shown);
-                Assert.EndsWith(S.LeaderSettingsTitle, warning);
-                using (RegistryKey key = Key()) Assert.Equal(new[] { "Dış", "120", "True", "True" }, names.Select(n => key.GetValue(n)));
-            }
-            finally
+            Assert.Equal(stored, shown);
+            Assert.EndsWith(S.LeaderSettingsTitle, warning);
+            using (RegistryKey key = LeaderKey()) Assert.Equal(new[] { "Dış", "120", "True", "True" }, LeaderNames.Select(n => key.GetValue(n)));
+        }
+
+        [Fact]
+        public void ConnectCommandsJoinPickedBlocksAndMoveTheLinesToTheirLayer()
+        {
+            OpenBlocks();
+            // VV: blocks off each other's axes get an elbow, joined, and both legs go to the layer.
+            LeaderSettings("Sağ", "200", "False", "False");
+            HostSession.Answer("30 33");
+            Assert.Equal(new[] { "LINE layer=0 from=0,0 to=0,150", "LINE layer=0 from=300,150 to=0,150" }, Added(ConnectorTools.ConnectBlocksOrthogonal));
+            AssertJoinedAndMoved(1);
+
+            // VC with dynamic length: stubs half a block wide toward the point, and a line between.
+            LeaderSettings("Sağ", "200", "True", "False");
+            HostSession.Answer("30 32", "100,100");
+            Assert.Equal(new[] { "LINE layer=0 from=0,0 to=0,5", "LINE layer=0 from=100,0 to=100,5", "LINE layer=0 from=0,5 to=100,5" }, Added(ConnectorTools.ConnectBlocksToPoint));
+            AssertJoinedAndMoved(2);
+        }
+
+        /// <summary>The queued JOIN commands name the new lines, and the layer command lists them all.</summary>
+        private static void AssertJoinedAndMoved(int joins)
+        {
+            var queued = HostSession.Queued.ToList();
+            HostSession.Queued.Clear();
+            Assert.Equal("_.OSNAP _OFF ", queued[0]);
+            var joined = queued.Skip(1).Take(joins).Select(q => q.Split(' ')).ToList();
+            Assert.All(joined, j => Assert.Equal("_.JOIN", j[0]));
+            string layer = Assert.Single(queued.Skip(1 + joins));
+            Assert.StartsWith("_.layer _Make READABLE -Entity:\n", layer);
+            Assert.Equal(joined.SelectMany(j => j.Skip(1)).Distinct().OrderBy(h => h), layer.Split('\n').Skip(1).Where(h => h != "").OrderBy(h => h));
+        }
+
+        [Fact]
+        public void SortingJoinsNeighboursInsteadOfThePickOrder()
+        {
+            OpenBlocks();
+            foreach (var (sort, lengths) in new[] { ("True", new[] { 100.0, 100.0 }), ("False", new[] { 200.0, 100.0 }) })
             {
-                using (RegistryKey key = Key())
-                    for (int i = 0; i < 4; i++)
-                        if (saved[i] == null) key.DeleteValue(names[i], false); else key.SetValue(names[i], saved[i]);
+                LeaderSettings("Sağ", "200", "False", sort);
+                HostSession.Answer("30 31 32");
+                var lines = Added(ConnectorTools.ConnectBlocksOrthogonal).Select(l => l.Split(' ', ',', '=')).ToList();
+                Assert.Equal(lengths, lines.Select(p => Math.Abs(double.Parse(p[4]) - double.Parse(p[7]))));
             }
+        }
+
+        [Fact]
+        public void ConnectCommandsOpenTheirSettingsOnCancelOrNoPickAndWarnOnOneBlock()
+        {
+            OpenBlocks();
+            HostSession.CloseDialogs = true;
+            HostSession.Answer("*cancel*", "", "30");
+            Assert.Empty(Added(() => { ConnectorTools.ConnectBlocksOrthogonal(); ConnectorTools.ConnectBlocksToPoint(); ConnectorTools.ConnectBlocksOrthogonal(); }));
+            string printed = output.ToString();
+            Assert.Equal(2, printed.Split('\n').Count(l => l == "[window] " + S.LeaderSettingsTitle));
+            Assert.Contains("En az 2 blok seçilmeli!", printed);
+            Assert.Empty(HostSession.Queued);
+        }
+
+        [Fact]
+        public void CdRunsALineFromEachPickedBlockAlongTheGuideToThePoint()
+        {
+            OpenBlocks();
+            HostSession.Answer("30 32", "400,80", "34");
+            Assert.Equal(new[] { "LWPOLYLINE layer=0 pts=0,0;0,50;400,50;400,80 closed=0", "LWPOLYLINE layer=0 pts=100,0;100,50;400,50;400,80 closed=0" }, Added(ConnectorTools.AddPolylinesToBlocks));
+            Assert.Contains("2 adet yönlendirme çizgisi oluşturuldu.", output.ToString());
         }
 
         [Fact]
