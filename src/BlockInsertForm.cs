@@ -42,15 +42,7 @@ namespace App
 
         BlockInsertForm(string blockSet)
         {
-            Text = Resources.Strings.BlockInsertTitle;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            TopMost = true;
-            ClientSize = new Size(410, 400);
-            FormTheme.CreateHeaderPanel(this, Resources.Strings.BlockInsertTitle, blockSet, Resources.Strings.JS(), 64);
+            SetUpDialog(this, Resources.Strings.BlockInsertTitle, blockSet, 400);
 
             blockList = new ListBox(); blockList.Bounds = new Rectangle(20, 80, 365, 250); Controls.Add(blockList);
             foreach (string file in BlockImporter.GetBlockFiles(blockSet))
@@ -62,6 +54,23 @@ namespace App
             closeButton = new Button(); closeButton.Text = Resources.Strings.Jw(); closeButton.Bounds = new Rectangle(285, 344, 100, 36); closeButton.Click += OnCloseClick; Controls.Add(closeButton);
 
             FormTheme.ApplyDarkTheme(this);
+        }
+
+        /// <summary>
+        /// The frame this form and SettingsForm5 share: a fixed, topmost dialog 410 wide, centred
+        /// on screen, with the 64-pixel themed header; content starts at y = 80.
+        /// </summary>
+        internal static void SetUpDialog(Form form, string title, string subtitle, int height)
+        {
+            form.Text = title;
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.StartPosition = FormStartPosition.CenterScreen;
+            form.MaximizeBox = false;
+            form.MinimizeBox = false;
+            form.ShowInTaskbar = false;
+            form.TopMost = true;
+            form.ClientSize = new Size(410, height);
+            FormTheme.CreateHeaderPanel(form, title, subtitle, Resources.Strings.JS(), 64);
         }
 
         void OnInsertClick(object sender, EventArgs e)

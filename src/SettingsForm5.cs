@@ -47,17 +47,9 @@ namespace App
 
         void InitializeLayout()
         {
-            Text = Resources.Strings.LeaderSettingsTitle;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            TopMost = true;
-            ClientSize = new Size(410, 290);
-            FormTheme.CreateHeaderPanel(this, Resources.Strings.LeaderSettingsTitle, Resources.Strings.LeaderSettingsSubtitle, Resources.Strings.JS(), 64);
+            BlockInsertForm.SetUpDialog(this, Resources.Strings.LeaderSettingsTitle, Resources.Strings.LeaderSettingsSubtitle, 290);
 
-            // Rows start at y = 80, below the 64-pixel header, 36 pixels apart.
+            // Rows start at y = 80, below the header, 36 pixels apart.
             int top = 80;
             Label routeLabel = new Label(); routeLabel.Text = Resources.Strings.LeaderRouteTypeLabel; routeLabel.Bounds = new Rectangle(20, top + 3, 140, 24); Controls.Add(routeLabel);
             // The two route types ConnectorTools tells apart: "Dış" anchors at insertion points,

@@ -1,6 +1,6 @@
-// Stand-in additions for the block library (App.BlockImporter): a side database is disposable, and
-// Database.Insert copies a drawing into this one as a block definition, as AutoCAD's INSERT of a
-// drawing file does. Not AutoCAD.
+// Stand-in additions for the pipe tools (App.BlockImporter, App.DrawingUtilities): a side database
+// is disposable, Database.Insert copies a drawing into this one as a block definition, as AutoCAD's
+// INSERT of a drawing file does, and each space keeps a draw order table. Not AutoCAD.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,10 +104,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return name;
         }
     }
-}
 
-namespace Autodesk.AutoCAD.DatabaseServices
-{
     public partial class Entity
     {
         /// <summary>The block table record (space or block) that owns the entity.</summary>
