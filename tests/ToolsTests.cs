@@ -76,18 +76,19 @@ namespace DrawAutoNet.Tests
             }
         }
 
-        /// <summary>Opens a drawing of block references 30 (0,0), 31 (200,0), 32 (100,0) and 33 (300,150), each 10 wide, and polyline 34 at y 50.</summary>
-        private void OpenBlocks()
+        /// <summary>Writes a drawing file that Dispose removes.</summary>
+        private string Drawing(params string[] lines)
         {
             drawing = Path.GetTempFileName();
-            File.WriteAllLines(drawing, new[]
-            {
-                "BLOCK name=B base=0,0 | LINE from=-5,-2 to=5,2",
-                "INSERT handle=30 block=B at=0,0", "INSERT handle=31 block=B at=200,0", "INSERT handle=32 block=B at=100,0", "INSERT handle=33 block=B at=300,150",
-                "LWPOLYLINE handle=34 pts=0,50;400,50 closed=0",
-            });
-            HostSession.Open(drawing);
+            File.WriteAllLines(drawing, lines);
+            return drawing;
         }
+
+        /// <summary>Opens a drawing of block references 30 (0,0), 31 (200,0), 32 (100,0) and 33 (300,150), each 10 wide, and polyline 34 at y 50.</summary>
+        private void OpenBlocks() => HostSession.Open(Drawing(
+            "BLOCK name=B base=0,0 | LINE from=-5,-2 to=5,2",
+            "INSERT handle=30 block=B at=0,0", "INSERT handle=31 block=B at=200,0", "INSERT handle=32 block=B at=100,0", "INSERT handle=33 block=B at=300,150",
+            "LWPOLYLINE handle=34 pts=0,50;400,50 closed=0"));
 
         private static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
 
@@ -351,20 +352,12 @@ namespace DrawAutoNet.Tests
         {
             Library(S.EU(), S.dz(), "E1");
             Library(S.ClashFreeBlockSet, "K1");
-            string drawing = Path.GetTempFileName();
-            try
-            {
-                File.WriteAllLines(drawing, new[] { "BLOCK name=dz base=0,0 | LINE from=0,0 to=1,0", "BLOCK name=OWN base=0,0 | LINE from=0,0 to=1,0" });
-                string printed = HostHarness.Run(drawing, "LOCKLIB", "UNLOCKLIB", "LOCKBLOCK", "DA_LOCKBLOCK");
-                // Without a licence all three library blocks are locked, and the drawing holds one.
-                Assert.Contains(string.Format(S.LockedBlocksCountTextTemplate, 3).Trim(), printed);
-                Assert.Contains(S.UnlockRequiresActiveText.Trim(), printed);
-                Assert.Equal(2, printed.Split('\n').Count(l => l.Contains(string.Format(S.GlobalLockBlockCountTextTemplate, 1).Trim())));
-            }
-            finally
-            {
-                File.Delete(drawing);
-            }
+            string printed = HostHarness.Run(Drawing("BLOCK name=dz base=0,0 | LINE from=0,0 to=1,0", "BLOCK name=OWN base=0,0 | LINE from=0,0 to=1,0"),
+                "LOCKLIB", "UNLOCKLIB", "LOCKBLOCK", "DA_LOCKBLOCK");
+            // Without a licence all three library blocks are locked, and the drawing holds one.
+            Assert.Contains(string.Format(S.LockedBlocksCountTextTemplate, 3).Trim(), printed);
+            Assert.Contains(S.UnlockRequiresActiveText.Trim(), printed);
+            Assert.Equal(2, printed.Split('\n').Count(l => l.Contains(string.Format(S.GlobalLockBlockCountTextTemplate, 1).Trim())));
         }
 
         /// <summary>Model space's entities in draw order, bottom first, as the drawing file describes them.</summary>
