@@ -86,15 +86,15 @@ namespace App
             {
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 if (doc == null) return;
-                using (Form form = new Form { Text = Resources.Strings.LineLayerDialogTitle(), FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false, ShowInTaskbar = false, StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(360, 170) })
+                using (Form form = new Form())
                 {
-                    FormTheme.CreateHeaderPanel(form, Resources.Strings.LineLayerDialogTitle(), Resources.Strings.LineLayerDialogSubtitle(), Resources.Strings.JS(), 64);
-                    ComboBox layers = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(20, 80, 320, 26) };
+                    BlockInsertForm.SetUpDialog(form, Resources.Strings.LineLayerDialogTitle(), Resources.Strings.LineLayerDialogSubtitle(), 170);
+                    ComboBox layers = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(20, 80, 370, 26) };
                     layers.Items.AddRange(LayerNames(doc.Database).ToArray());
                     layers.SelectedItem = Setting(LineLayerValue, "0");
                     if (layers.SelectedIndex < 0 && layers.Items.Count > 0) layers.SelectedIndex = 0;
-                    Button ok = new Button { Text = Resources.Strings.OkButton(), DialogResult = DialogResult.OK, Bounds = new Rectangle(130, 120, 100, 34) };
-                    Button cancel = new Button { Text = Resources.Strings.CancelButton(), DialogResult = DialogResult.Cancel, Bounds = new Rectangle(240, 120, 100, 34) };
+                    Button ok = new Button { Text = Resources.Strings.SaveButtonText, DialogResult = DialogResult.OK, Bounds = new Rectangle(180, 120, 100, 34) };
+                    Button cancel = new Button { Text = Resources.Strings.CancelButton(), DialogResult = DialogResult.Cancel, Bounds = new Rectangle(290, 120, 100, 34) };
                     form.Controls.AddRange(new Control[] { layers, ok, cancel });
                     form.AcceptButton = ok; form.CancelButton = cancel;
                     FormTheme.ApplyDarkTheme(form);

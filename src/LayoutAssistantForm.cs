@@ -37,13 +37,12 @@ namespace App
 
         public LayoutAssistantForm()
         {
-            Text = Resources.Strings.LayoutAssistantTitle(); FormBorderStyle = FormBorderStyle.FixedToolWindow; ShowInTaskbar = false; TopMost = true;
-            StartPosition = FormStartPosition.CenterScreen; ClientSize = new Size(300, 160);
-            FormTheme.CreateHeaderPanel(this, Resources.Strings.LayoutAssistantTitle(), Resources.Strings.LayoutAssistantSubtitle(), Resources.Strings.JS(), 64);
-            Controls.Add(new Label { Text = Resources.Strings.LayoutSpacingLabel(), Bounds = new Rectangle(15, 83, 120, 24) });
-            spacingTextBox = new TextBox { Text = ConvertTools.Setting(SpacingValue, "3000"), Bounds = new Rectangle(140, 80, 145, 26) };
+            BlockInsertForm.SetUpDialog(this, Resources.Strings.LayoutAssistantTitle(), Resources.Strings.LayoutAssistantSubtitle(), 160);
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            Controls.Add(new Label { Text = Resources.Strings.LayoutSpacingLabel(), Bounds = new Rectangle(20, 83, 120, 24) });
+            spacingTextBox = new TextBox { Text = ConvertTools.Setting(SpacingValue, "3000"), Bounds = new Rectangle(145, 80, 245, 26) };
             Controls.Add(spacingTextBox);
-            Button layOutButton = new Button { Text = Resources.Strings.LayoutRunButton(), Bounds = new Rectangle(140, 115, 145, 34) };
+            Button layOutButton = new Button { Text = Resources.Strings.LayoutRunButton(), Bounds = new Rectangle(240, 115, 150, 34) };
             layOutButton.Click += OnLayOutClick;
             Controls.Add(layOutButton);
             FormTheme.ApplyDarkTheme(this);

@@ -76,11 +76,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Current = 33,
     }
 
-    public partial class Database : IDisposable
+    public partial class Database
     {
-        /// <summary>Nothing to release: the stand-in's drawing lives in managed memory.</summary>
-        public void Dispose() { }
-
         /// <summary>The file the drawing was read from; empty for a new drawing.</summary>
         public string Filename { get; internal set; } = "";
 
