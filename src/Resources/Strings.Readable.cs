@@ -134,5 +134,12 @@ namespace Resources
         public static string TextTagGroupingAssignment() => "TextTagGroupingAssignment";
         public static string Title() => "Title";
         public static string VerticalLabel() => "VerticalLabel";
+        public static string SettingsForm3Title => "Cài đặt";
+        public static string SettingsForm3Subtitle => "Các giá trị được lưu lại cho lần chạy sau";
+        public static string SettingsForm3ValueLabel => "Giá trị:";
+        public static string SettingsForm3OptionLabel => "Bật tùy chọn";
+        public static string SettingsForm3RunButton => "Lưu và chạy";
+        public static string SettingsForm3ValueName => "SettingsForm3.Value";
+        public static string SettingsForm3OptionName => "SettingsForm3.Option";
     }
 }
