@@ -142,5 +142,8 @@ namespace Resources
         public static string SettingsForm3RunButton => "Lưu và chạy";
         public static string SettingsForm3ValueName => "SettingsForm3.Value";
         public static string SettingsForm3OptionName => "SettingsForm3.Option";
+        public static string PlotBusyText => "\nĐang có lệnh in khác chạy, hãy thử lại sau.";
+        public static string PlotDoneFormat => "\nĐã in {0} khung ra {1}.";
+        public static string PlotErrorPrefix => "\nLỗi khi in: ";
     }
 }

@@ -1,0 +1,271 @@
+// Stand-in (not AutoCAD): the managed plot API that the add-in's batch plot (PlotLoop) calls.
+// AutoCAD's plot engine renders sheets; this one does not render. It checks the settings against a
+// small device catalogue and, for each plotted document, writes a plain text record of what it was
+// asked to plot (device, paper, plot style, rotation, window, and every model-space entity inside
+// the window) to the plot file, or to HostSession.Output when plotting to the device.
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    using Autodesk.AutoCAD.Geometry;
+
+    public enum PlotType { Display = 0, Extents = 1, Limits = 2, View = 3, Window = 4, Layout = 5 }
+    public enum StdScaleType { ScaleToFit = 0, StdScale1To1 = 16 }
+    public enum PlotRotation { Degrees000 = 0, Degrees090 = 1, Degrees180 = 2, Degrees270 = 3 }
+
+    public partial struct Extents3d
+    {
+        public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
+        public Point3d MinPoint { get; }
+        public Point3d MaxPoint { get; }
+    }
+
+    public partial class Entity
+    {
+        /// <summary>Throws for an entity with no extent, as AutoCAD does.</summary>
+        public Extents3d GeometricExtents
+        {
+            get
+            {
+                var (min, max) = Extents();
+                return new Extents3d(min, max);
+            }
+        }
+    }
+
+    /// <summary>Enumerates the ids of the reference's attributes.</summary>
+    public partial class AttributeCollection : IEnumerable
+    {
+        public IEnumerator GetEnumerator() => Items.Where(a => !a.IsErased).Select(a => (object)a.ObjectId).ToList().GetEnumerator();
+    }
+
+    /// <summary>A layout: the plot settings of model space or a paper space block.</summary>
+    public partial class Layout : PlotSettings
+    {
+        internal Layout(BlockTableRecord block) : base(block.Name == BlockTableRecord.ModelSpace) { Block = block; }
+        internal BlockTableRecord Block { get; }
+        public string LayoutName => ModelType ? "Model" : Block.Name;
+    }
+
+    public partial class BlockTableRecord
+    {
+        Layout layout;
+        /// <summary>The layout of a model or paper space block (made when first asked for); Null for other blocks.</summary>
+        public ObjectId LayoutId
+        {
+            get
+            {
+                if (!IsLayout || Database == null) return ObjectId.Null;
+                if (layout == null) Database.Register(layout = new Layout(this), null);
+                return layout.ObjectId;
+            }
+        }
+    }
+
+    public partial struct Extents2d
+    {
+        public Extents2d(double minX, double minY, double maxX, double maxY)
+        {
+            MinX = minX; MinY = minY; MaxX = maxX; MaxY = maxY;
+        }
+        internal readonly double MinX, MinY, MaxX, MaxY;
+    }
+
+    /// <summary>Plot settings of one job; the stand-in keeps the values the validator sets.</summary>
+    public partial class PlotSettings : DBObject
+    {
+        public PlotSettings(bool modelType) { ModelType = modelType; }
+        public bool ModelType { get; }
+        internal string Device, Media, StyleSheet;
+        internal Extents2d? Window;
+        internal PlotType Type = PlotType.Display;
+        internal bool StandardScale, Centered;
+        internal StdScaleType Scale;
+        internal PlotRotation Rotation;
+    }
+
+    /// <summary>
+    /// Sets values on PlotSettings as AutoCAD's validator does: unknown devices, papers the device
+    /// lacks and missing style tables are refused with an exception, and the window plot type
+    /// needs a window first.
+    /// </summary>
+    public sealed partial class PlotSettingsValidator
+    {
+        public static PlotSettingsValidator Current { get; } = new PlotSettingsValidator();
+        public void SetPlotConfigurationName(PlotSettings plotSet, string plotDeviceName, string mediaName)
+        {
+            if (!AcadStandIn.PlotCatalogue.Devices.TryGetValue(plotDeviceName ?? string.Empty, out string[] media))
+                throw new ArgumentException("eInvalidInput: no device " + plotDeviceName);
+            if (!string.IsNullOrEmpty(mediaName) && !media.Contains(mediaName))
+                throw new ArgumentException("eInvalidInput: " + plotDeviceName + " has no paper " + mediaName);
+            plotSet.Device = plotDeviceName;
+            plotSet.Media = string.IsNullOrEmpty(mediaName) ? media.FirstOrDefault() : mediaName;
+        }
+        public void SetCurrentStyleSheet(PlotSettings plotSet, string styleSheetName)
+        {
+            if (!AcadStandIn.PlotCatalogue.StyleSheets.Contains(styleSheetName))
+                throw new ArgumentException("eInvalidInput: no plot style table " + styleSheetName);
+            plotSet.StyleSheet = styleSheetName;
+        }
+        public void SetPlotWindowArea(PlotSettings plotSet, Extents2d newArea) { plotSet.Window = newArea; }
+        public void SetPlotType(PlotSettings plotSet, PlotType plotType)
+        {
+            if (plotType == PlotType.Window && plotSet.Window == null)
+                throw new ArgumentException("eInvalidInput: no plot window");
+            plotSet.Type = plotType;
+        }
+        public void SetUseStandardScale(PlotSettings plotSet, bool useStandard) { plotSet.StandardScale = useStandard; }
+        public void SetStdScaleType(PlotSettings plotSet, StdScaleType scaleType) { plotSet.Scale = scaleType; }
+        public void SetPlotCentered(PlotSettings plotSet, bool isCentered) { plotSet.Centered = isCentered; }
+        public void SetPlotRotation(PlotSettings plotSet, PlotRotation rotationType) { plotSet.Rotation = rotationType; }
+    }
+}
+
+namespace Autodesk.AutoCAD.PlottingServices
+{
+    using Autodesk.AutoCAD.DatabaseServices;
+
+    public enum ProcessPlotState { NotPlotting = 0, BackgroundPlotting = 1, ForegroundPlotting = 2 }
+    public enum MatchingPolicy { MatchDisabled = 0, MatchEnabled = 1, MatchEnabledCustom = 2, MatchEnabledTmpCustom = 3 }
+
+    public partial class PlotInfo
+    {
+        public ObjectId Layout { get; set; }
+        public PlotSettings OverrideSettings { get; set; }
+        internal bool Validated;
+    }
+    public partial class PlotPageInfo { }
+    public partial class PlotProgressDialog { }
+
+    public partial class PlotInfoValidator
+    {
+        public MatchingPolicy MediaMatchingPolicy { get; set; }
+        /// <summary>A plot needs a layout and a device other than None; validation marks the info as usable.</summary>
+        public void Validate(PlotInfo info)
+        {
+            if (!(info.Layout.Object is Layout) || info.OverrideSettings == null || info.OverrideSettings.Device == null || info.OverrideSettings.Device == "None")
+                throw new InvalidOperationException("eInvalidPlotInfo");
+            info.Validated = true;
+        }
+    }
+
+    public static partial class PlotFactory
+    {
+        internal static PlotEngine Running;
+        public static ProcessPlotState ProcessPlotState => Running == null ? ProcessPlotState.NotPlotting : ProcessPlotState.ForegroundPlotting;
+        public static PlotEngine CreatePublishEngine() => new PlotEngine();
+    }
+
+    /// <summary>
+    /// Follows AutoCAD's call order (plot, document, page, graphics, and their ends in reverse);
+    /// a call out of order throws. EndDocument writes the record of the document's page.
+    /// </summary>
+    public partial class PlotEngine : IDisposable
+    {
+        int stage;
+        PlotInfo info;
+        string documentName, fileName;
+        bool toFile;
+
+        void Step(int from, int to)
+        {
+            if (stage != from) throw new InvalidOperationException("Plot engine call out of order.");
+            stage = to;
+        }
+        public void BeginPlot(PlotProgressDialog plotProgressDialog, object parameters)
+        {
+            if (PlotFactory.Running != null) throw new InvalidOperationException("Another plot is running.");
+            Step(0, 1);
+            PlotFactory.Running = this;
+        }
+        public void BeginDocument(PlotInfo plotInfo, string documentName, object parameters, int copies, bool plotToFile, string fileName)
+        {
+            if (!plotInfo.Validated) throw new InvalidOperationException("eInvalidPlotInfo");
+            if (plotToFile && string.IsNullOrEmpty(fileName)) throw new ArgumentException("eInvalidInput: no plot file");
+            Step(1, 2);
+            info = plotInfo; this.documentName = documentName; toFile = plotToFile; this.fileName = fileName;
+        }
+        public void BeginPage(PlotPageInfo pageInfo, PlotInfo plotInfo, bool lastPage, object parameters) { Step(2, 3); }
+        public void BeginGenerateGraphics(object parameters) { Step(3, 4); }
+        public void EndGenerateGraphics(object parameters) { Step(4, 5); }
+        public void EndPage(object parameters) { Step(5, 6); }
+        public void EndDocument(object parameters)
+        {
+            Step(6, 1);
+            string record = AcadStandIn.PlotCatalogue.Record(info, documentName);
+            if (toFile) File.WriteAllText(fileName, record);
+            else
+                foreach (string line in record.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+                    AcadStandIn.HostSession.Output.WriteLine("[plot] " + line);
+        }
+        public void EndPlot(object parameters)
+        {
+            Step(1, 0);
+            PlotFactory.Running = null;
+        }
+        public void Dispose()
+        {
+            if (PlotFactory.Running == this) PlotFactory.Running = null;
+        }
+    }
+}
+
+namespace AcadStandIn
+{
+    using Autodesk.AutoCAD.DatabaseServices;
+    using Autodesk.AutoCAD.PlottingServices;
+
+    /// <summary>
+    /// The plot devices, their papers and the plot style tables the stand-in knows (the list a
+    /// layout reports), and the text record the engine writes.
+    /// </summary>
+    public static class PlotCatalogue
+    {
+        static readonly string[] IsoSizes = { "A0_(1189.00_x_841.00_MM)", "A1_(841.00_x_594.00_MM)", "A2_(594.00_x_420.00_MM)", "A3_(420.00_x_297.00_MM)", "A4_(297.00_x_210.00_MM)" };
+        static readonly string[] PdfPapers = IsoSizes.Select(p => "ISO_full_bleed_" + p).Concat(IsoSizes.Select(p => "ISO_" + p)).ToArray();
+
+        public static readonly Dictionary<string, string[]> Devices = new Dictionary<string, string[]>
+        {
+            ["None"] = new string[0],
+            ["DWG To PDF.pc3"] = PdfPapers,
+            ["AutoCAD PDF (High Quality Print).pc3"] = PdfPapers,
+            ["PublishToWeb JPG.pc3"] = new[] { "VGA_(640.00_x_480.00_Pixels)", "XGA_(1024.00_x_768.00_Pixels)", "Sun_Hi-Res_(1600.00_x_1280.00_Pixels)" },
+        };
+        public static readonly string[] StyleSheets = { "acad.ctb", "monochrome.ctb", "Grayscale.ctb", "Screening 50%.ctb" };
+
+        internal static string Record(PlotInfo info, string documentName)
+        {
+            PlotSettings settings = info.OverrideSettings;
+            Layout layout = (Layout)info.Layout.Object;
+            StringBuilder text = new StringBuilder();
+            text.AppendLine("document: " + documentName);
+            text.AppendLine("layout: " + layout.LayoutName);
+            text.AppendLine("device: " + settings.Device);
+            text.AppendLine("paper: " + settings.Media);
+            text.AppendLine("style: " + settings.StyleSheet);
+            text.AppendLine("rotation: " + settings.Rotation);
+            text.AppendLine("scale: " + (settings.StandardScale ? settings.Scale.ToString() : "custom") + (settings.Centered ? ", centred" : ""));
+            if (settings.Type != PlotType.Window)
+            {
+                text.AppendLine("area: " + settings.Type);
+                return text.ToString();
+            }
+            Extents2d w = settings.Window.Value;
+            text.AppendLine(FormattableString.Invariant($"area: Window {w.MinX:0.###},{w.MinY:0.###} {w.MaxX:0.###},{w.MaxY:0.###}"));
+            // What the window shows: every entity of the layout lying wholly inside it.
+            foreach (Entity e in layout.Block.Entities.Where(e => !e.IsErased && e.ExtentPoints().Any()))
+            {
+                var (min, max) = e.Extents();
+                if (min.X >= w.MinX && min.Y >= w.MinY && max.X <= w.MaxX && max.Y <= w.MaxY)
+                    text.AppendLine(HostSession.Describe(e));
+            }
+            return text.ToString();
+        }
+    }
+}
