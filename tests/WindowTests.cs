@@ -148,7 +148,9 @@ namespace DrawAutoNet.Tests
             TextBox folderBox = Find<TextBox>(form);
             Assert.Equal((FormTheme.ControlBackColor, Color.White), (folderBox.BackColor, folderBox.ForeColor));
 
+            // The lists come from the drawing's layout first (PNG is offered only there), then the fallbacks.
             ComboBox printers = Find<ComboBox>(form, c => c.Items.Contains(Strings.FallbackPrinter1()));
+            Assert.Contains("PublishToWeb PNG.pc3", printers.Items.Cast<string>());
             printers.Text = Strings.FallbackPrinter1();
             Assert.Equal(Strings.DefaultPaperName(), Find<ComboBox>(form, c => c.Items.Contains(Strings.FallbackPaper1())).Text);
             Find<ComboBox>(form, c => c.Items.Contains(Strings.PolylineMode())).Text = Strings.PolylineMode();

@@ -1,12 +1,12 @@
 // Stand-in (not AutoCAD): the managed plot API that the add-in's batch plot (PlotLoop) calls.
-// AutoCAD's plot engine renders sheets; this one does not render. It checks the settings against a
-// small device catalogue and, for each plotted document, writes a plain text record of what it was
-// asked to plot (device, paper, plot style, rotation, window, and every model-space entity inside
-// the window) to the plot file, or to HostSession.Output when plotting to the device.
+// AutoCAD's plot engine renders sheets; this one does not render. It checks the settings against the
+// devices, papers and plot style tables the COM layout stand-in reports and, for each plotted
+// document, writes a plain text record of what it was asked to plot (device, paper, plot style,
+// rotation, window, and every entity of the layout inside the window) to the plot file, or to
+// HostSession.Output when plotting to the device.
 
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -91,17 +91,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>
-    /// Sets values on PlotSettings as AutoCAD's validator does: unknown devices, papers the device
-    /// lacks and missing style tables are refused with an exception, and the window plot type
-    /// needs a window first.
+    /// Sets values on PlotSettings as AutoCAD's validator does: devices, papers and plot style
+    /// tables the installation (the COM layout) does not offer are refused with an exception, and
+    /// the window plot type needs a window first.
     /// </summary>
     public sealed partial class PlotSettingsValidator
     {
         public static PlotSettingsValidator Current { get; } = new PlotSettingsValidator();
+
+        private static AcadStandIn.ComLayout Device(string name)
+        {
+            var layout = new AcadStandIn.ComLayout();
+            try { layout.ConfigName = name; }
+            catch (Exception) { throw new ArgumentException("eInvalidInput: no device " + name); }
+            layout.RefreshPlotDeviceInfo();
+            return layout;
+        }
+
         public void SetPlotConfigurationName(PlotSettings plotSet, string plotDeviceName, string mediaName)
         {
-            if (!AcadStandIn.PlotCatalogue.Devices.TryGetValue(plotDeviceName ?? string.Empty, out string[] media))
-                throw new ArgumentException("eInvalidInput: no device " + plotDeviceName);
+            string[] media = (string[])Device(plotDeviceName).GetCanonicalMediaNames();
             if (!string.IsNullOrEmpty(mediaName) && !media.Contains(mediaName))
                 throw new ArgumentException("eInvalidInput: " + plotDeviceName + " has no paper " + mediaName);
             plotSet.Device = plotDeviceName;
@@ -109,7 +118,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public void SetCurrentStyleSheet(PlotSettings plotSet, string styleSheetName)
         {
-            if (!AcadStandIn.PlotCatalogue.StyleSheets.Contains(styleSheetName))
+            if (!((string[])new AcadStandIn.ComLayout().GetPlotStyleTableNames()).Contains(styleSheetName))
                 throw new ArgumentException("eInvalidInput: no plot style table " + styleSheetName);
             plotSet.StyleSheet = styleSheetName;
         }
@@ -198,7 +207,7 @@ namespace Autodesk.AutoCAD.PlottingServices
         public void EndDocument(object parameters)
         {
             Step(6, 1);
-            string record = AcadStandIn.PlotCatalogue.Record(info, documentName);
+            string record = Record();
             if (toFile) File.WriteAllText(fileName, record);
             else
                 foreach (string line in record.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
@@ -213,33 +222,9 @@ namespace Autodesk.AutoCAD.PlottingServices
         {
             if (PlotFactory.Running == this) PlotFactory.Running = null;
         }
-    }
-}
 
-namespace AcadStandIn
-{
-    using Autodesk.AutoCAD.DatabaseServices;
-    using Autodesk.AutoCAD.PlottingServices;
-
-    /// <summary>
-    /// The plot devices, their papers and the plot style tables the stand-in knows (the list a
-    /// layout reports), and the text record the engine writes.
-    /// </summary>
-    public static class PlotCatalogue
-    {
-        static readonly string[] IsoSizes = { "A0_(1189.00_x_841.00_MM)", "A1_(841.00_x_594.00_MM)", "A2_(594.00_x_420.00_MM)", "A3_(420.00_x_297.00_MM)", "A4_(297.00_x_210.00_MM)" };
-        static readonly string[] PdfPapers = IsoSizes.Select(p => "ISO_full_bleed_" + p).Concat(IsoSizes.Select(p => "ISO_" + p)).ToArray();
-
-        public static readonly Dictionary<string, string[]> Devices = new Dictionary<string, string[]>
-        {
-            ["None"] = new string[0],
-            ["DWG To PDF.pc3"] = PdfPapers,
-            ["AutoCAD PDF (High Quality Print).pc3"] = PdfPapers,
-            ["PublishToWeb JPG.pc3"] = new[] { "VGA_(640.00_x_480.00_Pixels)", "XGA_(1024.00_x_768.00_Pixels)", "Sun_Hi-Res_(1600.00_x_1280.00_Pixels)" },
-        };
-        public static readonly string[] StyleSheets = { "acad.ctb", "monochrome.ctb", "Grayscale.ctb", "Screening 50%.ctb" };
-
-        internal static string Record(PlotInfo info, string documentName)
+        /// <summary>The record of what the document asked to plot.</summary>
+        private string Record()
         {
             PlotSettings settings = info.OverrideSettings;
             Layout layout = (Layout)info.Layout.Object;
@@ -263,7 +248,7 @@ namespace AcadStandIn
             {
                 var (min, max) = e.Extents();
                 if (min.X >= w.MinX && min.Y >= w.MinY && max.X <= w.MaxX && max.Y <= w.MaxY)
-                    text.AppendLine(HostSession.Describe(e));
+                    text.AppendLine(AcadStandIn.HostSession.Describe(e));
             }
             return text.ToString();
         }
