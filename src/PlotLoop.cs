@@ -25,7 +25,6 @@ namespace App
     {
         sealed class Frame
         {
-            public ObjectId Id;
             public Extents3d Box;
             /// <summary>Text of the frame nearest its lower-right corner, or null.</summary>
             public string Tag;
@@ -68,9 +67,9 @@ namespace App
                             file = Path.Combine(folder, frame.Page + extension);
                             for (int n = 2; files.Contains(file); n++)
                                 file = Path.Combine(folder, frame.Page + "_" + n + extension);
-                            files.Add(file);
                         }
                         PlotFrame(frame, settings, modelSpace.LayoutId, file);
+                        if (file != null) files.Add(file);
                     }
                     tr.Commit();
                     ed.WriteMessage(string.Format(Strings.PlotDoneFormat, frames.Count, string.IsNullOrEmpty(folder) ? device : folder));
@@ -106,7 +105,7 @@ namespace App
             {
                 Entity entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
                 if (!(entity is BlockReference || entity is Polyline)) continue;
-                Frame frame = new Frame { Id = id, Box = entity.GeometricExtents };
+                Frame frame = new Frame { Box = entity.GeometricExtents };
                 List<DBText> candidates = texts.Where(t => Inside(t, frame.Box)).ToList();
                 if (entity is BlockReference reference)
                     foreach (ObjectId attributeId in reference.AttributeCollection)
