@@ -136,6 +136,8 @@ namespace DrawAutoNet.Tests
         public void BatchPlotFormKeepsItsOwnColoursSelectsFramesAndPlotsThem()
         {
             Entity[] frames = AddFrames((0, 0), (120, 0));
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Strings.RegistryPath()))
+                foreach (string name in key.GetValueNames()) key.DeleteValue(name);   // no saved choices
             var form = new BatchPlotForm();
             form.Show();
 
