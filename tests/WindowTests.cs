@@ -137,7 +137,8 @@ namespace DrawAutoNet.Tests
         {
             Entity[] frames = AddFrames((0, 0), (120, 0));
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Strings.RegistryPath()))
-                foreach (string name in key.GetValueNames()) key.DeleteValue(name);   // no saved choices
+                foreach (string name in new[] { Strings.RegPrinter(), Strings.RegPaperName(), Strings.RegPlotStyle(), Strings.RegPaperPref(), Strings.RegLayoutChoice(), Strings.RegPageNoDecision(), Strings.RegScaleLines(), Strings.RegSaveFolder() })
+                    key.DeleteValue(name, false);   // no saved choices
             var form = new BatchPlotForm();
             form.Show();
 
