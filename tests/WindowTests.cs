@@ -45,7 +45,7 @@ namespace DrawAutoNet.Tests
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(saved.Key))
                 {
                     foreach (string name in key.GetValueNames().Where(n => !saved.Value.ContainsKey(n))) key.DeleteValue(name);
-                    foreach (var value in saved.Value) key.SetValue(value.Key, value.Value);
+                    foreach (var value in saved.Value.Where(v => !Equals(key.GetValue(v.Key), v.Value))) key.SetValue(value.Key, value.Value);
                 }
             }
             Directory.Delete(folder, true);
