@@ -47,15 +47,7 @@ namespace App
 
         void InitializeLayout()
         {
-            Text = Resources.Strings.SettingsForm3Title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            TopMost = true;
-            ClientSize = new Size(410, 205);
-            FormTheme.CreateHeaderPanel(this, Resources.Strings.SettingsForm3Title, Resources.Strings.SettingsForm3Subtitle, Resources.Strings.JS(), 64);
+            BlockInsertForm.SetUpDialog(this, Resources.Strings.SettingsForm3Title, Resources.Strings.SettingsForm3Subtitle, 205);
 
             // Rows start at 80, below the 64-pixel header: the value at 80, the option at 118 and
             // the buttons at 156, ending at 192.
