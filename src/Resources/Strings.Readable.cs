@@ -148,6 +148,16 @@ namespace Resources
         public static string LeaderSortText => "Sắp xếp khối theo đường ngắn nhất";
         public static string LeaderLengthInvalidText => "Chiều dài phải là một số dương.";
         public static string SaveButtonText => "Lưu";
+        public static string SettingsForm3Title => "Cài đặt";
+        public static string SettingsForm3Subtitle => "Các giá trị được lưu lại cho lần chạy sau";
+        public static string SettingsForm3ValueLabel => "Giá trị:";
+        public static string SettingsForm3OptionLabel => "Bật tùy chọn";
+        public static string SettingsForm3RunButton => "Lưu và chạy";
+        public static string SettingsForm3ValueName => "SettingsForm3.Value";
+        public static string SettingsForm3OptionName => "SettingsForm3.Option";
+        public static string PlotBusyText => "\nĐang có lệnh in khác chạy, hãy thử lại sau.";
+        public static string PlotDoneFormat => "\nĐã in {0} khung ra {1}.";
+        public static string PlotErrorPrefix => "\nLỗi khi in: ";
         public static string LineLayerDialogTitle() => "Layer vẽ đường";
         public static string LineLayerDialogSubtitle() => "Chọn layer cho các lệnh vẽ đường MR, CV, ZZ";
         public static string LayoutAssistantTitle() => "Trợ lý bố trí";
