@@ -1,8 +1,8 @@
 /*
  * EE: lists the selected objects in a CSV file that Excel opens (UTF-8 with a byte order mark, so
  * Vietnamese text survives), one row per object: type, layer, block name or text, and length for
- * curves. The file goes beside the drawing, named after it; a drawing never saved writes to the
- * user's Documents folder. The command line says where the file went.
+ * curves. The file goes beside the drawing, named after it; a drawing never saved writes
+ * DrawAuto.csv in the user's Documents folder. The command line says where the file went.
  */
 using System;
 using System.Collections.Generic;
@@ -30,7 +30,8 @@ namespace App
                 rows.Add(string.Join(",", cells.Select(Cell)));
             })) return;
             string drawing = doc.Database.Filename;
-            string path = string.IsNullOrEmpty(drawing)
+            // A drawing never saved has no file name, or in AutoCAD that of its template.
+            string path = string.IsNullOrEmpty(drawing) || drawing.EndsWith(".dwt", StringComparison.OrdinalIgnoreCase)
                 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DrawAuto.csv")
                 : Path.ChangeExtension(drawing, ".csv");
             try

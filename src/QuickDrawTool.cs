@@ -2,7 +2,8 @@
  * Quick wall drawing behind DQ, CB and DX. The user gives the wall thickness (the last one used,
  * kept under the per-user settings key, is the default) and picks the wall's points; each wall
  * run is drawn as its two faces, two polylines half the thickness either side of the picked line,
- * meeting at mitred corners. A cancelled prompt ends the command without drawing.
+ * meeting at mitred corners, in the active drawing or, for CB, in each listed drawing file, which
+ * is saved. A cancelled prompt ends the command without drawing.
  */
 using System;
 using System.Collections.Generic;
@@ -50,6 +51,8 @@ namespace App
                     using (Database db = new Database(false, true))
                     {
                         db.ReadDwgFile(path, FileShare.ReadWrite, false, null);
+                        // Releases the file, so the drawing can be saved over it.
+                        db.CloseInput(true);
                         using (Transaction tr = db.TransactionManager.StartTransaction())
                         {
                             AddFaces(tr, ConvertTools.ModelSpace(tr, db), points, thickness);

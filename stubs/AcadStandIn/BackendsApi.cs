@@ -1,7 +1,7 @@
 // Stand-in (not AutoCAD): the AutoCAD API members that the command back-ends (ConvertTools,
 // QuickDrawTool, ExcelExport, MergeTool, j, LayoutAssistantForm) call beyond the core stand-in:
-// an entity's own colour and linetype, polyline bulges and area, the drawing's file name, and
-// saving a side database.
+// an entity's own colour and linetype (kept in the drawing file too), polyline bulges and area,
+// the drawing's file name (set by ReadDwgFile), and saving a side database over its file.
 using System;
 using System.Collections.Generic;
 
@@ -82,5 +82,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Filename { get; internal set; } = "";
 
         public void SaveAs(string fileName, DwgVersion version) => SaveAs(fileName);
+
+        /// <summary>ReadDwgFile reads the whole file at once, so the file is already released.</summary>
+        public void CloseInput(bool closeFile) { }
     }
 }
