@@ -85,6 +85,13 @@ namespace AcadStandIn
                 return first;
             }
             if (input == null) return null;
+            // Unattended (CloseDialogs), the windows a command left open are reported and closed
+            // before the next line is read, as typed input would wait for them.
+            for (int wait = 0; dialogTimer != null && pump && wait < 100 && VisibleForms().Any(); wait++)
+            {
+                try { Application.DoEvents(); } catch (Exception) { pump = false; }
+                Thread.Sleep(20);
+            }
             while (!input.IsCompleted)
             {
                 if (input.TryTake(out string line, 20)) return line;
@@ -142,12 +149,15 @@ namespace AcadStandIn
             }
         }
 
+        private static List<Form> VisibleForms()
+        {
+            try { return Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated && !f.IsDisposed && f.Visible).ToList(); }
+            catch (InvalidOperationException) { return new List<Form>(); }   // changed while read: next tick
+        }
+
         private static void CloseOpenForms()
         {
-            List<Form> forms;
-            try { forms = Application.OpenForms.Cast<Form>().ToList(); }
-            catch (InvalidOperationException) { return; }   // changed while read: next tick
-            foreach (Form form in forms.Where(f => f.IsHandleCreated && !f.IsDisposed))
+            foreach (Form form in VisibleForms())
             {
                 try { form.BeginInvoke((Action)(() => CloseForm(form))); }
                 catch (Exception) { }   // closed meanwhile
@@ -167,6 +177,7 @@ namespace AcadStandIn
                 }
             }
             form.Close();
+            if (!form.IsDisposed && !form.Visible) lock (reported) reported.Remove(form);   // only hidden: reported again when shown again
         }
 
         private static IEnumerable<string> LabelTexts(Control parent) =>
