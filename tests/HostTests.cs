@@ -35,12 +35,15 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void HostRunsTypedCommandsOnADrawing()
         {
-            string printed = HostHarness.Run(HostHarness.ExampleDrawing, "HL", "RS", "XYZ", "AD");
+            string printed = HostHarness.Run(HostHarness.ExampleDrawing, "HL", "RS", "XYZ", "HD", "HELP_DRAWAUTO", "AD");
 
             Assert.Contains("[drawing] ", printed);
             Assert.Contains("[window] ", Section(printed, "HL"));
             Assert.DoesNotContain("; error:", Section(printed, "RS"));
             Assert.Contains("Unknown command \"XYZ\".", Section(printed, "XYZ"));
+            // The command browser opens, and opens again after it was closed (hidden).
+            Assert.Contains("[window] ", Section(printed, "HD"));
+            Assert.Contains("[window] ", Section(printed, "HELP_DRAWAUTO"));
             // The licence gate refuses AD: it reports the state and its window (or the window's
             // failure), and the drawing gains and loses nothing.
             string ad = Section(printed, "AD");
