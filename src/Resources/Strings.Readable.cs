@@ -134,5 +134,8 @@ namespace Resources
         public static string TextTagGroupingAssignment() => "TextTagGroupingAssignment";
         public static string Title() => "Title";
         public static string VerticalLabel() => "VerticalLabel";
+        public static string LicenseServerUnreachableText => "Không kết nối được máy chủ bản quyền. Hãy kiểm tra địa chỉ máy chủ (lệnh DRAWAUTO_SERVER) rồi thử lại.";
+        public static string ActivationRefusedText => "Máy chủ bản quyền không chấp nhận yêu cầu kích hoạt.";
+        public static string ActivationWaitTemplate => "Bạn đã thử kích hoạt quá nhiều lần. Vui lòng thử lại sau {0} phút.";
     }
 }
