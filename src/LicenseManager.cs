@@ -36,6 +36,8 @@ namespace App
         /// <summary>The server's last answer in this session; null until one arrives or after a request fails.</summary>
         private static Dictionary<string, string> liveAnswer;
         private static List<StorageItem> drives;
+        /// <summary>The stored address as read once from RegistryPath (empty: none), and its decrypted form.</summary>
+        private static string encryptedServer, serverPath, decrypted, decryptedFrom;
         /// <summary>Tool uses not yet reported to the server; each status request carries them.</summary>
         internal static int PendingUses;
 
@@ -54,7 +56,18 @@ namespace App
             }
         }
 
-        public static string GetEncryptedServer() => ReadValue("Server") as string;
+        public static string GetEncryptedServer()
+        {
+            lock (sync)
+            {
+                if (encryptedServer == null || serverPath != RegistryPath)
+                {
+                    encryptedServer = ReadValue("Server") as string ?? string.Empty;
+                    serverPath = RegistryPath;
+                }
+                return encryptedServer.Length > 0 ? encryptedServer : null;
+            }
+        }
 
         /// <summary>The stored address (an empty one included); the default only when none is stored or it cannot be decrypted.</summary>
         public static string GetServerAddress() => Decrypt(GetEncryptedServer());
@@ -67,7 +80,11 @@ namespace App
                 WriteValue("Server", Convert.ToBase64String(data));
             }
             catch { }
-            lock (sync) liveAnswer = null;
+            lock (sync)
+            {
+                encryptedServer = null;
+                liveAnswer = null;
+            }
         }
 
         /// <summary>Asks the given (encrypted) server for this machine's status; without force only when no answer came this session.</summary>
@@ -83,17 +100,15 @@ namespace App
 
         public static void RefreshServerStatus(int timeoutMs) => CheckWindowsServerNow(GetEncryptedServer(), true, timeoutMs);
 
-        /// <summary>The status record, asking the server first when it has not answered in this session.</summary>
-        public static TaskRecord GetLicenseStatus()
-        {
-            CheckWindowsServerNow(GetEncryptedServer(), false, DefaultTimeoutMs);
-            return UpdateFile(false);
-        }
+        public static TaskRecord GetLicenseStatus() => UpdateFile(false);
 
-        /// <summary>The status record from the server's last answer (asked anew when refresh is true), else from this machine's stored record, never enabled.</summary>
+        /// <summary>
+        /// The status record from the server's answer, asked anew when refresh is true and otherwise
+        /// only when none came in this session; without one, from this machine's stored record, never enabled.
+        /// </summary>
         public static TaskRecord UpdateFile(bool refresh)
         {
-            if (refresh) RefreshServerStatus(DefaultTimeoutMs);
+            CheckWindowsServerNow(GetEncryptedServer(), refresh, DefaultTimeoutMs);
             string id = GetMachineId();
             lock (sync) if (liveAnswer != null) return ToRecord(liveAnswer, true, id);
             Dictionary<string, string> record = ReadRecord();
@@ -307,13 +322,21 @@ namespace App
 
         private static string Decrypt(string encrypted)
         {
-            try
+            lock (sync)
             {
-                if (encrypted != null)
-                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.CurrentUser));
+                if (encrypted != decryptedFrom || decrypted == null)
+                {
+                    decryptedFrom = encrypted;
+                    decrypted = Strings.NY();
+                    try
+                    {
+                        if (encrypted != null)
+                            decrypted = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.CurrentUser));
+                    }
+                    catch { }
+                }
+                return decrypted;
             }
-            catch { }
-            return Strings.NY();
         }
 
         /// <summary>An eight-digit hex id for a drive when the system gives no volume serial.</summary>
@@ -430,7 +453,8 @@ namespace App
             try
             {
                 int uses = Interlocked.Exchange(ref LicenseManager.PendingUses, 0);
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(LicenseManager.RegistryPath)) key.SetValue(Name, uses);
+                if (uses > 0)
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(LicenseManager.RegistryPath)) key.SetValue(Name, uses);
             }
             catch { }
         }

@@ -29,7 +29,7 @@ namespace DrawAutoNet.Tests
         }
 
         /// <summary>The text the host printed from the "Command: NAME" line up to the next command.</summary>
-        private static string Section(string printed, string command) =>
+        internal static string Section(string printed, string command) =>
             Regex.Match(printed, "Command: " + command + "\\r?\\n(.*?)(?=Command: |$)", RegexOptions.Singleline).Groups[1].Value;
 
         [Fact]

@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
+using AcadStandIn;
 using App;
+using DrawAutoNet;
 using Microsoft.Win32;
 using Resources;
 using Xunit;
@@ -22,7 +25,8 @@ namespace DrawAutoNet.Tests
 
         public LicenceServer()
         {
-            Address = "http://127.0.0.1:" + FreePort();
+            // A base path keeps MainForm's poll URL (address + hidden parts) a valid one.
+            Address = "http://127.0.0.1:" + FreePort() + "/drawauto";
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "LicenseServer", "server.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
             ProcessStartInfo start = new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "LicenseServer", "server.py") + "\" " + new Uri(Address).Port)
@@ -54,7 +58,7 @@ namespace DrawAutoNet.Tests
     public class LicenceTests : IDisposable
     {
         private readonly string oldPath = LicenseManager.RegistryPath;
-        private readonly string stopped = "http://127.0.0.1:" + LicenceServer.FreePort();
+        private readonly string stopped = "http://127.0.0.1:" + LicenceServer.FreePort() + "/drawauto";
 
         public LicenceTests()
         {
@@ -223,11 +227,89 @@ namespace DrawAutoNet.Tests
         }
 
         [Fact]
-        public void ActivationWindowStopsAtTheHiddenGuidFormat()
+        public void GatedCommandsTypedIntoTheHostAreRefusedWithTheMachineId()
         {
-            LicenseManager.SetEncryptedServer(stopped);
-            FormatException stop = Assert.Throws<FormatException>(() => new MainForm());
-            Assert.Contains("UpdatePaymentInfo", stop.StackTrace);
+            string[] gated = { "DA", "DQ", "CB", "DX", "XD", "MP", "CT", "DB", "CC", "MR", "CV", "ZZ", "AD", "RF", "WS", "SW", "WW", "WF", "CA", "BP", "EE", "TT", "QD", "VC", "VV", "CD", "FD", "FF", "LOADTOOLBAR", "DA_FLOAT", "CF", "AI", "TOOLBAR" };
+            string refused = string.Format(Strings.CopyNoticeTextTemplate, LicenseManager.GetMachineId());
+            using (new SavedKey(oldPath)) // the host keeps the address under the add-in's own key
+            using (LicenceServer server = new LicenceServer())
+                foreach (string address in new[] { stopped, server.Address })
+                {
+                    string printed = HostHarness.Run(HostHarness.ExampleDrawing, new[] { "DRAWAUTO_SERVER", address }.Concat(gated).ToArray());
+                    foreach (string command in gated)
+                    {
+                        string section = HostTests.Section(printed, command);
+                        Assert.Contains(refused, section);
+                        Assert.Contains("; error: System.FormatException", section); // the activation window stops at MainForm's Guid format
+                        Assert.DoesNotMatch("(?m)^[+-] ", section);
+                    }
+                    Assert.Equal(address == server.Address, printed.Contains(refused + " - Máy này chưa được kích hoạt bản quyền."));
+                }
+        }
+
+        [Fact]
+        public void CommandsOutsideTheGateShowTheMachineIdAndKeepTheServer()
+        {
+            string id = LicenseManager.GetMachineId();
+            StringWriter output = new StringWriter();
+            HostSession.Output = output;
+            HostSession.New();
+            HostSession.CloseDialogs = true;
+            try
+            {
+                DrawAutoCommands commands = new DrawAutoCommands();
+                using (LicenceServer server = new LicenceServer())
+                {
+                    HostSession.Answer(server.Address);
+                    commands.Command_ConfigureServer();
+                    Assert.Contains(string.Format(Strings.ServerTextTemplate, Strings.NY()), output.ToString());
+                    Assert.Contains(string.Format(Strings.ServerSetTextTemplate, server.Address), output.ToString());
+                    for (int i = 0; i < 100 && !LicenseManager.UpdateFile(false).Remarks.StartsWith(id + " - "); i++) System.Threading.Thread.Sleep(50);
+
+                    commands.Command_BanQuyen();
+                    string hl = output.ToString();
+                    Assert.Contains("[window] ", hl);
+                    Assert.Contains(id + " - Máy này chưa được kích hoạt bản quyền.", hl.Substring(hl.IndexOf("[window] ")));
+                    DrawAutoCommands.CmdUnlockLib();
+                    Assert.EndsWith(Strings.UnlockRequiresActiveText, output.ToString().TrimEnd('\r', '\n'));
+
+                    HostSession.Answer("");
+                    commands.Command_ConfigureServer();
+                    Assert.Contains(string.Format(Strings.ServerTextTemplate, server.Address), output.ToString());
+                    Assert.EndsWith(string.Format(Strings.ServerSetTextTemplate, "") + Strings.ServerRestartHint, output.ToString().TrimEnd('\r', '\n'));
+                    Assert.Equal("", LicenseManager.GetServerAddress());
+                    Assert.Throws<FormatException>(() => commands.Command_Active()); // ACTIVE stops at MainForm's Guid format
+                }
+            }
+            finally
+            {
+                HostSession.CloseDialogs = false;
+                HostSession.Output = Console.Out;
+                HostSession.Close();
+            }
+        }
+
+        /// <summary>Keeps the values of a per-user key and puts them back on Dispose.</summary>
+        private sealed class SavedKey : IDisposable
+        {
+            private readonly string path;
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public SavedKey(string path)
+            {
+                this.path = path;
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+                    if (key != null) foreach (string name in key.GetValueNames()) values[name] = key.GetValue(name);
+            }
+
+            public void Dispose()
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+                {
+                    foreach (string name in key.GetValueNames()) if (!values.ContainsKey(name)) key.DeleteValue(name);
+                    foreach (KeyValuePair<string, object> value in values) key.SetValue(value.Key, value.Value);
+                }
+            }
         }
     }
 }

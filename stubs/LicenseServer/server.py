@@ -2,7 +2,8 @@
 """Stand-in for the add-in's licence server (not the real one): it refuses everything.
 
 Start: python3 stubs/LicenseServer/server.py PORT   (binds 127.0.0.1 only)
-Point the add-in at it with the DRAWAUTO_SERVER command: http://127.0.0.1:PORT
+Point the add-in at it with the DRAWAUTO_SERVER command: http://127.0.0.1:PORT (a base path
+after the port, e.g. http://127.0.0.1:PORT/drawauto, is allowed)
 
 Requests (as LicenseManager sends them), answered as UTF-8 key=value lines:
   GET  /license/status?machine=ID&uses=N               -> state=NotActivated
@@ -40,10 +41,11 @@ class Handler(BaseHTTPRequestHandler):
         values = {k: v[0] for k, v in parse_qs(url.query).items()}
         values.update({k: v[0] for k, v in form.items()})
         machine = values.get("machine", "").strip().upper()
-        if url.path == "/license/status" and machine:
+        path = url.path[url.path.find("/license/"):]  # below any base path of the address
+        if path == "/license/status" and machine:
             self.answer(state="NotActivated", machine=machine,
                         message="Máy này chưa được kích hoạt bản quyền.")
-        elif url.path in ("/license/activate", "/license/transaction") and machine:
+        elif path in ("/license/activate", "/license/transaction") and machine:
             self.activate(machine, values)
         else:
             self.answer(status="unpaid")
