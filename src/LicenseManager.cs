@@ -36,7 +36,10 @@ namespace App
         /// <summary>The server's last answer in this session; null until one arrives or after a request fails.</summary>
         private static Dictionary<string, string> liveAnswer;
         private static List<StorageItem> drives;
-        /// <summary>The stored address as read once from RegistryPath (empty: none), and its decrypted form.</summary>
+        /// <summary>
+        /// The stored address, read once from RegistryPath (empty: none), so a change made elsewhere
+        /// takes effect after a restart (Strings.ServerRestartHint); and its decrypted form.
+        /// </summary>
         private static string encryptedServer, serverPath, decrypted, decryptedFrom;
         /// <summary>Tool uses not yet reported to the server; each status request carries them.</summary>
         internal static int PendingUses;

@@ -264,7 +264,9 @@ namespace DrawAutoNet.Tests
                     commands.Command_ConfigureServer();
                     Assert.Contains(string.Format(Strings.ServerTextTemplate, Strings.NY()), output.ToString());
                     Assert.Contains(string.Format(Strings.ServerSetTextTemplate, server.Address), output.ToString());
-                    for (int i = 0; i < 100 && !LicenseManager.UpdateFile(false).Remarks.StartsWith(id + " - "); i++) System.Threading.Thread.Sleep(50);
+                    Func<object> record = () => { using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LicenseManager.RegistryPath)) return key.GetValue("Record"); };
+                    for (int i = 0; i < 100 && record() == null; i++) System.Threading.Thread.Sleep(50);
+                    Assert.NotNull(record()); // the background check got the server's answer
 
                     commands.Command_BanQuyen();
                     string hl = output.ToString();
