@@ -165,6 +165,9 @@ namespace Resources
         public static string LayoutSpacingLabel() => "Khoảng cách:";
         public static string LayoutRunButton() => "Bố trí";
         public static string LayoutSpacingInvalid() => "Khoảng cách phải là một số dương.";
+        public static string LicenseServerUnreachableText => "Không kết nối được máy chủ bản quyền. Hãy kiểm tra địa chỉ máy chủ (lệnh DRAWAUTO_SERVER) rồi thử lại.";
+        public static string ActivationRefusedText => "Máy chủ bản quyền không chấp nhận yêu cầu kích hoạt.";
+        public static string ActivationWaitTemplate => "Bạn đã thử kích hoạt quá nhiều lần. Vui lòng thử lại sau {0} phút.";
         public static string UpdateBlockedMessageTemplate => "Phiên bản {0} đã hết hạn sử dụng. Vui lòng cập nhật lên phiên bản {1}.";
         public static string UpdateCheckFailedText => "Không kiểm tra được bản cập nhật: không kết nối được máy chủ.";
     }
