@@ -23,7 +23,7 @@ namespace DrawAutoNet.Tests
         private readonly Process process;
         public readonly string Address;
 
-        public LicenceServer()
+        public LicenceServer(string updates = null)
         {
             // A base path keeps MainForm's poll URL (address + hidden parts) a valid one.
             Address = "http://127.0.0.1:" + FreePort() + "/drawauto";
@@ -31,6 +31,7 @@ namespace DrawAutoNet.Tests
             while (!File.Exists(Path.Combine(dir, "stubs", "LicenseServer", "server.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
             ProcessStartInfo start = new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "LicenseServer", "server.py") + "\" " + new Uri(Address).Port)
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            if (updates != null) start.EnvironmentVariables["DRAWAUTO_UPDATES"] = updates; // the update data file (updates.py)
             process = Process.Start(start);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();

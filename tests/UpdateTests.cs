@@ -1,54 +1,52 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using AcadStandIn;
 using App;
+using Microsoft.Win32;
 using Xunit;
 
 namespace DrawAutoNet.Tests
 {
-    public class UpdateTests
+    /// <summary>Each test keeps the server address under its own HKCU key and starts with no update record held.</summary>
+    public class UpdateTests : IDisposable
     {
         static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         static readonly string Installed = typeof(UpdateChecker).Assembly.GetName().Version.ToString(3);
+        readonly string oldPath = LicenseManager.RegistryPath;
+        readonly string data = Path.GetTempFileName();
 
-        // The licence server stand-in with an update data file of the test's own; the add-in is
-        // pointed at it for the test's lifetime and the stored address is restored afterwards.
-        sealed class UpdateServer : IDisposable
+        public UpdateTests()
         {
-            readonly string data = Path.GetTempFileName();
-            readonly string oldAddress = LicenseManager.GetServerAddress();
-            Process process;
-            public readonly int Port;
-
-            public UpdateServer(DateTime expiry, bool exempt = false)
-            {
-                Write("9.9.9", expiry, exempt);
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start(); Port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
-                var start = new ProcessStartInfo("python3", $"\"{Repo}/stubs/LicenseServer/server.py\" {Port}") { UseShellExecute = false, RedirectStandardError = true };
-                start.EnvironmentVariables["DRAWAUTO_UPDATES"] = data;
-                process = Process.Start(start);
-                process.BeginErrorReadLine();
-                Until(() => { Assert.False(process.HasExited, "the server stand-in did not start"); try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } });
-                LicenseManager.SetEncryptedServer("http://127.0.0.1:" + Port);
-            }
-
-            public void Write(string latest, DateTime expiry, bool exempt) => File.WriteAllText(data,
-                $"{{\"latest\": \"{latest}\", \"expiry\": {{\"{Installed}\": \"{expiry:yyyy-MM-dd}\"}}, \"exempt\": [{(exempt ? "\"" + Installed + "\"" : "")}]," +
-                " \"file\": \"src/bin/Debug/net48/DrawAutoNet.dll\", \"urls\": [\"http://127.0.0.1:9/new.dll\", \"{server}/download/new.dll\"]}");
-
-            public void Stop() { if (!process.HasExited) process.Kill(); process.WaitForExit(); }
-
-            public void Dispose() { Stop(); LicenseManager.SetEncryptedServer(oldAddress); File.Delete(data); }
+            LicenseManager.RegistryPath = "Software\\DrawAutoCAD\\UpdateTest" + Guid.NewGuid().ToString("N");
+            LicenseManager.SetEncryptedServer("http://127.0.0.1:" + LicenceServer.FreePort()); // stopped until a test serves
+            typeof(UpdateChecker).GetProperty(nameof(UpdateChecker.Current)).SetValue(null, null);
         }
+
+        public void Dispose()
+        {
+            LicenseManager.SetEncryptedServer(null);
+            Registry.CurrentUser.DeleteSubKeyTree(LicenseManager.RegistryPath, false);
+            LicenseManager.RegistryPath = oldPath;
+            File.Delete(data);
+        }
+
+        /// <summary>The licence server stand-in answering from this test's update data; the add-in is pointed at it.</summary>
+        LicenceServer Serve(DateTime expiry, bool exempt = false)
+        {
+            Write("9.9.9", expiry, exempt);
+            var server = new LicenceServer(data);
+            LicenseManager.SetEncryptedServer(server.Address);
+            return server;
+        }
+
+        void Write(string latest, DateTime expiry, bool exempt) => File.WriteAllText(data,
+            $"{{\"latest\": \"{latest}\", \"expiry\": {{\"{Installed}\": \"{expiry:yyyy-MM-dd}\"}}, \"exempt\": [{(exempt ? "\"" + Installed + "\"" : "")}]," +
+            " \"file\": \"src/bin/Debug/net48/DrawAutoNet.dll\", \"urls\": [\"http://127.0.0.1:9/new.dll\", \"{server}/download/new.dll\"]}");
 
         static void Until(Func<bool> done)
         {
@@ -58,8 +56,6 @@ namespace DrawAutoNet.Tests
                 Assert.True(DateTime.Now < end, "timed out");
             }
         }
-
-        static void Forget() => typeof(UpdateChecker).GetProperty(nameof(UpdateChecker.Current)).SetValue(null, null);
 
         static UpdateInfo Check(bool forceRefresh)
         {
@@ -114,9 +110,8 @@ namespace DrawAutoNet.Tests
             HostSession.New();
             try
             {
-                using (new UpdateServer(DateTime.Today.AddDays(30)))
+                using (Serve(DateTime.Today.AddDays(30)))
                 {
-                    Forget();
                     var app = new DrawAutoApp();
                     app.Initialize();
                     Until(() => UpdateChecker.Current != null);
@@ -139,11 +134,8 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void HostOpensTheUpdateWindowForEachOfItsThreeCommandNames()
         {
-            using (new UpdateServer(DateTime.Today.AddDays(30)))
-            {
-                string printed = HostHarness.Run(HostHarness.ExampleDrawing, "UPDATE", "CAPNHAT", "DRAWAUTO_UPDATE");
-                Assert.Equal(3, Regex.Matches(printed, Regex.Escape("[window] " + Resources.Strings.TO())).Count);
-            }
+            string printed = HostHarness.Run(HostHarness.ExampleDrawing, "UPDATE", "CAPNHAT", "DRAWAUTO_UPDATE");
+            Assert.Equal(3, Regex.Matches(printed, Regex.Escape("[window] " + Resources.Strings.TO())).Count);
         }
 
         [Fact]
@@ -166,7 +158,7 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void HeldRecordIsReusedUnlessForcedAndKeptWhenTheServerIsDown()
         {
-            using (var server = new UpdateServer(DateTime.Today.AddDays(30)))
+            using (var server = Serve(DateTime.Today.AddDays(30)))
             {
                 UpdateInfo first = Check(true);
                 Assert.Equal(Installed, first.CurrentVersion);
@@ -174,7 +166,7 @@ namespace DrawAutoNet.Tests
                 Assert.Equal(DateTime.Today.AddDays(30).AddHours(23).AddMinutes(59).AddSeconds(59), first.ExpiryDate);
                 Assert.False(first.IsLicensed);
                 Assert.Equal(2, first.CandidateUrls.Count);
-                server.Stop();
+                server.Dispose();
                 Assert.Same(first, Check(false));
                 Assert.Null(Check(true));
                 Assert.Same(first, UpdateChecker.Current);
@@ -184,9 +176,8 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void BlockedVersionMakesTheGateRefuseAndOpensTheEnforcingForm()
         {
-            using (new UpdateServer(DateTime.Today.AddDays(-1)))
+            using (Serve(DateTime.Today.AddDays(-1)))
             {
-                Forget();
                 bool passed = true;
                 Drive(() => passed = UpdateChecker.CheckLicense(null, false),
                     () => Showing(Resources.Strings.tA()) != null,
@@ -200,9 +191,8 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void ExemptVersionPassesTheGateThoughItsDateHasPassedAndTheFormSaysSo()
         {
-            using (new UpdateServer(DateTime.Today.AddDays(-1), exempt: true))
+            using (Serve(DateTime.Today.AddDays(-1), exempt: true))
             {
-                Forget();
                 Assert.True(UpdateChecker.CheckLicense(null, false));
                 Drive(new DrawAutoCommands().Command_Update, () => Showing(Resources.Strings.TX()) != null);
             }
@@ -213,12 +203,11 @@ namespace DrawAutoNet.Tests
         {
             string saved = Path.Combine(Path.GetTempPath(), Resources.Strings.th());
             File.Delete(saved);
-            using (var server = new UpdateServer(DateTime.Today.AddDays(30)))
+            using (var server = Serve(DateTime.Today.AddDays(30)))
             {
-                Forget();
                 Drive(new DrawAutoCommands().Command_Update,
                     () => Showing(Resources.Strings.Tv() + Installed) != null && Showing(Resources.Strings.TW() + "9.9.9") != null && Showing(Resources.Strings.td()) != null,
-                    () => { server.Write("9.9.10", DateTime.Today.AddDays(30), false); return Click(Resources.Strings.Tu()); },
+                    () => { Write("9.9.10", DateTime.Today.AddDays(30), false); return Click(Resources.Strings.Tu()); },
                     () => Click(Resources.Strings.tc() + "9.9.10"),
                     () => Showing(Resources.Strings.vN()) != null);
             }
@@ -228,14 +217,9 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void WithTheServerStoppedTheFormSaysTheCheckFailed()
         {
-            using (var server = new UpdateServer(DateTime.Today))
-            {
-                server.Stop();
-                Forget();
-                Drive(new DrawAutoCommands().Command_Update,
-                    () => Click(Resources.Strings.Tu()),
-                    () => Showing(Resources.Strings.UpdateCheckFailedText) != null);
-            }
+            Drive(new DrawAutoCommands().Command_Update,
+                () => Click(Resources.Strings.Tu()),
+                () => Showing(Resources.Strings.UpdateCheckFailedText) != null);
         }
     }
 }

@@ -1,10 +1,10 @@
 """Stand-in for the update service of the licence server (imported by server.py).
 
-GET /update?version=V answers the add-in's update check with key=value lines (latest, expiry,
-exempt, blocked, one url line per mirror) read from the data file updates.json beside this file,
-or from the file named by the environment variable DRAWAUTO_UPDATES. The download file is served
-at the path of every listed url that points at this server; a listed url elsewhere (port 9 of
-127.0.0.1, where nothing listens) stands for a mirror that is down.
+GET [base path]/update?version=V answers the add-in's update check with key=value lines (latest,
+expiry, exempt, blocked, one url line per mirror) read from the data file updates.json beside this
+file, or from the file named by the environment variable DRAWAUTO_UPDATES. The download file is
+served at the path of every listed url that points at this server; a listed url elsewhere (port 9
+of 127.0.0.1, where nothing listens) stands for a mirror that is down.
 """
 import datetime
 import json
@@ -32,7 +32,7 @@ def handle(handler):
     server = "http://" + handler.headers.get("Host", "127.0.0.1:%d" % handler.server.server_address[1])
     urls = [u.replace("{server}", server) for u in data["urls"]]
     path = urlparse(handler.path)
-    if path.path == "/update":
+    if path.path.endswith("/update"):  # below any base path of the address
         version = parse_qs(path.query).get("version", [""])[0]
         exempt = version == data["latest"] or version in data["exempt"]
         lines = ["latest=" + data["latest"], "exempt=%d" % exempt]
