@@ -12,16 +12,23 @@ using Xunit;
 
 namespace DrawAutoNet.Tests
 {
-    /// <summary>Each test keeps the server address under its own HKCU key and starts with no update record held.</summary>
+    /// <summary>
+    /// Each test keeps the server address under its own HKCU key, starts with no update record
+    /// held and has a new drawing whose command line it reads.
+    /// </summary>
     public class UpdateTests : IDisposable
     {
         static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         static readonly string Installed = typeof(UpdateChecker).Assembly.GetName().Version.ToString(3);
         readonly string oldPath = LicenseManager.RegistryPath;
         readonly string data = Path.GetTempFileName();
+        readonly StringWriter output = new StringWriter();
+        readonly Autodesk.AutoCAD.EditorInput.Editor editor;
 
         public UpdateTests()
         {
+            HostSession.Output = output;
+            editor = HostSession.New().Editor;
             LicenseManager.RegistryPath = "Software\\DrawAutoCAD\\UpdateTest" + Guid.NewGuid().ToString("N");
             LicenseManager.SetEncryptedServer("http://127.0.0.1:" + LicenceServer.FreePort()); // stopped until a test serves
             typeof(UpdateChecker).GetProperty(nameof(UpdateChecker.Current)).SetValue(null, null);
@@ -33,6 +40,8 @@ namespace DrawAutoNet.Tests
             Registry.CurrentUser.DeleteSubKeyTree(LicenseManager.RegistryPath, false);
             LicenseManager.RegistryPath = oldPath;
             File.Delete(data);
+            HostSession.Output = Console.Out;
+            HostSession.Close();
         }
 
         /// <summary>The licence server stand-in answering from this test's update data; the add-in is pointed at it.</summary>
@@ -105,30 +114,19 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void LoadRunsTheCheckAndReportsOnlyALicensedRecordThatIsNotExempt()
         {
-            var output = new StringWriter();
-            HostSession.Output = output;
-            HostSession.New();
-            try
+            using (Serve(DateTime.Today.AddDays(30)))
             {
-                using (Serve(DateTime.Today.AddDays(30)))
-                {
-                    var app = new DrawAutoApp();
-                    app.Initialize();
-                    Until(() => UpdateChecker.Current != null);
-                    app.Terminate();
-                }
-                Assert.Equal("9.9.9", UpdateChecker.Current.LatestVersion);
-                output.GetStringBuilder().Clear();
-                MethodInfo report = typeof(DrawAutoApp).GetMethod("ReportUpdateStatus", BindingFlags.NonPublic | BindingFlags.Static);
-                foreach (var info in new[] { UpdateChecker.Current, new UpdateInfo { IsLicensed = true }, new UpdateInfo { IsLicensed = true, IsBlocked = true }, new UpdateInfo { IsLicensed = true, IsExempt = true } })
-                    report.Invoke(null, new object[] { info });
-                Assert.Equal(Resources.Strings.Kf() + Resources.Strings.KF(), output.ToString());
+                var app = new DrawAutoApp();
+                app.Initialize();
+                Until(() => UpdateChecker.Current != null);
+                app.Terminate();
             }
-            finally
-            {
-                HostSession.Output = Console.Out;
-                HostSession.Close();
-            }
+            Assert.Equal("9.9.9", UpdateChecker.Current.LatestVersion);
+            output.GetStringBuilder().Clear();
+            MethodInfo report = typeof(DrawAutoApp).GetMethod("ReportUpdateStatus", BindingFlags.NonPublic | BindingFlags.Static);
+            foreach (var info in new[] { UpdateChecker.Current, new UpdateInfo { IsLicensed = true }, new UpdateInfo { IsLicensed = true, IsBlocked = true }, new UpdateInfo { IsLicensed = true, IsExempt = true } })
+                report.Invoke(null, new object[] { info });
+            Assert.Equal(Resources.Strings.Kf() + Resources.Strings.KF(), output.ToString());
         }
 
         [Fact]
@@ -179,12 +177,12 @@ namespace DrawAutoNet.Tests
             using (Serve(DateTime.Today.AddDays(-1)))
             {
                 bool passed = true;
-                Drive(() => passed = UpdateChecker.CheckLicense(null, false),
+                Drive(() => passed = UpdateChecker.CheckLicense(editor, false),
                     () => Showing(Resources.Strings.tA()) != null,
                     () => Click(Resources.Strings.Jw()),
                     () => Showing(Resources.Strings.kS() + Resources.Strings.tl()) != null);
                 Assert.False(passed);
-                Assert.True(UpdateChecker.Current.IsBlocked);
+                Assert.Contains(string.Format(Resources.Strings.UpdateBlockedMessageTemplate, Installed, "9.9.9"), output.ToString());
             }
         }
 
