@@ -95,9 +95,10 @@ namespace App
         {
             if (!force) lock (sync) if (liveAnswer != null) return;
             string id = GetMachineId();
-            int uses = PendingUses;
+            // The uses are taken for this request alone, so checks running at once do not report them twice.
+            int uses = Interlocked.Exchange(ref PendingUses, 0);
             Dictionary<string, string> answer = Send(Decrypt(encryptedServer), StatusPath + "?machine=" + Uri.EscapeDataString(id) + "&uses=" + uses, null, timeoutMs);
-            if (answer != null) Interlocked.Add(ref PendingUses, -uses);
+            if (answer == null) Interlocked.Add(ref PendingUses, uses);
             Keep(answer, id);
         }
 

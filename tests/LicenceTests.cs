@@ -206,6 +206,9 @@ namespace DrawAutoNet.Tests
                 LicenseManager.SetEncryptedServer(server.Address);
                 LicenseManager.RefreshServerStatus(1500);
                 Assert.Equal(0, LicenseManager.PendingUses);
+                LicenseManager.RecordToolUse();
+                System.Threading.Tasks.Parallel.Invoke(() => LicenseManager.RefreshServerStatus(1500), () => LicenseManager.RefreshServerStatus(1500));
+                Assert.Equal(0, LicenseManager.PendingUses); // checks at once report a use once
             }
         }
 
@@ -303,6 +306,7 @@ namespace DrawAutoNet.Tests
                 this.path = path;
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
                     if (key != null) foreach (string name in key.GetValueNames()) values[name] = key.GetValue(name);
+                Registry.CurrentUser.DeleteSubKeyTree(path, false); // the test starts with nothing kept
             }
 
             public void Dispose()
