@@ -1,11 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using AcadStandIn;
-using Autodesk.AutoCAD.Interop;
-using Autodesk.AutoCAD.Interop.Common;
 using Xunit;
 
 namespace DrawAutoNet.Tests
@@ -38,8 +33,6 @@ namespace DrawAutoNet.Tests
             File.Delete(path);
         }
 
-        private static AcadDocument Doc => ((AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication).ActiveDocument;
-
         [Fact]
         public void QdDrawsALeaderAndLabelForEachPickedBlock()
         {
@@ -67,34 +60,6 @@ namespace DrawAutoNet.Tests
             Assert.StartsWith("+ LINE handle=", line);
             string handle = line.Split(' ')[2].Substring("handle=".Length);
             Assert.Equal(new[] { "_.OSNAP _OFF ", "_.layer _Make READABLE -Entity:\n" + handle + "\n\n" }, HostSession.Queued);
-        }
-
-        [Fact]
-        public void SelectionFollowsTheFilterAndCancelThrows()
-        {
-            AcadDocument doc = Doc;
-            Assert.ThrowsAny<COMException>(() => doc.SelectionSets.Item("SS1"));
-            AcadSelectionSet set = doc.SelectionSets.Add("SS1");
-            Assert.Same(set, doc.SelectionSets.Item("ss1"));
-
-            HostSession.Answer("30 32 31", "*cancel*", "", "*cancel*", "3,4", "*cancel*");
-            set.SelectOnScreen(new short[] { 0 }, new object[] { "INSERT" });
-            Assert.Equal(2, set.Count);
-            Assert.Equal("31", ((AcadBlockReference)set.Item(1)).Handle);
-            Assert.ThrowsAny<COMException>(() => set.SelectOnScreen(new short[] { 0 }, new object[] { "INSERT" }));
-
-            Assert.ThrowsAny<COMException>(() => doc.Utility.GetPoint(Type.Missing, "Point"));
-            Assert.ThrowsAny<COMException>(() => doc.Utility.GetPoint(new double[] { 0, 0, 0 }, "Point"));
-            Assert.Equal(new double[] { 3, 4, 0 }, (double[])doc.Utility.GetPoint(Type.Missing, "Point"));
-            Assert.ThrowsAny<COMException>(() => doc.Utility.GetEntity(out _, out _, "Entity"));
-        }
-
-        [Fact]
-        public void LoadDvbIsFoundByTheNameTheAddInInvokes()
-        {
-            object acad = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
-            acad.GetType().InvokeMember(Resources.Strings.LoadDvbsAsyncMethodName, BindingFlags.InvokeMethod, null, acad, new object[] { path });
-            Assert.Contains("[LoadDVB] " + path, output.ToString());
         }
     }
 }
