@@ -202,8 +202,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database { get; internal set; }
         /// <summary>Hex handle, unique in its database; null while not database-resident.</summary>
         public string Handle { get; internal set; }
-        public bool IsErased { get; private set; }
-        public bool IsWriteEnabled { get; internal set; }
+        internal bool IsErased { get; private set; }
+        internal bool IsWriteEnabled { get; set; }
         internal DBObject Owner { get; set; }
         /// <summary>Objects that join and leave the database with this one (vertices, attributes).</summary>
         internal virtual IEnumerable<DBObject> Children => Enumerable.Empty<DBObject>();
@@ -287,7 +287,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal readonly List<DynamicBlockReferenceProperty> DynamicProperties = new List<DynamicBlockReferenceProperty>();
 
         public static string ModelSpace => "*Model_Space";
-        public Point3d Origin { get; set; }
+        internal Point3d Origin { get; set; }
         public bool IsLayout => string.Equals(Name, ModelSpace, StringComparison.OrdinalIgnoreCase) || Name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase);
         public bool IsAnonymous => Name.StartsWith("*") && !IsLayout;
         public bool HasAttributeDefinitions => Entities.Any(e => e is AttributeDefinition && !e.IsErased);
@@ -315,6 +315,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId LinetypeObjectId { get; set; }
     }
 
-    public partial class LinetypeTableRecord : SymbolTableRecord { }
+    internal partial class LinetypeTableRecord : SymbolTableRecord { }
     public partial class DimStyleTableRecord : SymbolTableRecord { }
 }

@@ -162,7 +162,7 @@ namespace Autodesk.AutoCAD.EditorInput
     public abstract partial class PromptOptions
     {
         protected PromptOptions(string message) { Message = message; }
-        public string Message { get; }
+        internal string Message { get; }
         public KeywordCollection Keywords { get; } = new KeywordCollection();
         public bool AppendKeywordsToMessage { get; set; }
         internal string FullMessage => Message + (AppendKeywordsToMessage ? Keywords.Display : "");

@@ -207,7 +207,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal readonly List<Vertex2d> Vertices = new List<Vertex2d>();
 
         internal override string DxfName => "POLYLINE";
-        public bool Closed { get; set; }
+        internal bool Closed { get; set; }
         internal override IEnumerable<DBObject> Children => Vertices;
 
         internal void AppendVertex(Vertex2d vertex)
@@ -230,14 +230,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal override string DxfName => "VERTEX";
         public Point3d Position { get; set; }
-        public double Bulge { get; set; }
+        internal double Bulge { get; set; }
     }
 
     public partial class Line : Curve
     {
         public Line(Point3d pointer1, Point3d pointer2) { StartPoint = pointer1; EndPoint = pointer2; }
-        public Point3d StartPoint { get; set; }
-        public Point3d EndPoint { get; set; }
+        internal Point3d StartPoint { get; set; }
+        internal Point3d EndPoint { get; set; }
         internal override bool ParameterIsDistance => true;
         internal override List<Segment> Segments() => new List<Segment> { new Segment(StartPoint, EndPoint, 0) };
     }
@@ -349,7 +349,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class AttributeReference : DBText
     {
         internal override string DxfName => "ATTRIB";
-        public string Tag { get; set; } = "";
+        internal string Tag { get; set; } = "";
 
         public void SetAttributeFromBlock(AttributeDefinition attributeDefinition, Matrix3d blockTransform)
         {
@@ -388,8 +388,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial struct TypedValue
     {
         public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
-        public short TypeCode { get; }
-        public object Value { get; }
+        internal short TypeCode { get; }
+        internal object Value { get; }
     }
 
     public enum DxfCode

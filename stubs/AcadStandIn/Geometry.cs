@@ -25,8 +25,8 @@ namespace Autodesk.AutoCAD.Geometry
     public partial struct Vector2d
     {
         public Vector2d(double x, double y) { X = x; Y = y; }
-        public double X { get; }
-        public double Y { get; }
+        internal double X { get; }
+        internal double Y { get; }
         public double Length => Math.Sqrt(X * X + Y * Y);
         public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
     }
@@ -56,7 +56,7 @@ namespace Autodesk.AutoCAD.Colors
     public sealed partial class Color
     {
         private Color(short index) { ColorIndex = index; }
-        public short ColorIndex { get; }
+        internal short ColorIndex { get; }
 
         public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex)
         {

@@ -15,13 +15,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     using Autodesk.AutoCAD.Geometry;
 
-    public enum PlotType { Display = 0, Extents = 1, Limits = 2, View = 3, Window = 4, Layout = 5 }
-    public enum StdScaleType { ScaleToFit = 0, StdScale1To1 = 16 }
-    public enum PlotRotation { Degrees000 = 0, Degrees090 = 1, Degrees180 = 2, Degrees270 = 3 }
+    public enum PlotType { Display = 0, Window = 4 }
+    public enum StdScaleType { ScaleToFit = 0 }
+    public enum PlotRotation { Degrees000 = 0, Degrees090 = 1 }
 
     public partial struct Extents3d
     {
-        public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
+        internal Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
         public Point3d MinPoint { get; }
         public Point3d MaxPoint { get; }
     }
@@ -50,7 +50,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal Layout(BlockTableRecord block) : base(block.Name == BlockTableRecord.ModelSpace) { Block = block; }
         internal BlockTableRecord Block { get; }
-        public string LayoutName => ModelType ? "Model" : Block.Name;
+        internal string LayoutName => ModelType ? "Model" : Block.Name;
     }
 
     public partial class BlockTableRecord
@@ -81,7 +81,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class PlotSettings : DBObject
     {
         public PlotSettings(bool modelType) { ModelType = modelType; }
-        public bool ModelType { get; }
+        internal bool ModelType { get; }
         internal string Device, Media, StyleSheet;
         internal Extents2d? Window;
         internal PlotType Type = PlotType.Display;
@@ -140,8 +140,8 @@ namespace Autodesk.AutoCAD.PlottingServices
 {
     using Autodesk.AutoCAD.DatabaseServices;
 
-    public enum ProcessPlotState { NotPlotting = 0, BackgroundPlotting = 1, ForegroundPlotting = 2 }
-    public enum MatchingPolicy { MatchDisabled = 0, MatchEnabled = 1, MatchEnabledCustom = 2, MatchEnabledTmpCustom = 3 }
+    public enum ProcessPlotState { NotPlotting = 0, ForegroundPlotting = 2 }
+    public enum MatchingPolicy { MatchEnabled = 1 }
 
     public partial class PlotInfo
     {

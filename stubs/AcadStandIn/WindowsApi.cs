@@ -9,12 +9,11 @@ using System.Windows.Forms;
 namespace Autodesk.AutoCAD.Windows
 {
     [Flags]
-    public enum DockSides { None = 0, Left = 0x1000, Right = 0x2000, Top = 0x4000, Bottom = 0x8000 }
+    public enum DockSides { None = 0, Left = 0x1000, Right = 0x2000 }
 
     public partial class Palette
     {
-        internal Palette(string name) { Name = name; }
-        public string Name { get; }
+        internal Palette() { }
     }
 
     public partial class PaletteSet
@@ -24,23 +23,20 @@ namespace Autodesk.AutoCAD.Windows
 
         public PaletteSet(string name, Guid toolId)
         {
-            Name = name;
             window = new Form { Text = name, FormBorderStyle = FormBorderStyle.SizableToolWindow, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual, Size = new Size(250, 600) };
             // A palette set's close button hides it; the set lives as long as the session.
             window.FormClosing += (sender, e) => { if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; window.Hide(); } };
         }
 
-        public string Name { get; }
-        public DockSides DockEnabled { get; set; } = DockSides.Left | DockSides.Right | DockSides.Top | DockSides.Bottom;
+        public DockSides DockEnabled { get; set; } = DockSides.Left | DockSides.Right;
         public Size MinimumSize { get => window.MinimumSize; set => window.MinimumSize = value; }
-        public Size Size { get => window.Size; set => window.Size = value; }
 
         /// <summary>Adds a palette; its control fills the set's window.</summary>
         public Palette Add(string name, Control control)
         {
             control.Dock = DockStyle.Fill;
             window.Controls.Add(control);
-            return new Palette(name);
+            return new Palette();
         }
 
         public bool Visible
@@ -63,10 +59,8 @@ namespace Autodesk.AutoCAD.Windows
                     throw new ArgumentException("Docking to " + value + " is not enabled.");
                 dock = value;
                 Rectangle area = Screen.PrimaryScreen.WorkingArea;
-                if (value == DockSides.Left || value == DockSides.Right)
+                if (value != DockSides.None)
                     window.Bounds = new Rectangle(value == DockSides.Left ? area.Left : area.Right - window.Width, area.Top, window.Width, area.Height);
-                else if (value == DockSides.Top || value == DockSides.Bottom)
-                    window.Bounds = new Rectangle(area.Left, value == DockSides.Top ? area.Top : area.Bottom - window.Height, area.Width, window.Height);
             }
         }
     }
