@@ -126,14 +126,29 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     var block = new BlockTableRecord { Name = f["name"], Origin = Get(f, "base", P, default) };
                     db.Blocks.AddRecord(block, null);
                     block.DynamicProperties.AddRange(ParseDyn(Get(f, "dyn", s => s, "")));
-                    foreach (var part in parts.Skip(1)) block.AppendEntity(MakeEntity(db, part), Get(part, "handle", s => s, null));
+                    AppendEntities(db, block, parts.Skip(1));
                     break;
                 default:
-                    Entity e = MakeEntity(db, f);
-                    db.ModelSpace.AppendEntity(e, Get(f, "handle", s => s, null));
-                    foreach (var part in parts.Skip(1))
-                        ((BlockReference)e).AttributeCollection.Append((AttributeReference)MakeEntity(db, part), Get(part, "handle", s => s, null));
+                    AppendEntities(db, db.ModelSpace, parts);
                     break;
+            }
+        }
+
+        /// <summary>Appends the entities in order; an ATTRIB belongs to the INSERT before it, as Describe writes them.</summary>
+        private static void AppendEntities(Database db, BlockTableRecord owner, IEnumerable<Dictionary<string, string>> parts)
+        {
+            BlockReference reference = null;
+            foreach (var part in parts)
+            {
+                Entity e = MakeEntity(db, part);
+                string handle = Get(part, "handle", s => s, null);
+                if (e is AttributeReference attribute && reference != null)
+                {
+                    reference.AttributeCollection.Append(attribute, handle);
+                    continue;
+                }
+                owner.AppendEntity(e, handle);
+                reference = e as BlockReference;
             }
         }
 
