@@ -28,11 +28,13 @@ namespace App
         {
             try
             {
-                BlockInsertForm form = new BlockInsertForm(BlockImporter.GetBlockSet(blockSet));
-                Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
-                if (form.DialogResult == DialogResult.OK && form.blockList.SelectedItem != null)
+                using (BlockInsertForm form = new BlockInsertForm(BlockImporter.GetBlockSet(blockSet)))
                 {
-                    InsertBlock(form.blockList.SelectedItem.ToString());
+                    Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
+                    if (form.DialogResult == DialogResult.OK && form.blockList.SelectedItem != null)
+                    {
+                        InsertBlock(form.blockList.SelectedItem.ToString());
+                    }
                 }
             }
             catch

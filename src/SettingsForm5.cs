@@ -31,7 +31,7 @@ namespace App
         {
             try
             {
-                Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(new SettingsForm5());
+                using (SettingsForm5 form = new SettingsForm5()) Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
             }
             catch
             {
