@@ -37,6 +37,7 @@ namespace App
                 for (int i = 0; i < segments; i++) if (pl.GetBulgeAt(i) != 0) return;
                 for (int i = 0; i < segments; i++)
                     AddEntity(tr, space, new Line(Point(pl.GetPoint2dAt(i)), Point(pl.GetPoint2dAt((i + 1) % n))), pl.Layer);
+                pl.UpgradeOpen();
                 pl.Erase(true);
                 count++;
             })) return;
@@ -215,7 +216,8 @@ namespace App
 
         /// <summary>
         /// Asks for a selection filtered to one DXF name (null: any entity) and hands each selected
-        /// entity, opened for write, to action. False when the prompt was cancelled or empty.
+        /// entity, opened for read (as objects on locked layers allow), to action. False when the
+        /// prompt was cancelled or empty.
         /// </summary>
         internal static bool ForSelected(string prompt, string dxfName, Action<Transaction, BlockTableRecord, Entity> action)
         {
@@ -223,7 +225,7 @@ namespace App
             return ids != null && Modify((tr, db) =>
             {
                 BlockTableRecord space = ModelSpace(tr, db);
-                foreach (ObjectId id in ids) action(tr, space, (Entity)tr.GetObject(id, OpenMode.ForWrite));
+                foreach (ObjectId id in ids) action(tr, space, (Entity)tr.GetObject(id, OpenMode.ForRead));
             });
         }
 
