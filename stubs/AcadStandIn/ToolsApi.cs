@@ -160,8 +160,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<ObjectId> ids;
         public ObjectIdCollection(ObjectId[] values) { ids = values.ToList(); }
-        public int Count => ids.Count;
-        public ObjectId this[int index] => ids[index];
         public IEnumerator<ObjectId> GetEnumerator() => ids.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
