@@ -153,6 +153,17 @@ namespace DrawAutoNet.Tests
                 Assert.False(LicenseManager.IsCopyLocked);
                 Assert.False(LicenseManager.GetLicenseStatus().IsEnabled);
             }
+            // Where no drive is found, the record for the id derived from the machine is not a copy.
+            FieldInfo drives = typeof(LicenseManager).GetField("drives", BindingFlags.NonPublic | BindingFlags.Static);
+            object found = drives.GetValue(null);
+            drives.SetValue(null, new List<StorageItem>());
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(LicenseManager.RegistryPath))
+                    key.SetValue("Record", "machine=" + LicenseManager.GetMachineId() + "\n");
+                Assert.False(LicenseManager.IsCopyLocked);
+            }
+            finally { drives.SetValue(null, found); }
         }
 
         [Fact]
