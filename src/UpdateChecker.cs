@@ -105,7 +105,7 @@ namespace App
             {
                 string version = typeof(UpdateChecker).Assembly.GetName().Version.ToString(3);
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(LicenseManager.GetServerAddress().TrimEnd('/') + UpdatePath + Uri.EscapeDataString(version));
-                request.Timeout = 5000;
+                request.Timeout = request.ReadWriteTimeout = 5000;
                 string answer;
                 using (WebResponse response = request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
