@@ -42,6 +42,7 @@ namespace DrawAutoNet.Tests
             File.Delete(data);
             HostSession.Output = Console.Out;
             HostSession.Close();
+            o.A(null); // Drive and DrawAutoApp.Initialize set the UI context
         }
 
         /// <summary>The licence server stand-in answering from this test's update data; the add-in is pointed at it.</summary>
