@@ -16,10 +16,7 @@ import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs
 
-try:
-    import updates
-except ImportError:
-    updates = None
+import updates
 
 MAX_ATTEMPTS = 5
 failed = {}  # machine id -> refused activations
@@ -35,7 +32,7 @@ class Handler(BaseHTTPRequestHandler):
         self.handle_request(parse_qs(body))
 
     def handle_request(self, form):
-        if updates is not None and updates.handle(self):
+        if updates.handle(self):
             return
         url = urlsplit(self.path)
         values = {k: v[0] for k, v in parse_qs(url.query).items()}
