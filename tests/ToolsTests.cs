@@ -23,10 +23,8 @@ namespace DrawAutoNet.Tests
         private readonly StringWriter output = new StringWriter();
         private readonly List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
 
-        // Once the pipe settings key GS() exists, each type's three drawing toggles read off
-        // unless stored (their default gX() lowercases to the "off" text gx()): the tests store
-        // them on, and remove them and Ht() (EW size) afterwards.
-        private static readonly string[] PipeValues = { S.gw(), S.gY(), S.gy(), S.HH(), S.Hh(), S.HI(), S.HO(), S.Ho(), S.HP(), S.Hx(), S.HY(), S.Hy(), S.hf(), S.hG(), S.hg(), S.ho(), S.hP(), S.hp(), S.Ht() };
+        // The pipe settings key GS() exists during the tests, as after a settings window's OK;
+        // Ht() (EW size) is removed afterwards, and the key when the test made it.
         private readonly bool settingsKeyExisted;
 
         public ToolsTests()
@@ -34,15 +32,14 @@ namespace DrawAutoNet.Tests
             HostSession.Output = output;
             HostSession.Open(HostHarness.ExampleDrawing);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(S.GS())) settingsKeyExisted = key != null;
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(S.GS()))
-                foreach (string name in PipeValues.Take(PipeValues.Length - 1)) key.SetValue(name, "on");
+            Registry.CurrentUser.CreateSubKey(S.GS()).Dispose();
         }
 
         public void Dispose()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(S.GS()))
             {
-                foreach (string name in PipeValues) key.DeleteValue(name, false);
+                key.DeleteValue(S.Ht(), false);
                 if (!settingsKeyExisted && key.ValueCount == 0 && key.SubKeyCount == 0) Registry.CurrentUser.DeleteSubKey(S.GS(), false);
             }
             if (savedLeaderSettings != null)
@@ -128,12 +125,12 @@ namespace DrawAutoNet.Tests
             parent.Controls.OfType<T>().First(c => text == null || c.Text == text);
 
         [Theory]
-        [InlineData(nameof(PipeSymbolTool.DrawElbowsStandard), "dz", 300.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawElbowsStandard), "DZ0", 300.0)]
         [InlineData(nameof(PipeSymbolTool.DrawElbowsMetric), null, null)]
-        [InlineData(nameof(PipeSymbolTool.DrawTeesStandard), "ID", 200.0)]
-        [InlineData(nameof(PipeSymbolTool.DrawTeesMetric), "dz", 23.1287)]
+        [InlineData(nameof(PipeSymbolTool.DrawTeesStandard), "ID3", 200.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawTeesMetric), "DZ0", 23.1287)]
         [InlineData(nameof(PipeSymbolTool.DrawReducersStandard), null, 0.0)]
-        [InlineData(nameof(PipeSymbolTool.DrawReducersMetric), "dz", 57.0)]
+        [InlineData(nameof(PipeSymbolTool.DrawReducersMetric), "DZ0", 57.0)]
         public void PipeCommandDrawsPickedRunWithTheFittingsTheLibraryHolds(string command, string fitting, double? trim)
         {
             // The library holds dz and ID only, so the reducers' own fittings are missing.
@@ -172,11 +169,11 @@ namespace DrawAutoNet.Tests
         public void BendGetsTheFirstAvailableFittingForItsAngle()
         {
             // Straight at 2000,0, right angle at 4000,0, a 45-degree arm at 4000,2000.
-            Library(S.Ev(), "IE20", S.dz(), S.Fm());
+            Library(S.Ev(), S.IE() + 20, S.dz(), S.Fm());
             BlockImporter.EnsureBlockLoaded(Db, S.dz());
             HostSession.Answer("0,0", "2000,0", "4000,0", "4000,2000", "3000,1000", "");
             var inserts = Added(PipeSymbolTool.DrawTeesMetric).Where(a => a.StartsWith("INSERT ")).ToList();
-            Assert.Equal(new[] { "INSERT layer=0 block=IE20 at=4000,0 rot=90", "INSERT layer=0 block=Fm at=4000,2000 rot=225" }, inserts);
+            Assert.Equal(new[] { $"INSERT layer=0 block={S.IE()}20 at=4000,0 rot=90", $"INSERT layer=0 block={S.Fm()} at=4000,2000 rot=225" }, inserts);
         }
 
         [Fact]
@@ -201,7 +198,7 @@ namespace DrawAutoNet.Tests
                 fromLayer.Invoke(null, args);
                 return args.Skip(2).ToArray();
             }
-            Assert.Equal(new object[] { 63.0, 2.0, 65.5312, 36.9448, S.eX() + 63, "iv63", 0 }, Spec("iv63", S.EW()));
+            Assert.Equal(new object[] { 63.0, 2.0, 65.5312, 36.9448, S.eX() + 63, (S.IV() + 63).ToLower(), 0 }, Spec((S.IV() + 63).ToLower(), S.EW()));
             Assert.Equal(new object[] { 60.0, 2.0, 57.0, 29.1894, S.Ix() + 50, S.IX() + 50, 5 }, Spec(S.IX() + 50, S.EY()));
             Assert.Equal(new object[] { 1.0, 2.0, 3.0, 4.0, "label", "layer", 0 }, Spec(S.IV() + 64, S.EW()));
         }
@@ -352,7 +349,7 @@ namespace DrawAutoNet.Tests
         {
             Library(S.EU(), S.dz(), "E1");
             Library(S.ClashFreeBlockSet, "K1");
-            string printed = HostHarness.Run(Drawing("BLOCK name=dz base=0,0 | LINE from=0,0 to=1,0", "BLOCK name=OWN base=0,0 | LINE from=0,0 to=1,0"),
+            string printed = HostHarness.Run(Drawing($"BLOCK name={S.dz()} base=0,0 | LINE from=0,0 to=1,0", "BLOCK name=OWN base=0,0 | LINE from=0,0 to=1,0"),
                 "LOCKLIB", "UNLOCKLIB", "LOCKBLOCK", "DA_LOCKBLOCK");
             // Without a licence all three library blocks are locked, and the drawing holds one.
             Assert.Contains(string.Format(S.LockedBlocksCountTextTemplate, 3).Trim(), printed);

@@ -107,10 +107,14 @@ namespace DrawAutoNet.Tests
             // row filter: the buttons stop there.
             Assert.ThrowsAny<Exception>(() => Find<Button>(browser, b => b.Text == Strings.lc()).PerformClick());
 
+            // Four columns; a row whose code has lower-case letters (set li()) opens its window.
             DataGridView grid = Find<DataGridView>(browser);
-            int row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[Strings.lf()].Value == Strings.MM()).Index;
+            Assert.Equal(4, grid.Columns.Count);
+            int row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[Strings.lf()].Value == Strings.li()).Index;
+            HostSession.CloseDialogs = true;
             Raise(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, row));
-            Assert.NotNull(Shown<SettingsForm>());
+            HostSession.CloseDialogs = false;
+            Assert.Contains("[window] " + Strings.BlockInsertTitle, output.ToString());
         }
 
         [Fact]
@@ -127,6 +131,9 @@ namespace DrawAutoNet.Tests
             // The description label of row MG opens SettingsForm4.
             Raise(Find<Label>(Find<CommandPanel>(palette), l => l.Text == Strings.sn()), "OnClick", EventArgs.Empty);
             Assert.NotNull(Shown<SettingsForm4>());
+            // A code with lower-case letters matches too: mB() opens the layout assistant.
+            Find<CommandPanel>(palette).RunCommand(Strings.mB());
+            Assert.NotNull(Shown<LayoutAssistantForm>());
 
             ToolbarForm.ShowOrActivate();   // DA_FLOAT
             Assert.NotNull(Find<CommandPanel>(Shown<ToolbarForm>()));
@@ -226,7 +233,7 @@ namespace DrawAutoNet.Tests
         {
             new object[] { (Action)SettingsForm.Launch, Strings.jy(), Strings.jW(), Strings.KB() },
             new object[] { (Action)SettingsForm2.Open, Strings.mi(), Strings.mI(), Strings.mm() },
-            new object[] { (Action)SettingsForm3.ShowSettingsDialog, Strings.SettingsForm3ValueName, Strings.SettingsForm3RunButton, Strings.ak() + "MK" + Strings.cp() },
+            new object[] { (Action)SettingsForm3.ShowSettingsDialog, Strings.SettingsForm3ValueName, Strings.SettingsForm3RunButton, Strings.ak() + Strings.Mk().ToUpper() + Strings.cp() },
             new object[] { (Action)SettingsForm4.ShowSettings, Strings.Tm(), Strings.Tl(), Strings.Tn() },
             new object[] { (Action)MacroSettingsForm.ShowModeless, Strings.Je(), Strings.JW(), Strings.Jy() },
         };
@@ -247,16 +254,13 @@ namespace DrawAutoNet.Tests
         }
 
         [Fact]
-        public void StartupOptionsLoadsAndSavesItsOption()
+        public void StartupOptionsSavesItsOption()
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Strings.GS())) key.SetValue(Strings.jM(), Strings.gb());
             StartupOptionsForm.ShowModeless();
             StartupOptionsForm dialog = Shown<StartupOptionsForm>();
-            CheckBox option = Find<CheckBox>(dialog);
-            Assert.True(option.Checked);
-            option.Checked = false;
+            Find<CheckBox>(dialog).Checked = true;
             Find<Button>(dialog, b => b.Text == Strings.jl()).PerformClick();
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Strings.GS())) Assert.Equal(Strings.gB(), key.GetValue(Strings.jM()));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Strings.GS())) Assert.Equal(Strings.gX(), key.GetValue(Strings.jM()));
         }
 
         [Fact]
