@@ -54,9 +54,11 @@ namespace App
         {
             try
             {
-                BatchPlotForm dlg = new BatchPlotForm();
-                dlg.StartPosition = FormStartPosition.CenterScreen;
-                Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                using (BatchPlotForm dlg = new BatchPlotForm())
+                {
+                    dlg.StartPosition = FormStartPosition.CenterScreen;
+                    Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                }
             }
             catch (Exception ex)
             {
@@ -664,7 +666,9 @@ namespace App
                     if (!string.IsNullOrEmpty(v1)) cmbPrinter.Text = v1;
 
                     string v2 = key.GetValue(Strings.RegPaperName(), Strings.EmptyValue()) as string;
-                    if (!string.IsNullOrEmpty(v2)) cmbPaperName.Text = v2;
+                    // The paper list is filled for the restored printer first, so the saved paper
+                    // can be selected in it.
+                    if (!string.IsNullOrEmpty(v2)) { UpdateMediaList(); cmbPaperName.Text = v2; }
 
                     string v3 = key.GetValue(Strings.RegPlotStyle(), Strings.FallbackPlotStyle1()) as string;
                     if (!string.IsNullOrEmpty(v3)) cmbPlotStyle.Text = v3;
@@ -676,9 +680,9 @@ namespace App
                     if (!string.IsNullOrEmpty(v5)) cmbLayoutChoice.Text = v5;
 
                     string v6 = key.GetValue(Strings.RegPageNoDecision(), Strings.ContinuousNumberAssignment()) as string;
-                    // Runs with mLoading still true, so restoring the page option does not rebuild
-                    // the second option list.
-                    if (!string.IsNullOrEmpty(v6)) cmbPageNoDecision.Text = v6;
+                    // Runs with mLoading still true, so the second option list is rebuilt here
+                    // for the restored page option before the saved second option is selected.
+                    if (!string.IsNullOrEmpty(v6)) { cmbPageNoDecision.Text = v6; UpdateScaleOptions(); }
 
                     string v7 = key.GetValue(Strings.RegScaleLines(), Strings.FloorGroupingAssignment()) as string;
                     if (!string.IsNullOrEmpty(v7)) cmbScaleLines.Text = v7;

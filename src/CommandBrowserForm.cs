@@ -476,7 +476,8 @@ namespace App
                     case var _ when key == Resources.Strings.MY():
                         // This target is shown as a modal dialog, so RunCommand, and with it the
                         // double-click handler, waits until that form closes.
-                        Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(new MainForm());
+                        using (MainForm form = new MainForm())
+                            Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
                         break;
                     // Calls ShowWindow again. Since the browser is already visible when a row is
                     // double-clicked, this only restores it and brings it forward.

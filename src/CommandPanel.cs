@@ -373,7 +373,7 @@ namespace App
                 case var value21 when value21 == Resources.Strings.Ev(): case var value22 when value22 == Resources.Strings.Ew(): case var value23 when value23 == Resources.Strings.Ex():
                 case var value24 when value24 == Resources.Strings.lv(): case var value25 when value25 == Resources.Strings.lX(): case var value26 when value26 == Resources.Strings.MM():
                 case var value27 when value27 == Resources.Strings.MG(): case var value28 when value28 == Resources.Strings.Mb(): case var value29 when value29 == Resources.Strings.Td():
-                case var value30 when value30 == Resources.Strings.Tb(): case var value31 when value31 == Resources.Strings.Mh():
+                case var value30 when value30 == Resources.Strings.Tb(): case var value31 when value31 == Resources.Strings.Mh(): case var value32 when value32 == Resources.Strings.Mk():
                     // RunCommand normalises the name again, which leaves s1 unchanged.
                     RunCommand(s1);
                     return;
@@ -408,8 +408,8 @@ namespace App
         /// </summary>
         private void OnActivateClick(object s, EventArgs e)
         {
-            MainForm a = new MainForm();
-            Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(a);
+            using (MainForm a = new MainForm())
+                Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(a);
             RefreshButtonState();
         }
 

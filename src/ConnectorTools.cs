@@ -555,20 +555,20 @@ namespace App
 
                 object entityObj;
                 object pickPoint;
-                // The second pick supplies a reference height. Only a lightweight polyline passes
-                // the cast; anything else shows the warning and ends the command, and cancelling
-                // throws to the outer catch.
+                // The second pick supplies a reference height. Only a text passes the cast;
+                // anything else shows the warning and ends the command, and cancelling throws to
+                // the outer catch.
                 utility.GetEntity(out entityObj, out pickPoint, "\n[TEXT] yazı seçin: ");
-                var guide = entityObj as AcadLWPolyline;
+                var guide = entityObj as AcadText;
                 if (guide == null)
                 {
                     MessageBoxHelper.Show("Lütfen bir text seçin!", "Hata", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
 
-                object coordsObj = guide.Coordinates;
-                // A lightweight polyline's Coordinates is a flat X, Y list, so coords[1] is the Y
-                // of its first vertex. That Y is the level every horizontal run uses.
+                object coordsObj = guide.InsertionPoint;
+                // The text's insertion point is an X, Y, Z array, so coords[1] is its Y. That Y is
+                // the level every horizontal run uses.
                 double[] coords = (double[])coordsObj;
 
                 for (int i = 0; i < selectionSet.Count; i++)
@@ -726,8 +726,9 @@ namespace App
                 var secondLine = doc.ModelSpace.AddLine(endPoint, corner);
 
                 // Both legs are drawn toward the shared corner and then passed to JOIN on the
-                // command line by their handles.
-                doc.SendCommand($"_.JOIN {firstLine.Handle} {secondLine.Handle}");
+                // command line, each picked by its handle through handent; the blank answer ends
+                // the selection and the command.
+                doc.SendCommand($"_.JOIN (handent \"{firstLine.Handle}\") (handent \"{secondLine.Handle}\") \n");
             }
             catch
             {
@@ -752,10 +753,10 @@ namespace App
                 var endLine = doc.ModelSpace.AddLine(endPoint, endCorner);
                 var middleLine = doc.ModelSpace.AddLine(startCorner, endCorner);
 
-                // Joined in two steps, the start stub with the middle line and then the middle
-                // line with the end stub, each sent as its own command string.
-                doc.SendCommand($"_.JOIN {startLine.Handle} {middleLine.Handle}");
-                doc.SendCommand($"_.JOIN {middleLine.Handle} {endLine.Handle}");
+                // Joined in one step, the start stub, the middle line and the end stub picked by
+                // their handles: a first JOIN of two of them would replace the middle line, and a
+                // second one could no longer pick it.
+                doc.SendCommand($"_.JOIN (handent \"{startLine.Handle}\") (handent \"{middleLine.Handle}\") (handent \"{endLine.Handle}\") \n");
             }
             catch
             {
@@ -778,19 +779,19 @@ namespace App
                     return;
                 }
 
-                // Builds one LAYER command with the Make option and the name READABLE, listing
-                // each new handle on its own line. For example, startCount 10 and endCount 13 add
-                // the handles of items 10, 11 and 12.
-                string command = "_.layer _Make READABLE -Entity:";
+                // Makes the layer READABLE with the LAYER command's Make option, then moves the
+                // new entities to it with CHPROP, each picked by its handle through handent. For
+                // example, startCount 10 and endCount 13 pick items 10, 11 and 12.
+                string command = "_.-LAYER _Make READABLE \n_.CHPROP";
 
                 for (int i = startCount; i < endCount; i++)
                 {
                     var entity = doc.ModelSpace.Item(i);
-                    command += $"\n{entity.Handle}";
+                    command += $" (handent \"{entity.Handle}\")";
                 }
 
-                // Two trailing newlines close the handle list and the command input.
-                command += "\n\n";
+                // The blank answers end the selection, and after the layer option the command.
+                command += " \n_LA READABLE \n";
                 doc.SendCommand(command);
             }
             catch

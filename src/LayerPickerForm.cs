@@ -211,7 +211,9 @@ namespace App
         /// <param name="action">按钮传入的标记。</param>
         private void RunAction(string action)
         {
-            // The form closes first on every path, even when the checks below stop the action.
+            // The layer name is read before the form closes, since closing disposes the combo
+            // box. The form closes first on every path, even when the checks below stop the action.
+            string layer = layerComboBox.Text;
             Close();
 
             var doc = Acad.DocumentManager.MdiActiveDocument;
@@ -232,7 +234,6 @@ namespace App
             else if (action == Resources.Strings.jf())
             {
                 // For a DropDownList combo, Text is the selected layer's name.
-                string layer = layerComboBox.Text;
                 if (!string.IsNullOrEmpty(layer))
                 {
                     // Seven substrings are each replaced by E(), in this order, and the ends are

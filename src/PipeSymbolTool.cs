@@ -592,18 +592,19 @@ namespace App
                                         between = 360.0 - between;
                                     }
                                     // A 3.5 degree tolerance either side. A right angle takes
-                                    // precedence, and any other bend, including a straight
-                                    // continuation, gets no fitting and no trims.
+                                    // precedence; a 45 degree turn leaves its arms 135 degrees
+                                    // apart. Any other bend, including a straight continuation or
+                                    // a hairpin, gets no fitting and no trims.
                                     bool isRightAngle = Math.Abs(between - 90.0) <= 3.5;
-                                    bool isDiagonal = !isRightAngle && Math.Abs(between - 45.0) <= 3.5;
+                                    bool isDiagonal = !isRightAngle && Math.Abs(between - 135.0) <= 3.5;
                                     if (isRightAngle)
                                     {
-                                        // Snaps each arm to the nearest multiple of 90, for
-                                        // example 88 to 90 and 358 to 0. Math.Round rounds halves
-                                        // to even, so arms at 45 and 135 snap to 0 and 180, a pair
-                                        // the offset helper has no case for.
-                                        double inSnapped = Math.Round(inDegrees / 90.0) * 90.0 % 360.0;
-                                        double outSnapped = Math.Round(outDegrees / 90.0) * 90.0 % 360.0;
+                                        // Snaps the incoming arm to the nearest multiple of 45,
+                                        // for example 88 to 90 and 358 to 0, and puts the outgoing
+                                        // arm 90 degrees from it on its own side, so arms at 45
+                                        // and 135 stay a diagonal right angle.
+                                        double inSnapped = Math.Round(inDegrees / 45.0) * 45.0 % 360.0;
+                                        double outSnapped = (inSnapped + ((outDegrees - inDegrees + 360.0) % 360.0 < 180.0 ? 90.0 : 270.0)) % 360.0;
                                         double rotationDegrees = GetRightAngleRotation(inSnapped, outSnapped);
                                         // spec.ColorIndex is passed as the size index that only
                                         // the EY() lookup uses.
@@ -689,6 +690,7 @@ namespace App
                                         transaction.AddNewlyCreatedDBObject(band, true);
                                         DrawingUtilities.A(transaction, database, band);
                                     }
+                                    path.Dispose();
                                 }
                                 else if (pipeType != Resources.Strings.gL())
                                 {
@@ -713,6 +715,13 @@ namespace App
                                             // Start uses slot 2m and end uses slot 2m+1.
                                             Point3d start = new Point3d(spec.Vertices[m].X + offsetsX[m * 2], spec.Vertices[m].Y + offsetsY[m * 2], 0.0);
                                             Point3d end = new Point3d(spec.Vertices[m + 1].X + offsetsX[m * 2 + 1], spec.Vertices[m + 1].Y + offsetsY[m * 2 + 1], 0.0);
+                                            // If the trims reverse the segment, it is drawn
+                                            // untrimmed, as in the double-line branch below.
+                                            if ((end.X - start.X) * (spec.Vertices[m + 1].X - spec.Vertices[m].X) + (end.Y - start.Y) * (spec.Vertices[m + 1].Y - spec.Vertices[m].Y) <= 0.0)
+                                            {
+                                                start = new Point3d(spec.Vertices[m].X, spec.Vertices[m].Y, 0.0);
+                                                end = new Point3d(spec.Vertices[m + 1].X, spec.Vertices[m + 1].Y, 0.0);
+                                            }
                                             double dx = end.X - start.X;
                                             double dy = end.Y - start.Y;
                                             double segmentLength = Math.Sqrt(dx * dx + dy * dy);
@@ -932,8 +941,8 @@ namespace App
         }
 
         /// <summary>
-        /// Takes two arm angles snapped to multiples of 90 and returns the arm from which the other
-        /// lies 90 degrees counter-clockwise. (0,90) gives 0, (180,90) gives 90, and across the
+        /// Takes two arm angles 90 degrees apart, snapped to multiples of 45, and returns the arm
+        /// from which the other lies 90 degrees counter-clockwise. (0,90) gives 0, (180,90) gives 90, and across the
         /// wrap (0,270) gives 270.
         /// </summary>
         private static double GetRightAngleRotation(double v, double w)
@@ -956,7 +965,8 @@ namespace App
         /// start of segment y+1 back by x along their own directions, leaving a gap at the corner
         /// for the fitting. Example: corner (10,0), previous (0,0), next (10,10), x 3 gives v 180,
         /// w 90, the first segment ending at (7,0) and the second starting at (10,3). Only the
-        /// eight exact perpendicular pairs are handled; anything else writes nothing.
+        /// eight exact perpendicular axis pairs and the perpendicular diagonal pairs are handled;
+        /// anything else writes nothing.
         /// </summary>
         private static void ApplyRightAngleOffsets(double v, double w, double x, int y, double[] z, double[] aa)
         {
@@ -1001,6 +1011,15 @@ namespace App
             {
                 aa[num] = 0.0 - x;
                 z[num2] = 0.0 - x;
+            }
+            else if (v % 90.0 == 45.0 && w % 90.0 == 45.0)
+            {
+                // Diagonal arms: each end moves x along its own arm, x/√2 on both axes.
+                double d = x / Math.Sqrt(2.0);
+                z[num] = v == 45.0 || v == 315.0 ? d : 0.0 - d;
+                aa[num] = v < 180.0 ? d : 0.0 - d;
+                z[num2] = w == 45.0 || w == 315.0 ? d : 0.0 - d;
+                aa[num2] = w < 180.0 ? d : 0.0 - d;
             }
         }
 
@@ -1250,9 +1269,9 @@ namespace App
                                 string name = record.Name;
                                 if (name.IndexOf(Resources.Strings.Ig(), StringComparison.OrdinalIgnoreCase) < 0) continue;
                                 // A record matches when its name contains Ig() in any case and
-                                // holds the rounded or fallback size as a plain substring, so 90
-                                // also matches a name containing 190.
-                                if (!name.Contains(roundedSize.ToString()) && (fallbackSize == roundedSize || !name.Contains(fallbackSize.ToString()))) continue;
+                                // holds the rounded or fallback size as a whole number, so 90
+                                // does not match a name containing 190.
+                                if (!System.Text.RegularExpressions.Regex.IsMatch(name, "(?<!\\d)(" + roundedSize + "|" + fallbackSize + ")(?!\\d)")) continue;
                                 return name;
                             }
                         }

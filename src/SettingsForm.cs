@@ -324,11 +324,13 @@ namespace App
         /// </summary>
         private void BrowseHeaderFile()
         {
-            System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-            openFileDialog.Filter = Resources.Strings.Ka();
-            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
             {
-                headerFileTextBox.Text = openFileDialog.FileName;
+                openFileDialog.Filter = Resources.Strings.Ka();
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    headerFileTextBox.Text = openFileDialog.FileName;
+                }
             }
         }
 

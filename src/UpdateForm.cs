@@ -101,7 +101,7 @@ namespace App
                 this.statusTitleLabel.Text = Resources.Strings.TX();
                 this.statusTitleLabel.ForeColor = System.Drawing.Color.FromArgb(22, 101, 52);
                 this.statusValueLabel.Text = Resources.Strings.Tx() + info.CurrentVersion + Resources.Strings.aP();
-                this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 13f, System.Drawing.FontStyle.Bold);
+                using (System.Drawing.Font old = this.statusValueLabel.Font) this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 13f, System.Drawing.FontStyle.Bold);
                 this.statusValueLabel.ForeColor = System.Drawing.Color.FromArgb(22, 101, 52);
                 this.statusDetailLabel.Text = Resources.Strings.TY();
                 this.statusDetailLabel.ForeColor = System.Drawing.Color.FromArgb(21, 128, 61);
@@ -119,7 +119,7 @@ namespace App
                 this.statusTitleLabel.ForeColor = System.Drawing.Color.FromArgb(153, 27, 27);
                 string expiry = info.ExpiryDate != System.DateTime.MinValue && info.ExpiryDate.Year >= 2000 ? info.ExpiryDate.ToString(Resources.Strings.Be()) : Resources.Strings.ta();
                 this.statusValueLabel.Text = Resources.Strings.tB() + expiry + Resources.Strings.aP();
-                this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 12f, System.Drawing.FontStyle.Bold);
+                using (System.Drawing.Font old = this.statusValueLabel.Font) this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 12f, System.Drawing.FontStyle.Bold);
                 this.statusValueLabel.ForeColor = System.Drawing.Color.FromArgb(185, 28, 28);
                 this.statusDetailLabel.Text = Resources.Strings.tb() + info.LatestVersion + Resources.Strings.tC();
                 this.statusDetailLabel.ForeColor = System.Drawing.Color.FromArgb(185, 28, 28);
@@ -133,7 +133,7 @@ namespace App
             statusPanel.Invalidate();
             this.statusTitleLabel.Text = Resources.Strings.td();
             this.statusTitleLabel.ForeColor = System.Drawing.Color.FromArgb(146, 64, 14);
-            this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 15.5f, System.Drawing.FontStyle.Bold);
+            using (System.Drawing.Font old = this.statusValueLabel.Font) this.statusValueLabel.Font = new System.Drawing.Font(Resources.Strings.G(), 15.5f, System.Drawing.FontStyle.Bold);
             this.statusValueLabel.ForeColor = System.Drawing.Color.FromArgb(180, 83, 9);
             this.UpdateCountdown(info.ExpiryDate);
             this.statusDetailLabel.Text = string.Format(Resources.Strings.tE(), info.ExpiryDate);
@@ -184,7 +184,9 @@ namespace App
                 webClient.DownloadProgressChanged += this.WebClient_DownloadProgressChanged;
                 webClient.DownloadFileCompleted += (sender, e) =>
                 {
-                    // Handle completion on UI thread
+                    // Handle completion on UI thread; a download cancelled by closing the form
+                    // completes after the form is gone, and then there is nothing to update.
+                    if (this.IsDisposed) return;
                     this.Invoke(new System.Action(() => {
                         if (e.Error != null)
                         {
@@ -199,6 +201,7 @@ namespace App
                         {
                             int nextIndex = index + 1;
                             if (nextIndex < downloadUrls.Count) { this.StartDownload(nextIndex); return; }
+                            downloadButton.Enabled = true; refreshButton.Enabled = true; this.progressLabel.Text = Resources.Strings.vl(); MessageBoxHelper.Show(this, Resources.Strings.tG(), Resources.Strings.tg(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation); return;
                         }
                         progressBar.Value = 100; downloadButton.Enabled = true; refreshButton.Enabled = true; this.progressLabel.Text = Resources.Strings.vm();
                         System.Windows.Forms.DialogResult result = MessageBoxHelper.Show(this, Resources.Strings.vN(), Resources.Strings.vn(), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk);
@@ -228,7 +231,7 @@ namespace App
                 MessageBoxHelper.Show(this, Resources.Strings.tK() + info.ExpiryDate.ToString(Resources.Strings.Be()) + Resources.Strings.tk() + info.LatestVersion + Resources.Strings.tL(), Resources.Strings.tl(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
             this.Close();
         }
-        private void UpdateForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) { if (countdownTimer != null) countdownTimer.Stop(); if (webClient != null && webClient.IsBusy) webClient.CancelAsync(); }
+        private void UpdateForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) { if (countdownTimer != null) countdownTimer.Stop(); if (webClient != null && webClient.IsBusy) webClient.CancelAsync(); if (webClient != null) webClient.Dispose(); }
 
         private void OnInfoReceived(UpdateInfo info)
         {
@@ -249,6 +252,7 @@ namespace App
 
         private void WebClient_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
+            if (this.IsDisposed) return;
             this.Invoke(new System.Action(() =>
             {
                 progressBar.Value = e.ProgressPercentage;

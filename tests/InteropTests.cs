@@ -59,7 +59,7 @@ namespace DrawAutoNet.Tests
             string line = Assert.Single(HostSession.Changes(before, HostSession.Snapshot()));
             Assert.StartsWith("+ LINE handle=", line);
             string handle = line.Split(' ')[2].Substring("handle=".Length);
-            Assert.Equal(new[] { "_.OSNAP _OFF ", "_.layer _Make READABLE -Entity:\n" + handle + "\n\n" }, HostSession.Queued);
+            Assert.Equal(new[] { "_.OSNAP _OFF ", "_.-LAYER _Make READABLE \n_.CHPROP (handent \"" + handle + "\") \n_LA READABLE \n" }, HostSession.Queued);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using AcadStandIn;
 using App;
@@ -85,7 +86,7 @@ namespace DrawAutoNet.Tests
         private void OpenBlocks() => HostSession.Open(Drawing(
             "BLOCK name=B base=0,0 | LINE from=-5,-2 to=5,2",
             "INSERT handle=30 block=B at=0,0", "INSERT handle=31 block=B at=200,0", "INSERT handle=32 block=B at=100,0", "INSERT handle=33 block=B at=300,150",
-            "LWPOLYLINE handle=34 pts=0,50;400,50 closed=0"));
+            "TEXT handle=34 text=KT at=20,50 height=10"));
 
         private static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
 
@@ -168,12 +169,13 @@ namespace DrawAutoNet.Tests
         [Fact]
         public void BendGetsTheFirstAvailableFittingForItsAngle()
         {
-            // Straight at 2000,0, right angle at 4000,0, a 45-degree arm at 4000,2000.
+            // Straight at 2000,0, right angle at 4000,0, a 45-degree turn at 4000,2000, a right
+            // angle between diagonal arms at 3000,3000 and a hairpin, which gets none, at 4000,4000.
             Library(S.Ev(), S.IE() + 20, S.dz(), S.Fm());
             BlockImporter.EnsureBlockLoaded(Db, S.dz());
-            HostSession.Answer("0,0", "2000,0", "4000,0", "4000,2000", "3000,1000", "");
+            HostSession.Answer("0,0", "2000,0", "4000,0", "4000,2000", "3000,3000", "4000,4000", "4000,3000", "");
             var inserts = Added(PipeSymbolTool.DrawTeesMetric).Where(a => a.StartsWith("INSERT ")).ToList();
-            Assert.Equal(new[] { $"INSERT layer=0 block={S.IE()}20 at=4000,0 rot=90", $"INSERT layer=0 block={S.Fm()} at=4000,2000 rot=225" }, inserts);
+            Assert.Equal(new[] { $"INSERT layer=0 block={S.IE()}20 at=4000,0 rot=90", $"INSERT layer=0 block={S.Fm()} at=4000,2000 rot=135", $"INSERT layer=0 block={S.IE()}20 at=3000,3000 rot=315" }, inserts);
         }
 
         [Fact]
@@ -287,27 +289,28 @@ namespace DrawAutoNet.Tests
             LeaderSettings("Sağ", "200", "False", "False");
             HostSession.Answer("30 33");
             Assert.Equal(new[] { "LINE layer=0 from=0,0 to=0,150", "LINE layer=0 from=300,150 to=0,150" }, Added(ConnectorTools.ConnectBlocksOrthogonal));
-            AssertJoinedAndMoved(1);
+            AssertJoinedAndMoved();
 
             // VC with dynamic length: stubs half a block wide toward the point, and a line between.
             LeaderSettings("Sağ", "200", "True", "False");
             HostSession.Answer("30 32", "100,100");
             Assert.Equal(new[] { "LINE layer=0 from=0,0 to=0,5", "LINE layer=0 from=100,0 to=100,5", "LINE layer=0 from=0,5 to=100,5" }, Added(ConnectorTools.ConnectBlocksToPoint));
-            AssertJoinedAndMoved(2);
+            AssertJoinedAndMoved();
         }
 
-        /// <summary>The queued JOIN commands name the new lines, and the layer command lists them all.</summary>
-        private static void AssertJoinedAndMoved(int joins)
+        /// <summary>One queued JOIN picks the new lines by handle, and the layer change picks them all.</summary>
+        private static void AssertJoinedAndMoved()
         {
             var queued = HostSession.Queued.ToList();
             HostSession.Queued.Clear();
+            Assert.Equal(3, queued.Count);
             Assert.Equal("_.OSNAP _OFF ", queued[0]);
-            var joined = queued.Skip(1).Take(joins).Select(q => q.Split(' ')).ToList();
-            Assert.All(joined, j => Assert.Equal("_.JOIN", j[0]));
-            string layer = Assert.Single(queued.Skip(1 + joins));
-            Assert.StartsWith("_.layer _Make READABLE -Entity:\n", layer);
-            Assert.Equal(joined.SelectMany(j => j.Skip(1)).Distinct().OrderBy(h => h), layer.Split('\n').Skip(1).Where(h => h != "").OrderBy(h => h));
+            Assert.Matches("^_\\.JOIN( \\(handent \"[0-9A-F]+\"\\))+ \n$", queued[1]);
+            Assert.Matches("^_\\.-LAYER _Make READABLE \n_\\.CHPROP( \\(handent \"[0-9A-F]+\"\\))+ \n_LA READABLE \n$", queued[2]);
+            Assert.Equal(Handles(queued[1]), Handles(queued[2]));
         }
+
+        private static IEnumerable<string> Handles(string command) => Regex.Matches(command, "handent \"(\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value).OrderBy(h => h);
 
         [Fact]
         public void SortingJoinsNeighboursInsteadOfThePickOrder()

@@ -54,9 +54,9 @@ namespace DrawAutoNet.Tests
             return server;
         }
 
-        void Write(string latest, DateTime expiry, bool exempt) => File.WriteAllText(data,
+        void Write(string latest, DateTime expiry, bool exempt, string file = "src/bin/Debug/net48/DrawAutoNet.dll") => File.WriteAllText(data,
             $"{{\"latest\": \"{latest}\", \"expiry\": {{\"{Installed}\": \"{expiry:yyyy-MM-dd}\"}}, \"exempt\": [{(exempt ? "\"" + Installed + "\"" : "")}]," +
-            " \"file\": \"src/bin/Debug/net48/DrawAutoNet.dll\", \"urls\": [\"http://127.0.0.1:9/new.dll\", \"{server}/download/new.dll\"]}");
+            $" \"file\": \"{file}\", \"urls\": [\"http://127.0.0.1:9/new.dll\", \"{{server}}/download/new.dll\"]}}");
 
         static void Until(Func<bool> done)
         {
@@ -211,6 +211,18 @@ namespace DrawAutoNet.Tests
                     () => Showing(Resources.Strings.vN()) != null);
             }
             Assert.Equal(new FileInfo(Path.Combine(Repo, "src/bin/Debug/net48/DrawAutoNet.dll")).Length, new FileInfo(saved).Length);
+        }
+
+        [Fact]
+        public void ADownloadTooSmallToBeTheAddInIsReportedAsFailed()
+        {
+            using (Serve(DateTime.Today.AddDays(30)))
+            {
+                Write("9.9.9", DateTime.Today.AddDays(30), false, "stubs/LicenseServer/updates.json");
+                Drive(new DrawAutoCommands().Command_Update,
+                    () => Click(Resources.Strings.tc() + "9.9.9"),
+                    () => Showing(Resources.Strings.vl()) != null && Showing(Resources.Strings.tG()) != null);
+            }
         }
 
         [Fact]

@@ -180,6 +180,23 @@ namespace DrawAutoNet.Tests
             Assert.Contains(record.Split('\n'), l => l.StartsWith("LWPOLYLINE handle=" + frames[1].Handle + " "));
         }
 
+        [Fact]
+        public void BatchPlotFormRestoresTheSavedPaperAndPageOptions()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Strings.RegistryPath()))
+            {
+                key.SetValue(Strings.RegPrinter(), Strings.FallbackPrinter1());
+                key.SetValue(Strings.RegPaperName(), Strings.FallbackPaper3());
+                key.SetValue(Strings.RegPageNoDecision(), Strings.FloorGroupingAssignment());
+                key.SetValue(Strings.RegScaleLines(), Strings.TextTagGroupingAssignment());
+            }
+            var form = new BatchPlotForm();
+            Assert.Equal(Strings.FallbackPaper3(), Find<ComboBox>(form, c => c.Items.Contains(Strings.FallbackPaper1())).Text);
+            Assert.Equal(Strings.TextTagGroupingAssignment(), Find<ComboBox>(form, c => c.Items.Contains(Strings.TextTagGroupingAssignment()) && c.Items.Count == 2).Text);
+            Assert.NotNull(Find<Label>(form, l => l.Text == Strings.FinalSize6()));
+            form.Dispose();
+        }
+
         /// <summary>Plots the frames with the page options; returns each file's name and window.</summary>
         private Dictionary<string, string> Plot(Entity[] frames, string pageOption, string secondOption)
         {
@@ -280,18 +297,24 @@ namespace DrawAutoNet.Tests
             Assert.Equal(new[] { Strings.ji() + "PIPE" + Strings.jJ() }, HostSession.Queued);
         }
 
-        [Fact]
-        public void MessageBoxReturnsTheButtonPressed()
+        [Theory]
+        [InlineData(MessageBoxButtons.YesNo, "KT0", DialogResult.No)]
+        [InlineData(MessageBoxButtons.YesNoCancel, "KU0", DialogResult.Cancel)]
+        [InlineData(MessageBoxButtons.AbortRetryIgnore, "Bỏ qua", DialogResult.Ignore)]
+        public void MessageBoxReturnsTheButtonPressed(MessageBoxButtons buttons, string pressed, DialogResult expected)
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == Strings.kS() + "Hỏi");
-                Button no = box == null ? null : Find<Button>(box, b => b.Text == Strings.kt());
-                if (no != null) { timer.Stop(); no.PerformClick(); }
+                if (box == null) return;
+                timer.Stop();
+                Button button = Find<Button>(box, b => b.Text == pressed);
+                if (button != null) button.PerformClick();
+                else box.DialogResult = DialogResult.OK;   // no such button: dismissed with OK
             };
             timer.Start();
-            Assert.Equal(DialogResult.No, MessageBoxHelper.Show("Xóa?", "Hỏi", MessageBoxButtons.YesNo, MessageBoxIcon.Question));
+            Assert.Equal(expected, MessageBoxHelper.Show("Xóa?", "Hỏi", buttons, MessageBoxIcon.Question));
             timer.Dispose();
         }
     }

@@ -169,6 +169,9 @@ namespace Resources
         public static string ActivationRefusedText => "Máy chủ bản quyền không chấp nhận yêu cầu kích hoạt.";
         public static string ActivationWaitTemplate => "Bạn đã thử kích hoạt quá nhiều lần. Vui lòng thử lại sau {0} phút.";
         public static string UpdateBlockedMessageTemplate => "Phiên bản {0} đã hết hạn sử dụng. Vui lòng cập nhật lên phiên bản {1}.";
+        public static string RetryButtonText => "Thử lại";
+        public static string AbortButtonText => "Hủy bỏ";
+        public static string IgnoreButtonText => "Bỏ qua";
         public static string UpdateCheckFailedText => "Không kiểm tra được bản cập nhật: không kết nối được máy chủ.";
     }
 }

@@ -197,9 +197,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         ForWrite = 1,
     }
 
-    public partial class DBObject
+    public partial class DBObject : IDisposable
     {
         public Database Database { get; internal set; }
+
+        /// <summary>The stand-in holds no native object, so there is nothing to release.</summary>
+        public void Dispose() { }
         /// <summary>Hex handle, unique in its database; null while not database-resident.</summary>
         public string Handle { get; internal set; }
         internal bool IsErased { get; private set; }

@@ -63,11 +63,12 @@ public partial interface AcadBlockReference : AcadEntity {
 object InsertionPoint { get; }
 }
 public partial interface AcadLWPolyline : AcadEntity {
-object Coordinates { get; }
 bool Closed { get; set; }
 }
 public partial interface AcadLine : AcadEntity { }
-public partial interface AcadText : AcadEntity { }
+public partial interface AcadText : AcadEntity {
+object InsertionPoint { get; }
+}
 public partial interface AcadLeader : AcadEntity { }
 public partial interface AcadModelSpace {
 int Count { get; }
@@ -380,11 +381,14 @@ namespace AcadStandIn
     {
         internal ComLWPolyline(Entity entity) : base(entity) { }
         private Polyline Polyline => (Polyline)Entity;
-        public object Coordinates => Polyline.Points.SelectMany(p => new[] { p.X, p.Y }).ToArray();
         public bool Closed { get => Polyline.Closed; set => Polyline.Closed = value; }
     }
 
     internal sealed class ComLine : ComEntity, AcadLine { internal ComLine(Entity entity) : base(entity) { } }
-    internal sealed class ComText : ComEntity, AcadText { internal ComText(Entity entity) : base(entity) { } }
+    internal sealed class ComText : ComEntity, AcadText
+    {
+        internal ComText(Entity entity) : base(entity) { }
+        public object InsertionPoint => Com.Array(((DBText)Entity).Position);
+    }
     internal sealed class ComLeader : ComEntity, AcadLeader { internal ComLeader(Entity entity) : base(entity) { } }
 }
