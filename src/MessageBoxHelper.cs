@@ -324,33 +324,24 @@ namespace App
             hint.AutoSize = true;
             footer.Controls.Add(hint);
 
-            // YesNo and YesNoCancel share this two-button layout.
-            if (buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel)
+            // YesNo gets this two-button layout; YesNoCancel has a Cancel button and is laid out
+            // with the other three-result sets further down.
+            if (buttons == MessageBoxButtons.YesNo)
             {
                 Button yesButton = CreateButton(Resources.Strings.kT(), accentColor, Color.White, 130, 36);
                 Button noButton = CreateButton(Resources.Strings.kt(), Color.FromArgb(71, 85, 105), Color.White, 115, 36);
                 // The buttons are right-aligned. No starts at 399 and ends at width minus 16
-                // (514). Yes sits 10 px to its left, at x 259 for a 130 px button. YesNoCancel
-                // puts a 110 px Cancel button at the right end and moves both 120 px left.
-                int shift = buttons == MessageBoxButtons.YesNoCancel ? 120 : 0;
-                yesButton.Location = new Point(width - 16 - 115 - 10 - 130 - shift, 13);
-                noButton.Location = new Point(width - 16 - 115 - shift, 13);
+                // (514). Yes sits 10 px to its left, at x 259 for a 130 px button.
+                yesButton.Location = new Point(width - 16 - 115 - 10 - 130, 13);
+                noButton.Location = new Point(width - 16 - 115, 13);
                 yesButton.Click += (sender, e) => { dialog.DialogResult = DialogResult.Yes; dialog.Close(); };
                 noButton.Click += (sender, e) => { dialog.DialogResult = DialogResult.No; dialog.Close(); };
                 footer.Controls.Add(yesButton);
                 footer.Controls.Add(noButton);
                 // Enter activates the accent button, and Esc activates the secondary one, which
-                // returns No for YesNo and Cancel for YesNoCancel.
+                // returns No here.
                 dialog.AcceptButton = yesButton;
                 dialog.CancelButton = noButton;
-                if (shift > 0)
-                {
-                    Button cancelButton = CreateButton(Resources.Strings.ku(), Color.FromArgb(71, 85, 105), Color.White, 110, 36);
-                    cancelButton.Location = new Point(width - 16 - 110, 13);
-                    cancelButton.Click += (sender, e) => { dialog.DialogResult = DialogResult.Cancel; dialog.Close(); };
-                    footer.Controls.Add(cancelButton);
-                    dialog.CancelButton = cancelButton;
-                }
             }
             else if (buttons == MessageBoxButtons.OKCancel)
             {
@@ -366,20 +357,19 @@ namespace App
                 dialog.AcceptButton = okButton;
                 dialog.CancelButton = cancelButton;
             }
-            else if (buttons == MessageBoxButtons.RetryCancel || buttons == MessageBoxButtons.AbortRetryIgnore)
+            else if (buttons == MessageBoxButtons.YesNoCancel || buttons == MessageBoxButtons.RetryCancel || buttons == MessageBoxButtons.AbortRetryIgnore)
             {
                 // One 110 px button for each result, laid right to left from width minus 16; the
                 // first is the accent button. The Cancel button, where there is one, answers Esc.
-                DialogResult[] results = buttons == MessageBoxButtons.RetryCancel
-                    ? new[] { DialogResult.Retry, DialogResult.Cancel }
-                    : new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore };
-                for (int i = 0; i < results.Length; i++)
+                (DialogResult Result, string Text)[] choices =
+                    buttons == MessageBoxButtons.YesNoCancel ? new[] { (DialogResult.Yes, Resources.Strings.kT()), (DialogResult.No, Resources.Strings.kt()), (DialogResult.Cancel, Resources.Strings.ku()) }
+                    : buttons == MessageBoxButtons.RetryCancel ? new[] { (DialogResult.Retry, Resources.Strings.RetryButtonText), (DialogResult.Cancel, Resources.Strings.ku()) }
+                    : new[] { (DialogResult.Abort, Resources.Strings.AbortButtonText), (DialogResult.Retry, Resources.Strings.RetryButtonText), (DialogResult.Ignore, Resources.Strings.IgnoreButtonText) };
+                for (int i = 0; i < choices.Length; i++)
                 {
-                    DialogResult result = results[i];
-                    string label = result == DialogResult.Retry ? Resources.Strings.RetryButtonText : result == DialogResult.Abort ? Resources.Strings.AbortButtonText
-                        : result == DialogResult.Ignore ? Resources.Strings.IgnoreButtonText : Resources.Strings.ku();
-                    Button button = CreateButton(label, i == 0 ? accentColor : Color.FromArgb(71, 85, 105), Color.White, 110, 36);
-                    button.Location = new Point(width - 16 - (results.Length - i) * 120 + 10, 13);
+                    DialogResult result = choices[i].Result;
+                    Button button = CreateButton(choices[i].Text, i == 0 ? accentColor : Color.FromArgb(71, 85, 105), Color.White, 110, 36);
+                    button.Location = new Point(width - 16 - (choices.Length - i) * 120 + 10, 13);
                     button.Click += (sender, e) => { dialog.DialogResult = result; dialog.Close(); };
                     footer.Controls.Add(button);
                     if (i == 0) dialog.AcceptButton = button;

@@ -717,7 +717,7 @@ namespace App
                                             Point3d end = new Point3d(spec.Vertices[m + 1].X + offsetsX[m * 2 + 1], spec.Vertices[m + 1].Y + offsetsY[m * 2 + 1], 0.0);
                                             // If the trims reverse the segment, it is drawn
                                             // untrimmed, as in the double-line branch below.
-                                            if ((end.X - start.X) * (spec.Vertices[m + 1].X - spec.Vertices[m].X) + (end.Y - start.Y) * (spec.Vertices[m + 1].Y - spec.Vertices[m].Y) <= 0.0)
+                                            if (new Vector2d(end.X - start.X, end.Y - start.Y).DotProduct(spec.Vertices[m + 1] - spec.Vertices[m]) <= 0.0)
                                             {
                                                 start = new Point3d(spec.Vertices[m].X, spec.Vertices[m].Y, 0.0);
                                                 end = new Point3d(spec.Vertices[m + 1].X, spec.Vertices[m + 1].Y, 0.0);
