@@ -121,7 +121,7 @@ namespace App
         /// Called on each new pipe entity right after it joins the drawing; labels are never
         /// passed. A failure leaves the draw order as it was.
         /// </summary>
-        public static void A(Transaction tr, Database db, Entity entity)
+        public static void MoveToBottom(Transaction tr, Database db, Entity entity)
         {
             // Sends the new geometry to the back of its space's draw order, so labels stay on top.
             try

@@ -465,7 +465,7 @@ namespace App
                     case var _ when key == Resources.Strings.ET(): BlockInsertForm.ShowForm(Resources.Strings.ET()); break;
                     case var _ when key == Resources.Strings.MM(): SettingsForm.Launch(); break;
                     case var _ when key == Resources.Strings.Mn(): BatchPlotForm.ShowForm(); break;
-                    case var _ when key == Resources.Strings.MP(): j.A(); break;
+                    case var _ when key == Resources.Strings.MP(): PageNumberTool.Run(); break;
                     case var _ when key == Resources.Strings.lX(): MacroSettingsForm.ShowModeless(); break;
                     case var _ when key == Resources.Strings.Mh(): LayerPickerForm.ShowModeless(); break;
                     case var _ when key == Resources.Strings.lv(): SettingsForm2.Open(); break;

@@ -319,7 +319,7 @@ namespace App
                     case var value when value == Resources.Strings.Mn(): case var value1 when value1 == Resources.Strings.TE():
                         BatchPlotForm.ShowForm(); break;
                     case var value when value == Resources.Strings.MP(): case var value1 when value1 == Resources.Strings.Te(): case var value2 when value2 == Resources.Strings.TF():
-                        j.A(); break;
+                        PageNumberTool.Run(); break;
                     // These two cases share PipeSymbolTool.PromptAndDrawOffset and differ only in
                     // the flag they pass.
                     case var value when value == Resources.Strings.lp(): case var value1 when value1 == Resources.Strings.Tf():
@@ -383,7 +383,7 @@ namespace App
                     BatchPlotForm.ShowForm();
                     return;
                 case var value when value == Resources.Strings.MP(): case var value1 when value1 == Resources.Strings.Te(): case var value2 when value2 == Resources.Strings.TF():
-                    j.A();
+                    PageNumberTool.Run();
                     return;
                 case var value when value == Resources.Strings.lp(): case var value1 when value1 == Resources.Strings.Tf():
                     PipeSymbolTool.PromptAndDrawOffset(false);

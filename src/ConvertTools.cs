@@ -4,7 +4,7 @@
  * transaction under a document lock, writes its result to the command line and ends without a
  * word when a prompt is cancelled. The line tools draw on the layer that CC stores under the
  * per-user settings key; the helpers at the end are shared with QuickDrawTool, ExcelExport,
- * MergeTool, j and LayoutAssistantForm.
+ * MergeTool, PageNumberTool and LayoutAssistantForm.
  */
 using System;
 using System.Collections.Generic;

@@ -688,7 +688,7 @@ namespace App
                                         if (!string.IsNullOrEmpty(spec.SecondaryLayer) && spec.SecondaryLayer != Resources.Strings.eR()) band.Layer = spec.SecondaryLayer;
                                         modelSpace.AppendEntity(band);
                                         transaction.AddNewlyCreatedDBObject(band, true);
-                                        DrawingUtilities.A(transaction, database, band);
+                                        DrawingUtilities.MoveToBottom(transaction, database, band);
                                     }
                                     path.Dispose();
                                 }
@@ -810,7 +810,7 @@ namespace App
                                 centerLine.LinetypeScale = 1.0;
                                 modelSpace.AppendEntity(centerLine);
                                 transaction.AddNewlyCreatedDBObject(centerLine, true);
-                                DrawingUtilities.A(transaction, database, centerLine);
+                                DrawingUtilities.MoveToBottom(transaction, database, centerLine);
                             }
 
                             // Labels go on every segment long enough to hold the text, at its
@@ -1643,10 +1643,10 @@ namespace App
             }
             space.AppendEntity(line);
             transaction.AddNewlyCreatedDBObject(line, true);
-            DrawingUtilities.A(transaction, database, line);
+            DrawingUtilities.MoveToBottom(transaction, database, line);
             space.AppendEntity(line2);
             transaction.AddNewlyCreatedDBObject(line2, true);
-            DrawingUtilities.A(transaction, database, line2);
+            DrawingUtilities.MoveToBottom(transaction, database, line2);
         }
 
         /// <summary>
@@ -1829,7 +1829,7 @@ namespace App
                 // dynamic properties are set, because both need a database-resident reference.
                 space.AppendEntity(blockReference);
                 transaction.AddNewlyCreatedDBObject(blockReference, true);
-                DrawingUtilities.A(transaction, database, blockReference);
+                DrawingUtilities.MoveToBottom(transaction, database, blockReference);
                 BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(blockId, OpenMode.ForRead);
                 if (blockTableRecord.HasAttributeDefinitions)
                 {
@@ -2153,7 +2153,7 @@ namespace App
 
                         blockTableRecord.AppendEntity(polyline);
                         transaction.AddNewlyCreatedDBObject(polyline, true);
-                        DrawingUtilities.A(transaction, database, polyline);
+                        DrawingUtilities.MoveToBottom(transaction, database, polyline);
                         // The commit happens only when a polyline was built; otherwise the
                         // transaction is discarded and a failure message is shown.
                         transaction.Commit();

@@ -240,7 +240,7 @@ namespace DrawAutoNet.Tests
             // B sits a little higher than A but left of it, so both make the first row; C is below.
             Open("LWPOLYLINE handle=20 layer=0 pts=1000,0;2000,0;2000,600;1000,600 closed=1", "LWPOLYLINE handle=21 layer=0 pts=0,50;900,50;900,650;0,650 closed=1",
                  "LWPOLYLINE handle=22 layer=0 pts=0,-1000;900,-1000;900,-400;0,-400 closed=1", "LINE handle=23 layer=0 from=0,0 to=1,1");
-            Run(j.A, "20 21 22 23");
+            Run(PageNumberTool.Run, "20 21 22 23");
             Assert.Equal(new[] { "+ TEXT layer=0 text=1 at=860,70 height=20", "+ TEXT layer=0 text=2 at=1960,20 height=20", "+ TEXT layer=0 text=3 at=860,-980 height=20" }, Changes());
         }
 
@@ -254,7 +254,7 @@ namespace DrawAutoNet.Tests
                 (ConvertTools.RunMp, new[] { "*cancel*" }), (ConvertTools.RunCt, new[] { "*cancel*" }), (ConvertTools.RunDb, new[] { "*cancel*" }),
                 (ConvertTools.DrawLines, new[] { "*cancel*" }), (ConvertTools.DrawLinesManual, new[] { "0,0", "*cancel*" }),
                 (ConvertTools.DrawLinesDraftAssisted, new[] { "*cancel*" }), (ExcelExport.Run, new[] { "*cancel*" }),
-                (MergeTool.Run, new[] { "20", "*cancel*" }), (j.A, new[] { "*cancel*" }),
+                (MergeTool.Run, new[] { "20", "*cancel*" }), (PageNumberTool.Run, new[] { "*cancel*" }),
             };
             Open("LINE handle=20 layer=0 from=0,0 to=1,0");
             foreach (var c in cases) Run(c.Tool, c.Answers);

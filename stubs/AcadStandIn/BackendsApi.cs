@@ -1,5 +1,5 @@
 // Stand-in (not AutoCAD): the AutoCAD API members that the command back-ends (ConvertTools,
-// QuickDrawTool, ExcelExport, MergeTool, j, LayoutAssistantForm) call beyond the core stand-in:
+// QuickDrawTool, ExcelExport, MergeTool, PageNumberTool, LayoutAssistantForm) call beyond the core stand-in:
 // an entity's own colour and linetype (kept in the drawing file too), polyline bulges and area,
 // the drawing's file name (set by ReadDwgFile), and saving a side database over its file.
 using System;

@@ -14,10 +14,10 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace App
 {
-    public static class j
+    public static class PageNumberTool
     {
         /// <summary>Numbers the selected plot frames 1, 2, ... in page order.</summary>
-        public static void A()
+        public static void Run()
         {
             ObjectId[] ids = ConvertTools.Select("\nChọn các khung in cần đánh số trang: ", null);
             if (ids == null) return;
