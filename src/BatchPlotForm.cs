@@ -33,7 +33,7 @@ namespace App
         // Ui Controls
         private ComboBox cmbPrinter, cmbPaperName, cmbPlotStyle;
         private ComboBox cmbLayoutChoice, cmbPaperPref, cmbPageNoDecision;
-        private ComboBox cmbScaleLines;
+        private ComboBox cmbSecondOption;
         private Label lblFinalSizeResult;
         private TextBox txtSaveFolder;
         private Button btnBrowse, btnSelect, btnCreate, btnCreateAndOpen, btnCancel;
@@ -185,18 +185,18 @@ namespace App
             y += 165;
 
             // Section 2: Layout & Tool Option Box
-            GroupBox gbBlock = new GroupBox();
-            gbBlock.Text = Strings.ModeGroup();
-            gbBlock.ForeColor = Color.FromArgb(0, 195, 255);
-            gbBlock.Bounds = new Rectangle(15, y, 495, 175);
-            this.Controls.Add(gbBlock);
+            GroupBox gbMode = new GroupBox();
+            gbMode.Text = Strings.ModeGroup();
+            gbMode.ForeColor = Color.FromArgb(0, 195, 255);
+            gbMode.Bounds = new Rectangle(15, y, 495, 175);
+            this.Controls.Add(gbMode);
 
             iy = 24;
             Label lblLayout = new Label();
             lblLayout.Text = Strings.LayoutChoiceLabel();
             lblLayout.ForeColor = Color.White;
             lblLayout.Bounds = new Rectangle(15, iy, 140, 22);
-            gbBlock.Controls.Add(lblLayout);
+            gbMode.Controls.Add(lblLayout);
 
             cmbLayoutChoice = new ComboBox();
             cmbLayoutChoice.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -205,7 +205,7 @@ namespace App
             cmbLayoutChoice.Items.AddRange(new object[] { Strings.BlockMode(), Strings.PolylineMode() });
             cmbLayoutChoice.SelectedIndex = 0;
             cmbLayoutChoice.Bounds = new Rectangle(160, iy - 3, 140, 25);
-            gbBlock.Controls.Add(cmbLayoutChoice);
+            gbMode.Controls.Add(cmbLayoutChoice);
 
             btnSelect = new Button();
             btnSelect.Text = Strings.SelectCadButton();
@@ -215,42 +215,42 @@ namespace App
             btnSelect.FlatStyle = FlatStyle.Flat;
             btnSelect.Bounds = new Rectangle(310, iy - 4, 165, 27);
             btnSelect.Click += BtnSelect_Click;
-            gbBlock.Controls.Add(btnSelect);
+            gbMode.Controls.Add(btnSelect);
 
             iy += 31;
             Label lblPageNo = new Label();
             lblPageNo.Text = Strings.PageNoDecisionLabel();
             lblPageNo.ForeColor = Color.White;
             lblPageNo.Bounds = new Rectangle(15, iy, 140, 22);
-            gbBlock.Controls.Add(lblPageNo);
+            gbMode.Controls.Add(lblPageNo);
 
             cmbPageNoDecision = new ComboBox();
             cmbPageNoDecision.DropDownStyle = ComboBoxStyle.DropDownList;
-            // The page option picks which pair of texts cmbScaleLines offers; see
-            // UpdateScaleOptions.
+            // The page option picks which pair of texts cmbSecondOption offers; see
+            // UpdateSecondOptions.
             cmbPageNoDecision.Items.AddRange(new object[] { Strings.ContinuousNumberAssignment(), Strings.TextTagGroupingAssignment(), Strings.FloorGroupingAssignment(), Strings.FieldGroupingAssignment() });
             cmbPageNoDecision.SelectedIndex = 0;
             cmbPageNoDecision.Bounds = new Rectangle(160, iy - 3, 140, 25);
             // Changing the page option rebuilds the second option list and then the size text.
             cmbPageNoDecision.SelectedIndexChanged += CmbPageNoDecision_SelectedIndexChanged;
-            gbBlock.Controls.Add(cmbPageNoDecision);
+            gbMode.Controls.Add(cmbPageNoDecision);
 
-            cmbScaleLines = new ComboBox();
-            cmbScaleLines.DropDownStyle = ComboBoxStyle.DropDownList;
-            // The starting pair matches what UpdateScaleOptions offers for the default first page
+            cmbSecondOption = new ComboBox();
+            cmbSecondOption.DropDownStyle = ComboBoxStyle.DropDownList;
+            // The starting pair matches what UpdateSecondOptions offers for the default first page
             // option, so the two boxes agree before any change.
-            cmbScaleLines.Items.AddRange(new object[] { Strings.FloorGroupingAssignment(), Strings.FieldGroupingAssignment() });
-            cmbScaleLines.SelectedIndex = 0;
-            cmbScaleLines.Bounds = new Rectangle(310, iy - 3, 165, 25);
-            cmbScaleLines.SelectedIndexChanged += CmbScaleLines_SelectedIndexChanged;
-            gbBlock.Controls.Add(cmbScaleLines);
+            cmbSecondOption.Items.AddRange(new object[] { Strings.FloorGroupingAssignment(), Strings.FieldGroupingAssignment() });
+            cmbSecondOption.SelectedIndex = 0;
+            cmbSecondOption.Bounds = new Rectangle(310, iy - 3, 165, 25);
+            cmbSecondOption.SelectedIndexChanged += CmbSecondOption_SelectedIndexChanged;
+            gbMode.Controls.Add(cmbSecondOption);
 
             iy += 33;
             Label lblFinalSize = new Label();
             lblFinalSize.Text = Strings.FinalSizeCalcLabel();
             lblFinalSize.ForeColor = Color.FromArgb(180, 180, 180);
             lblFinalSize.Bounds = new Rectangle(15, iy, 140, 20);
-            gbBlock.Controls.Add(lblFinalSize);
+            gbMode.Controls.Add(lblFinalSize);
 
             lblFinalSizeResult = new Label();
             lblFinalSizeResult.Font = new Font(Strings.ResultFontName(), 10.5f, FontStyle.Bold);
@@ -260,7 +260,7 @@ namespace App
             lblFinalSizeResult.TextAlign = ContentAlignment.MiddleCenter;
             // Shows one of the FinalSize texts picked by UpdateFinalSize; the user cannot edit it.
             lblFinalSizeResult.Bounds = new Rectangle(160, iy - 2, 140, 52);
-            gbBlock.Controls.Add(lblFinalSizeResult);
+            gbMode.Controls.Add(lblFinalSizeResult);
 
             lblSelectCount = new Label();
             lblSelectCount.Text = Strings.NoSelection();
@@ -268,7 +268,7 @@ namespace App
             lblSelectCount.ForeColor = Color.FromArgb(200, 200, 200);
             // The constructor's UpdateCountLabel call replaces this starting text right away.
             lblSelectCount.Bounds = new Rectangle(310, iy + 12, 175, 36);
-            gbBlock.Controls.Add(lblSelectCount);
+            gbMode.Controls.Add(lblSelectCount);
 
             y += 185;
 
@@ -367,8 +367,8 @@ namespace App
             catch { }
 
             // Supplement with common printers and the installed system printers
-            string[] commonPays = { Strings.FallbackPrinter1(), Strings.FallbackPrinter2(), Strings.FallbackPrinter3(), Strings.FallbackPrinter4() };
-            foreach (string c in commonPays)
+            string[] commonPrinters = { Strings.FallbackPrinter1(), Strings.FallbackPrinter2(), Strings.FallbackPrinter3(), Strings.FallbackPrinter4() };
+            foreach (string c in commonPrinters)
             {
                 if (!cmbPrinter.Items.Contains(c)) cmbPrinter.Items.Add(c);
             }
@@ -501,23 +501,23 @@ namespace App
         /// the floor option while field was chosen gives the continuous and text-tag pair, and
         /// since field is not text-tag, index 0 is selected.
         /// </summary>
-        private void UpdateScaleOptions()
+        private void UpdateSecondOptions()
         {
             string pageNo = cmbPageNoDecision.Text;
-            string scale = cmbScaleLines.Text;
-            cmbScaleLines.Items.Clear();
+            string secondOption = cmbSecondOption.Text;
+            cmbSecondOption.Items.Clear();
 
             if (pageNo == Strings.ContinuousNumberAssignment() || pageNo == Strings.TextTagGroupingAssignment())
             {
-                cmbScaleLines.Items.Add(Strings.FloorGroupingAssignment());
-                cmbScaleLines.Items.Add(Strings.FieldGroupingAssignment());
-                cmbScaleLines.SelectedIndex = scale == Strings.FieldGroupingAssignment() ? 1 : 0;
+                cmbSecondOption.Items.Add(Strings.FloorGroupingAssignment());
+                cmbSecondOption.Items.Add(Strings.FieldGroupingAssignment());
+                cmbSecondOption.SelectedIndex = secondOption == Strings.FieldGroupingAssignment() ? 1 : 0;
             }
             else
             {
-                cmbScaleLines.Items.Add(Strings.ContinuousNumberAssignment());
-                cmbScaleLines.Items.Add(Strings.TextTagGroupingAssignment());
-                cmbScaleLines.SelectedIndex = scale == Strings.TextTagGroupingAssignment() ? 1 : 0;
+                cmbSecondOption.Items.Add(Strings.ContinuousNumberAssignment());
+                cmbSecondOption.Items.Add(Strings.TextTagGroupingAssignment());
+                cmbSecondOption.SelectedIndex = secondOption == Strings.TextTagGroupingAssignment() ? 1 : 0;
             }
 
             // Recomputes the size text for the rebuilt pair.
@@ -532,23 +532,23 @@ namespace App
         private void UpdateFinalSize()
         {
             string pageNo = cmbPageNoDecision.Text;
-            string scale = cmbScaleLines.Text;
+            string secondOption = cmbSecondOption.Text;
 
-            if (pageNo == Strings.ContinuousNumberAssignment() && scale == Strings.FloorGroupingAssignment())
+            if (pageNo == Strings.ContinuousNumberAssignment() && secondOption == Strings.FloorGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize1();
-            else if (pageNo == Strings.TextTagGroupingAssignment() && scale == Strings.FloorGroupingAssignment())
+            else if (pageNo == Strings.TextTagGroupingAssignment() && secondOption == Strings.FloorGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize2();
-            else if (pageNo == Strings.ContinuousNumberAssignment() && scale == Strings.FieldGroupingAssignment())
+            else if (pageNo == Strings.ContinuousNumberAssignment() && secondOption == Strings.FieldGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize3();
-            else if (pageNo == Strings.TextTagGroupingAssignment() && scale == Strings.FieldGroupingAssignment())
+            else if (pageNo == Strings.TextTagGroupingAssignment() && secondOption == Strings.FieldGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize4();
-            else if (pageNo == Strings.FloorGroupingAssignment() && scale == Strings.ContinuousNumberAssignment())
+            else if (pageNo == Strings.FloorGroupingAssignment() && secondOption == Strings.ContinuousNumberAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize5();
-            else if (pageNo == Strings.FloorGroupingAssignment() && scale == Strings.TextTagGroupingAssignment())
+            else if (pageNo == Strings.FloorGroupingAssignment() && secondOption == Strings.TextTagGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize6();
-            else if (pageNo == Strings.FieldGroupingAssignment() && scale == Strings.ContinuousNumberAssignment())
+            else if (pageNo == Strings.FieldGroupingAssignment() && secondOption == Strings.ContinuousNumberAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize7();
-            else if (pageNo == Strings.FieldGroupingAssignment() && scale == Strings.TextTagGroupingAssignment())
+            else if (pageNo == Strings.FieldGroupingAssignment() && secondOption == Strings.TextTagGroupingAssignment())
                 lblFinalSizeResult.Text = Strings.FinalSize8();
             else
                 lblFinalSizeResult.Text = Strings.FinalSize1();
@@ -556,7 +556,7 @@ namespace App
 
         private void CmbPageNoDecision_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (!mLoading) UpdateScaleOptions();
+            if (!mLoading) UpdateSecondOptions();
         }
 
         /// <summary>
@@ -662,33 +662,33 @@ namespace App
                 {
                     if (key == null) return;
 
-                    string v1 = key.GetValue(Strings.RegPrinter(), Strings.EmptyValue()) as string;
-                    if (!string.IsNullOrEmpty(v1)) cmbPrinter.Text = v1;
+                    string printer = key.GetValue(Strings.RegPrinter(), Strings.EmptyValue()) as string;
+                    if (!string.IsNullOrEmpty(printer)) cmbPrinter.Text = printer;
 
-                    string v2 = key.GetValue(Strings.RegPaperName(), Strings.EmptyValue()) as string;
+                    string paperName = key.GetValue(Strings.RegPaperName(), Strings.EmptyValue()) as string;
                     // The paper list is filled for the restored printer first, so the saved paper
                     // can be selected in it.
-                    if (!string.IsNullOrEmpty(v2)) { UpdateMediaList(); cmbPaperName.Text = v2; }
+                    if (!string.IsNullOrEmpty(paperName)) { UpdateMediaList(); cmbPaperName.Text = paperName; }
 
-                    string v3 = key.GetValue(Strings.RegPlotStyle(), Strings.FallbackPlotStyle1()) as string;
-                    if (!string.IsNullOrEmpty(v3)) cmbPlotStyle.Text = v3;
+                    string plotStyle = key.GetValue(Strings.RegPlotStyle(), Strings.FallbackPlotStyle1()) as string;
+                    if (!string.IsNullOrEmpty(plotStyle)) cmbPlotStyle.Text = plotStyle;
 
-                    string v4 = key.GetValue(Strings.RegPaperPref(), Strings.DefaultPaperPref()) as string;
-                    if (!string.IsNullOrEmpty(v4)) cmbPaperPref.Text = v4;
+                    string paperPref = key.GetValue(Strings.RegPaperPref(), Strings.DefaultPaperPref()) as string;
+                    if (!string.IsNullOrEmpty(paperPref)) cmbPaperPref.Text = paperPref;
 
-                    string v5 = key.GetValue(Strings.RegLayoutChoice(), Strings.BlockMode()) as string;
-                    if (!string.IsNullOrEmpty(v5)) cmbLayoutChoice.Text = v5;
+                    string layoutChoice = key.GetValue(Strings.RegLayoutChoice(), Strings.BlockMode()) as string;
+                    if (!string.IsNullOrEmpty(layoutChoice)) cmbLayoutChoice.Text = layoutChoice;
 
-                    string v6 = key.GetValue(Strings.RegPageNoDecision(), Strings.ContinuousNumberAssignment()) as string;
+                    string pageNoDecision = key.GetValue(Strings.RegPageNoDecision(), Strings.ContinuousNumberAssignment()) as string;
                     // Runs with mLoading still true, so the second option list is rebuilt here
                     // for the restored page option before the saved second option is selected.
-                    if (!string.IsNullOrEmpty(v6)) { cmbPageNoDecision.Text = v6; UpdateScaleOptions(); }
+                    if (!string.IsNullOrEmpty(pageNoDecision)) { cmbPageNoDecision.Text = pageNoDecision; UpdateSecondOptions(); }
 
-                    string v7 = key.GetValue(Strings.RegScaleLines(), Strings.FloorGroupingAssignment()) as string;
-                    if (!string.IsNullOrEmpty(v7)) cmbScaleLines.Text = v7;
+                    string secondOption = key.GetValue(Strings.RegScaleLines(), Strings.FloorGroupingAssignment()) as string;
+                    if (!string.IsNullOrEmpty(secondOption)) cmbSecondOption.Text = secondOption;
 
-                    string v8 = key.GetValue(Strings.RegSaveFolder(), Strings.EmptyValue()) as string;
-                    if (!string.IsNullOrEmpty(v8)) txtSaveFolder.Text = v8;
+                    string saveFolder = key.GetValue(Strings.RegSaveFolder(), Strings.EmptyValue()) as string;
+                    if (!string.IsNullOrEmpty(saveFolder)) txtSaveFolder.Text = saveFolder;
                 }
             }
             catch { }
@@ -712,7 +712,7 @@ namespace App
                     key.SetValue(Strings.RegPaperPref(), cmbPaperPref.Text);
                     key.SetValue(Strings.RegLayoutChoice(), cmbLayoutChoice.Text);
                     key.SetValue(Strings.RegPageNoDecision(), cmbPageNoDecision.Text);
-                    key.SetValue(Strings.RegScaleLines(), cmbScaleLines.Text);
+                    key.SetValue(Strings.RegScaleLines(), cmbSecondOption.Text);
                     key.SetValue(Strings.RegSaveFolder(), txtSaveFolder.Text);
                 }
             }
@@ -720,22 +720,21 @@ namespace App
         }
 
         /// <summary>
-        /// Each control's text goes to a fixed slot: printer to PrimaryStyle, paper to
-        /// SecondaryStyle, plot style to DimensionStyle, orientation to TextStyle, frame type to
-        /// LinetypeName, page option to ColorName, second option to LayerName, and folder to
-        /// PlotStyleName. Changing a pairing here changes what the plot run receives.
+        /// Each control's text goes to its own slot: printer, paper, plot style table, orientation,
+        /// frame type, page-number option, second page-number option and output folder. Changing
+        /// a pairing here changes what the plot run receives.
         /// </summary>
         private DrawingDefaults BuildModel()
         {
             DrawingDefaults cfg = new DrawingDefaults();
-            cfg.PrimaryStyle(cmbPrinter.Text);
-            cfg.SecondaryStyle(cmbPaperName.Text);
-            cfg.DimensionStyle(cmbPlotStyle.Text);
-            cfg.TextStyle(cmbPaperPref.Text);
-            cfg.LinetypeName(cmbLayoutChoice.Text);
-            cfg.ColorName(cmbPageNoDecision.Text);
-            cfg.LayerName(cmbScaleLines.Text);
-            cfg.PlotStyleName(txtSaveFolder.Text);
+            cfg.PlotDevice(cmbPrinter.Text);
+            cfg.PaperName(cmbPaperName.Text);
+            cfg.PlotStyleTable(cmbPlotStyle.Text);
+            cfg.Orientation(cmbPaperPref.Text);
+            cfg.FrameType(cmbLayoutChoice.Text);
+            cfg.PageNumberOption(cmbPageNoDecision.Text);
+            cfg.SecondPageNumberOption(cmbSecondOption.Text);
+            cfg.OutputFolder(txtSaveFolder.Text);
             return cfg;
         }
 
@@ -748,11 +747,11 @@ namespace App
             SaveCfg();
 
             // Require a valid save folder for file output
-            bool isPdf = cmbPrinter.Text.IndexOf(Strings.PdfLower(), StringComparison.OrdinalIgnoreCase) >= 0 || cmbPrinter.Text.IndexOf(Strings.PdfUpper(), StringComparison.OrdinalIgnoreCase) >= 0 || cmbPrinter.Text.EndsWith(Strings.JpgLower(), StringComparison.OrdinalIgnoreCase) || !string.IsNullOrEmpty(txtSaveFolder.Text);
+            bool needsFolder = cmbPrinter.Text.IndexOf(Strings.PdfLower(), StringComparison.OrdinalIgnoreCase) >= 0 || cmbPrinter.Text.IndexOf(Strings.PdfUpper(), StringComparison.OrdinalIgnoreCase) >= 0 || cmbPrinter.Text.EndsWith(Strings.JpgLower(), StringComparison.OrdinalIgnoreCase) || !string.IsNullOrEmpty(txtSaveFolder.Text);
             // The check applies when the printer name contains either PDF marker, ends with the
             // JPG marker, or a folder has been typed. For example, a printer name with no marker
             // and an empty folder skips the check entirely.
-            if (isPdf)
+            if (needsFolder)
             {
                 if (string.IsNullOrEmpty(txtSaveFolder.Text) || !Directory.Exists(txtSaveFolder.Text))
                 {
@@ -778,7 +777,7 @@ namespace App
 
             DrawingDefaults settings = BuildModel();
             // Save-only mode is carried in the settings object as well as passed to Run.
-            settings.IsEnabled(saveOnly);
+            settings.SaveOnly(saveOnly);
 
             // The ids are copied into a new list before Close. PlotLoop.Run is then called from
             // inside this button handler after the close is requested.
@@ -796,7 +795,7 @@ namespace App
             if (!mLoading) UpdateMediaList();
         }
 
-        private void CmbScaleLines_SelectedIndexChanged(object sender, EventArgs e)
+        private void CmbSecondOption_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (!mLoading) UpdateFinalSize();
         }

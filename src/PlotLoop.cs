@@ -40,8 +40,8 @@ namespace App
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             if (doc == null || settings == null || frameIds == null || frameIds.Count == 0) return;
             Editor ed = doc.Editor;
-            string folder = settings.PlotStyleName();
-            string device = settings.PrimaryStyle() ?? string.Empty;
+            string folder = settings.OutputFolder();
+            string device = settings.PlotDevice() ?? string.Empty;
             List<string> files = new List<string>();
             try
             {
@@ -56,7 +56,7 @@ namespace App
                     BlockTable blockTable = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
                     BlockTableRecord modelSpace = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
                     List<Frame> frames = ReadFrames(tr, modelSpace, frameIds);
-                    frames = NumberPages(frames, settings.ColorName(), settings.LayerName());
+                    frames = NumberPages(frames, settings.PageNumberOption(), settings.SecondPageNumberOption());
                     string extension = device.IndexOf("pdf", StringComparison.OrdinalIgnoreCase) >= 0 ? ".pdf" : device.IndexOf("jpg", StringComparison.OrdinalIgnoreCase) >= 0 ? ".jpg" : ".plt";
                     foreach (Frame frame in frames)
                     {
@@ -187,10 +187,10 @@ namespace App
             validator.SetUseStandardScale(plotSettings, true);
             validator.SetStdScaleType(plotSettings, StdScaleType.ScaleToFit);
             validator.SetPlotCentered(plotSettings, true);
-            validator.SetPlotConfigurationName(plotSettings, settings.PrimaryStyle(), settings.SecondaryStyle());
-            if (!string.IsNullOrEmpty(settings.DimensionStyle()))
-                validator.SetCurrentStyleSheet(plotSettings, settings.DimensionStyle());
-            validator.SetPlotRotation(plotSettings, settings.TextStyle() == Strings.VerticalLabel() ? PlotRotation.Degrees000 : PlotRotation.Degrees090);
+            validator.SetPlotConfigurationName(plotSettings, settings.PlotDevice(), settings.PaperName());
+            if (!string.IsNullOrEmpty(settings.PlotStyleTable()))
+                validator.SetCurrentStyleSheet(plotSettings, settings.PlotStyleTable());
+            validator.SetPlotRotation(plotSettings, settings.Orientation() == Strings.VerticalLabel() ? PlotRotation.Degrees000 : PlotRotation.Degrees090);
 
             PlotInfo info = new PlotInfo();
             info.Layout = layoutId;

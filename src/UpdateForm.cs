@@ -80,7 +80,7 @@ namespace App
             this.RefreshInfo(false, false);
         }
 
-        private static void StyleButton(System.Windows.Forms.Button button, System.Drawing.Color backColor, System.Drawing.Color hoverColor, System.Drawing.Color foreColor, int borderSize = 0, System.Nullable<System.Drawing.Color> borderColor = default(System.Nullable<System.Drawing.Color>))
+        private static void StyleButton(System.Windows.Forms.Button button, System.Drawing.Color backColor, System.Drawing.Color hoverColor, System.Drawing.Color foreColor, int borderSize = 0, System.Drawing.Color? borderColor = null)
         { button.FlatStyle = System.Windows.Forms.FlatStyle.Flat; button.BackColor = backColor; button.ForeColor = foreColor; button.FlatAppearance.BorderSize = borderSize; button.FlatAppearance.BorderColor = borderColor ?? System.Drawing.Color.FromArgb(203, 213, 225); button.FlatAppearance.MouseOverBackColor = hoverColor; button.FlatAppearance.MouseDownBackColor = backColor; button.Cursor = System.Windows.Forms.Cursors.Hand; }
 
         private void InitializeComponent()
@@ -174,7 +174,7 @@ namespace App
         {
             if (index >= downloadUrls.Count) { downloadButton.Enabled = true; refreshButton.Enabled = true; this.progressLabel.Text = Resources.Strings.tf(); MessageBoxHelper.Show(this, Resources.Strings.tG(), Resources.Strings.tg(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation); return; }
             string url = downloadUrls[index]; currentUrlIndex = index; progressBar.Value = 0; this.progressLabel.Text = Resources.Strings.tH();
-            string tempDir = System.IO.Path.GetTempPath(); downloadPath = System.IO.Path.Combine(tempDir, Resources.Strings.th()); downloadStartTime = System.DateTime.Now;
+            downloadPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Resources.Strings.th()); downloadStartTime = System.DateTime.Now;
             try
             {
                 if (System.IO.File.Exists(downloadPath)) { try { System.IO.File.Delete(downloadPath); } catch { } }

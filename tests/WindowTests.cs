@@ -202,11 +202,11 @@ namespace DrawAutoNet.Tests
         {
             foreach (string file in Directory.GetFiles(folder)) File.Delete(file);
             var settings = new DrawingDefaults();
-            settings.PrimaryStyle(Strings.FallbackPrinter1());
-            settings.SecondaryStyle(Strings.DefaultPaperName());
-            settings.ColorName(pageOption);
-            settings.LayerName(secondOption);
-            settings.PlotStyleName(folder);
+            settings.PlotDevice(Strings.FallbackPrinter1());
+            settings.PaperName(Strings.DefaultPaperName());
+            settings.PageNumberOption(pageOption);
+            settings.SecondPageNumberOption(secondOption);
+            settings.OutputFolder(folder);
             PlotLoop.Run(settings, frames.Select(f => f.ObjectId).ToList(), true);
             return Directory.GetFiles(folder).ToDictionary(Path.GetFileNameWithoutExtension, f => File.ReadAllLines(f).First(l => l.StartsWith("area: ")).Substring(13));
         }
@@ -231,16 +231,16 @@ namespace DrawAutoNet.Tests
         {
             Entity[] frames = AddFrames((0, 0));
             var settings = new DrawingDefaults();
-            settings.PrimaryStyle(Strings.FallbackPrinter3());
-            settings.TextStyle(Strings.VerticalLabel());
+            settings.PlotDevice(Strings.FallbackPrinter3());
+            settings.Orientation(Strings.VerticalLabel());
             List<ObjectId> ids = frames.Select(f => f.ObjectId).ToList();
             PlotLoop.Run(settings, ids, false);
             Assert.Contains("[plot] device: " + Strings.FallbackPrinter3(), output.ToString());
             Assert.Contains("[plot] rotation: Degrees000", output.ToString());
             Assert.Contains(string.Format(Strings.PlotDoneFormat, 1, Strings.FallbackPrinter3()), output.ToString());
 
-            settings.SecondaryStyle(Strings.DefaultPaperName());
-            settings.PlotStyleName(folder);
+            settings.PaperName(Strings.DefaultPaperName());
+            settings.OutputFolder(folder);
             PlotLoop.Run(settings, ids, false);
             Assert.Contains(Strings.PlotErrorPrefix, output.ToString());
             Assert.Empty(Directory.GetFiles(folder));
