@@ -78,7 +78,7 @@ namespace App
 
         /// <summary>
         /// Selects the EY() type, whose block lookup maps sizes through a nominal and
-        /// outer-diameter table and uses SymbolSpec.ColorIndex as the table index.
+        /// outer-diameter table and uses SymbolSpec.SizeIndex as the table index.
         /// </summary>
         public static void DrawReducersMetric()
         {
@@ -134,10 +134,10 @@ namespace App
             string blockLayer = Resources.Strings.gQ();
             string linetypeName = Resources.Strings.gq();
             // For gL() this short is passed to EnsureLayer as the ACI colour of the primary layer.
-            short lineWeight = 6;
-            // EY() defaults to 5. The value later doubles as the size-table index in the EY()
+            short primaryLayerColor = 6;
+            // EY() defaults to 5. The value later serves as the size-table index in the EY()
             // block-name lookup, where 0 means not set.
-            int colorIndex = pipeType == Resources.Strings.EY() ? 5 : 0;
+            int sizeIndex = pipeType == Resources.Strings.EY() ? 5 : 0;
             // Any registry read or conversion error is swallowed, leaving whatever values were
             // already assigned, so a failure part-way through a branch keeps the earlier fields
             // and the defaults for the rest.
@@ -218,7 +218,7 @@ namespace App
                         {
                             // The gL() branch reads no trims and no secondary layer, so those keep
                             // their defaults. It is the only branch that changes linetypeName and
-                            // lineWeight.
+                            // primaryLayerColor.
                             double outerSize = ParsePositive(key.GetValue(Resources.Strings.HL(), 6.35), 6.35);
                             double innerSize = ParsePositive(key.GetValue(Resources.Strings.Hl(), 9.52), 9.52);
                             nominalSize = outerSize;
@@ -242,7 +242,7 @@ namespace App
                             // ParseColorIndex keeps the text before the first hyphen and accepts 0
                             // to 256, so a stored 3 followed by a hyphen and a name gives 3.
                             // Out-of-range or unparsable text gives 6.
-                            lineWeight = ParseColorIndex(colorText, (short)6);
+                            primaryLayerColor = ParseColorIndex(colorText, 6);
                         }
                         else if (pipeType == Resources.Strings.EW())
                         {
@@ -308,7 +308,7 @@ namespace App
                             // Value hs(), then hT(), then 5. The int cast truncates, so 7.9
                             // becomes 7. For this type the value acts as the size-table index in
                             // the block-name lookup.
-                            colorIndex = (int)ParsePositive(key.GetValue(Resources.Strings.hs(), key.GetValue(Resources.Strings.hT(), 5)), 5);
+                            sizeIndex = (int)ParsePositive(key.GetValue(Resources.Strings.hs(), key.GetValue(Resources.Strings.hT(), 5)), 5);
                         }
                     }
                 }
@@ -433,16 +433,16 @@ namespace App
                             spec.TextHeight = textHeight;
                             spec.Spacing = spacing;
                             spec.LinetypeName = linetypeName;
-                            spec.LineWeight = lineWeight;
-                            spec.ColorIndex = colorIndex;
+                            spec.PrimaryLayerColor = primaryLayerColor;
+                            spec.SizeIndex = sizeIndex;
                             // Recording the source id makes the run eligible for erasure after
                             // drawing.
                             spec.SourceId = dBObject.ObjectId;
                             // Fields of a class instance can be passed by ref, so
                             // ApplySpecFromLayer overwrites this run's sizes, trims, label,
-                            // primary layer and, for EY(), its size index in place. ColorIndex is
+                            // primary layer and, for EY(), its size index in place. SizeIndex is
                             // the ref that receives the size index.
-                            ApplySpecFromLayer(layerName, pipeType, ref spec.NominalSize, ref spec.SecondarySize, ref spec.PrimaryOffset, ref spec.SecondaryOffset, ref spec.Label, ref spec.PrimaryLayer, ref spec.ColorIndex);
+                            ApplySpecFromLayer(layerName, pipeType, ref spec.NominalSize, ref spec.SecondarySize, ref spec.PrimaryOffset, ref spec.SecondaryOffset, ref spec.Label, ref spec.PrimaryLayer, ref spec.SizeIndex);
                             list.Add(spec);
                         }
                         // Commits the read-only transaction before any drawing starts.
@@ -506,8 +506,8 @@ namespace App
                     spec.TextHeight = textHeight;
                     spec.Spacing = spacing;
                     spec.LinetypeName = linetypeName;
-                    spec.LineWeight = lineWeight;
-                    spec.ColorIndex = colorIndex;
+                    spec.PrimaryLayerColor = primaryLayerColor;
+                    spec.SizeIndex = sizeIndex;
                     list.Add(spec);
                 }
             }
@@ -536,11 +536,11 @@ namespace App
                             // guards the loop itself.
                             if (spec == null || spec.Vertices == null || spec.Vertices.Count < 2)
                                 continue;
-                            // For gL() the primary layer takes spec.LineWeight as its colour and
+                            // For gL() the primary layer takes spec.PrimaryLayerColor as its colour and
                             // spec.LinetypeName as its linetype; other types use colour 8 and
                             // linetype hY(). Secondary and label layers use colours 4 and 2. These
                             // settings apply only when the layer does not yet exist.
-                            EnsureLayer(database, transaction, spec.PrimaryLayer, pipeType == Resources.Strings.gL() ? spec.LineWeight : (short)8, pipeType == Resources.Strings.gL() ? spec.LinetypeName : Resources.Strings.hY());
+                            EnsureLayer(database, transaction, spec.PrimaryLayer, pipeType == Resources.Strings.gL() ? spec.PrimaryLayerColor : (short)8, pipeType == Resources.Strings.gL() ? spec.LinetypeName : Resources.Strings.hY());
                             EnsureLayer(database, transaction, spec.SecondaryLayer, 4, Resources.Strings.E());
                             EnsureLayer(database, transaction, spec.LabelLayer, 2, Resources.Strings.E());
                             int count = spec.Vertices.Count;
@@ -606,9 +606,9 @@ namespace App
                                         double inSnapped = Math.Round(inDegrees / 45.0) * 45.0 % 360.0;
                                         double outSnapped = (inSnapped + ((outDegrees - inDegrees + 360.0) % 360.0 < 180.0 ? 90.0 : 270.0)) % 360.0;
                                         double rotationDegrees = GetRightAngleRotation(inSnapped, outSnapped);
-                                        // spec.ColorIndex is passed as the size index that only
+                                        // spec.SizeIndex is passed for the size table that only
                                         // the EY() lookup uses.
-                                        string blockName = GetRightAngleBlockName(blockTable, database, pipeType, spec.StyleName, spec.NominalSize, spec.ColorIndex);
+                                        string blockName = GetRightAngleBlockName(blockTable, database, pipeType, spec.StyleName, spec.NominalSize, spec.SizeIndex);
                                         // A name counts only if it is non-empty and either already
                                         // in the block table or loadable. The short-circuit avoids
                                         // a load attempt for defined blocks.
@@ -639,7 +639,7 @@ namespace App
                                         double inSnapped = Math.Round(inDegrees / 45.0) * 45.0 % 360.0;
                                         double outSnapped = Math.Round(outDegrees / 45.0) * 45.0 % 360.0;
                                         double rotationDegrees = GetDiagonalRotation(inSnapped, outSnapped);
-                                        string blockName = GetDiagonalBlockName(blockTable, database, pipeType, spec.StyleName, spec.NominalSize, spec.ColorIndex);
+                                        string blockName = GetDiagonalBlockName(blockTable, database, pipeType, spec.StyleName, spec.NominalSize, spec.SizeIndex);
                                         bool blockAvailable = !string.IsNullOrEmpty(blockName) && (blockTable.Has(blockName) || BlockImporter.EnsureBlockLoaded(database, blockName));
                                         if (blockAvailable)
                                         {
@@ -945,218 +945,218 @@ namespace App
         /// from which the other lies 90 degrees counter-clockwise. (0,90) gives 0, (180,90) gives 90, and across the
         /// wrap (0,270) gives 270.
         /// </summary>
-        private static double GetRightAngleRotation(double v, double w)
+        private static double GetRightAngleRotation(double inAngle, double outAngle)
         {
-            if (v > w)
+            if (inAngle > outAngle)
             {
-                if (v >= 270.0 && w <= 90.0) return v;
-                return w;
+                if (inAngle >= 270.0 && outAngle <= 90.0) return inAngle;
+                return outAngle;
             }
             else
             {
-                if (w >= 270.0 && v <= 90.0) return w;
-                return v;
+                if (outAngle >= 270.0 && inAngle <= 90.0) return outAngle;
+                return inAngle;
             }
         }
 
         /// <summary>
-        /// Takes the snapped incoming arm v, the outgoing arm w, the trim distance x, the corner's
-        /// index y, and the X (z) and Y (aa) offset arrays. It pulls the end of segment y and the
-        /// start of segment y+1 back by x along their own directions, leaving a gap at the corner
-        /// for the fitting. Example: corner (10,0), previous (0,0), next (10,10), x 3 gives v 180,
-        /// w 90, the first segment ending at (7,0) and the second starting at (10,3). Only the
-        /// eight exact perpendicular axis pairs and the perpendicular diagonal pairs are handled;
-        /// anything else writes nothing.
+        /// Takes the snapped incoming arm, the outgoing arm, the trim distance, the index of the
+        /// segment ending at the corner, and the X and Y offset arrays. It pulls the end of that
+        /// segment and the start of the next back by distance along their own directions, leaving
+        /// a gap at the corner for the fitting. Example: corner (10,0), previous (0,0), next
+        /// (10,10), distance 3 gives arms 180 and 90, the first segment ending at (7,0) and the
+        /// second starting at (10,3). Only the eight exact perpendicular axis pairs and the
+        /// perpendicular diagonal pairs are handled; anything else writes nothing.
         /// </summary>
-        private static void ApplyRightAngleOffsets(double v, double w, double x, int y, double[] z, double[] aa)
+        private static void ApplyRightAngleOffsets(double inAngle, double outAngle, double distance, int segmentIndex, double[] offsetsX, double[] offsetsY)
         {
-            int num = y * 2 + 1;
-            int num2 = y * 2 + 2;
-            if (v == 0.0 && w == 90.0)
+            int endSlot = segmentIndex * 2 + 1;
+            int startSlot = segmentIndex * 2 + 2;
+            if (inAngle == 0.0 && outAngle == 90.0)
             {
-                z[num] = x;
-                aa[num2] = x;
+                offsetsX[endSlot] = distance;
+                offsetsY[startSlot] = distance;
             }
-            else if (v == 0.0 && w == 270.0)
+            else if (inAngle == 0.0 && outAngle == 270.0)
             {
-                z[num] = x;
-                aa[num2] = 0.0 - x;
+                offsetsX[endSlot] = distance;
+                offsetsY[startSlot] = 0.0 - distance;
             }
-            else if (v == 180.0 && w == 90.0)
+            else if (inAngle == 180.0 && outAngle == 90.0)
             {
-                z[num] = 0.0 - x;
-                aa[num2] = x;
+                offsetsX[endSlot] = 0.0 - distance;
+                offsetsY[startSlot] = distance;
             }
-            else if (v == 180.0 && w == 270.0)
+            else if (inAngle == 180.0 && outAngle == 270.0)
             {
-                z[num] = 0.0 - x;
-                aa[num2] = 0.0 - x;
+                offsetsX[endSlot] = 0.0 - distance;
+                offsetsY[startSlot] = 0.0 - distance;
             }
-            else if (v == 90.0 && w == 0.0)
+            else if (inAngle == 90.0 && outAngle == 0.0)
             {
-                aa[num] = x;
-                z[num2] = x;
+                offsetsY[endSlot] = distance;
+                offsetsX[startSlot] = distance;
             }
-            else if (v == 90.0 && w == 180.0)
+            else if (inAngle == 90.0 && outAngle == 180.0)
             {
-                aa[num] = x;
-                z[num2] = 0.0 - x;
+                offsetsY[endSlot] = distance;
+                offsetsX[startSlot] = 0.0 - distance;
             }
-            else if (v == 270.0 && w == 0.0)
+            else if (inAngle == 270.0 && outAngle == 0.0)
             {
-                aa[num] = 0.0 - x;
-                z[num2] = x;
+                offsetsY[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = distance;
             }
-            else if (v == 270.0 && w == 180.0)
+            else if (inAngle == 270.0 && outAngle == 180.0)
             {
-                aa[num] = 0.0 - x;
-                z[num2] = 0.0 - x;
+                offsetsY[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = 0.0 - distance;
             }
-            else if (v % 90.0 == 45.0 && w % 90.0 == 45.0)
+            else if (inAngle % 90.0 == 45.0 && outAngle % 90.0 == 45.0)
             {
-                // Diagonal arms: each end moves x along its own arm, x/√2 on both axes.
-                double d = x / Math.Sqrt(2.0);
-                z[num] = v == 45.0 || v == 315.0 ? d : 0.0 - d;
-                aa[num] = v < 180.0 ? d : 0.0 - d;
-                z[num2] = w == 45.0 || w == 315.0 ? d : 0.0 - d;
-                aa[num2] = w < 180.0 ? d : 0.0 - d;
+                // Diagonal arms: each end moves distance along its own arm, distance/√2 per axis.
+                double shift = distance / Math.Sqrt(2.0);
+                offsetsX[endSlot] = inAngle == 45.0 || inAngle == 315.0 ? shift : 0.0 - shift;
+                offsetsY[endSlot] = inAngle < 180.0 ? shift : 0.0 - shift;
+                offsetsX[startSlot] = outAngle == 45.0 || outAngle == 315.0 ? shift : 0.0 - shift;
+                offsetsY[startSlot] = outAngle < 180.0 ? shift : 0.0 - shift;
             }
         }
 
         /// <summary>
         /// Returns one of two arm angles snapped to multiples of 45. Each of the first eight tests
-        /// matches w lying 135 degrees clockwise of v and returns w, and the next eight match the
-        /// mirrored case and return v. Any other pair falls back to the smaller angle, so (135,0)
-        /// gives 0 and (0,45) also gives 0.
+        /// matches outAngle lying 135 degrees clockwise of inAngle and returns outAngle, and the
+        /// next eight match the mirrored case and return inAngle. Any other pair falls back to the
+        /// smaller angle, so (135,0) gives 0 and (0,45) also gives 0.
         /// </summary>
-        private static double GetDiagonalRotation(double v, double w)
+        private static double GetDiagonalRotation(double inAngle, double outAngle)
         {
-            if (v >= 135.0 && v < 180.0 && w >= 0.0 && w < 45.0) return w;
-            if (v >= 180.0 && v < 225.0 && w >= 45.0 && w < 90.0) return w;
-            if (v >= 225.0 && v < 270.0 && w >= 90.0 && w < 135.0) return w;
-            if (v >= 270.0 && v < 315.0 && w >= 135.0 && w < 180.0) return w;
-            if (v >= 315.0 && v < 360.0 && w >= 180.0 && w < 225.0) return w;
-            if (v >= 0.0 && v < 45.0 && w >= 225.0 && w < 270.0) return w;
-            if (v >= 45.0 && v < 90.0 && w >= 270.0 && w < 315.0) return w;
-            if (v >= 90.0 && v < 135.0 && w >= 315.0 && w < 360.0) return w;
-            if (w >= 135.0 && w < 180.0 && v >= 0.0 && v < 45.0) return v;
-            if (w >= 180.0 && w < 225.0 && v >= 45.0 && v < 90.0) return v;
-            if (w >= 225.0 && w < 270.0 && v >= 90.0 && v < 135.0) return v;
-            if (w >= 270.0 && w < 315.0 && v >= 135.0 && v < 180.0) return v;
-            if (w >= 315.0 && w < 360.0 && v >= 180.0 && v < 225.0) return v;
-            if (w >= 0.0 && w < 45.0 && v >= 225.0 && v < 270.0) return v;
-            if (w >= 45.0 && w < 90.0 && v >= 270.0 && v < 315.0) return v;
-            if (w >= 90.0 && w < 135.0 && v >= 315.0 && v < 360.0) return v;
-            return Math.Min(v, w);
+            if (inAngle >= 135.0 && inAngle < 180.0 && outAngle >= 0.0 && outAngle < 45.0) return outAngle;
+            if (inAngle >= 180.0 && inAngle < 225.0 && outAngle >= 45.0 && outAngle < 90.0) return outAngle;
+            if (inAngle >= 225.0 && inAngle < 270.0 && outAngle >= 90.0 && outAngle < 135.0) return outAngle;
+            if (inAngle >= 270.0 && inAngle < 315.0 && outAngle >= 135.0 && outAngle < 180.0) return outAngle;
+            if (inAngle >= 315.0 && inAngle < 360.0 && outAngle >= 180.0 && outAngle < 225.0) return outAngle;
+            if (inAngle >= 0.0 && inAngle < 45.0 && outAngle >= 225.0 && outAngle < 270.0) return outAngle;
+            if (inAngle >= 45.0 && inAngle < 90.0 && outAngle >= 270.0 && outAngle < 315.0) return outAngle;
+            if (inAngle >= 90.0 && inAngle < 135.0 && outAngle >= 315.0 && outAngle < 360.0) return outAngle;
+            if (outAngle >= 135.0 && outAngle < 180.0 && inAngle >= 0.0 && inAngle < 45.0) return inAngle;
+            if (outAngle >= 180.0 && outAngle < 225.0 && inAngle >= 45.0 && inAngle < 90.0) return inAngle;
+            if (outAngle >= 225.0 && outAngle < 270.0 && inAngle >= 90.0 && inAngle < 135.0) return inAngle;
+            if (outAngle >= 270.0 && outAngle < 315.0 && inAngle >= 135.0 && inAngle < 180.0) return inAngle;
+            if (outAngle >= 315.0 && outAngle < 360.0 && inAngle >= 180.0 && inAngle < 225.0) return inAngle;
+            if (outAngle >= 0.0 && outAngle < 45.0 && inAngle >= 225.0 && inAngle < 270.0) return inAngle;
+            if (outAngle >= 45.0 && outAngle < 90.0 && inAngle >= 270.0 && inAngle < 315.0) return inAngle;
+            if (outAngle >= 90.0 && outAngle < 135.0 && inAngle >= 315.0 && inAngle < 360.0) return inAngle;
+            return Math.Min(inAngle, outAngle);
         }
 
         /// <summary>
         /// Same contract as ApplyRightAngleOffsets for pairs whose arms are 135 degrees apart. An
-        /// axis-aligned arm shifts by x on one axis, and a diagonal arm shifts by x/√2 on both
-        /// axes, so each end moves exactly x along its segment. Example: v 0, w 135, x 10 moves the
-        /// incoming end +10 in X and the outgoing start by (-7.07,+7.07). Unlisted pairs write
-        /// nothing.
+        /// axis-aligned arm shifts by distance on one axis, and a diagonal arm by distance/√2 on
+        /// both axes, so each end moves exactly distance along its segment. Example: arms 0 and
+        /// 135 with distance 10 move the incoming end +10 in X and the outgoing start by
+        /// (-7.07,+7.07). Unlisted pairs write nothing.
         /// </summary>
-        private static void ApplyDiagonalOffsets(double v, double w, double x, int y, double[] z, double[] aa)
+        private static void ApplyDiagonalOffsets(double inAngle, double outAngle, double distance, int segmentIndex, double[] offsetsX, double[] offsetsY)
         {
-            double num = Math.Sqrt(2.0);
-            int num2 = y * 2 + 1;
-            int num3 = y * 2 + 2;
-            if (v == 0.0 && w == 135.0)
+            double sqrt2 = Math.Sqrt(2.0);
+            int endSlot = segmentIndex * 2 + 1;
+            int startSlot = segmentIndex * 2 + 2;
+            if (inAngle == 0.0 && outAngle == 135.0)
             {
-                z[num2] = x;
-                z[num3] = 0.0 - x / num;
-                aa[num3] = x / num;
+                offsetsX[endSlot] = distance;
+                offsetsX[startSlot] = 0.0 - distance / sqrt2;
+                offsetsY[startSlot] = distance / sqrt2;
             }
-            else if (w == 0.0 && v == 135.0)
+            else if (outAngle == 0.0 && inAngle == 135.0)
             {
-                z[num3] = x;
-                z[num2] = 0.0 - x / num;
-                aa[num2] = x / num;
+                offsetsX[startSlot] = distance;
+                offsetsX[endSlot] = 0.0 - distance / sqrt2;
+                offsetsY[endSlot] = distance / sqrt2;
             }
-            else if (v == 45.0 && w == 180.0)
+            else if (inAngle == 45.0 && outAngle == 180.0)
             {
-                z[num3] = 0.0 - x;
-                z[num2] = x / num;
-                aa[num2] = x / num;
+                offsetsX[startSlot] = 0.0 - distance;
+                offsetsX[endSlot] = distance / sqrt2;
+                offsetsY[endSlot] = distance / sqrt2;
             }
-            else if (w == 45.0 && v == 180.0)
+            else if (outAngle == 45.0 && inAngle == 180.0)
             {
-                z[num2] = 0.0 - x;
-                z[num3] = x / num;
-                aa[num3] = x / num;
+                offsetsX[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = distance / sqrt2;
+                offsetsY[startSlot] = distance / sqrt2;
             }
-            else if (v == 90.0 && w == 225.0)
+            else if (inAngle == 90.0 && outAngle == 225.0)
             {
-                aa[num2] = x;
-                z[num3] = 0.0 - x / num;
-                aa[num3] = 0.0 - x / num;
+                offsetsY[endSlot] = distance;
+                offsetsX[startSlot] = 0.0 - distance / sqrt2;
+                offsetsY[startSlot] = 0.0 - distance / sqrt2;
             }
-            else if (w == 90.0 && v == 225.0)
+            else if (outAngle == 90.0 && inAngle == 225.0)
             {
-                aa[num3] = x;
-                z[num2] = 0.0 - x / num;
-                aa[num2] = 0.0 - x / num;
+                offsetsY[startSlot] = distance;
+                offsetsX[endSlot] = 0.0 - distance / sqrt2;
+                offsetsY[endSlot] = 0.0 - distance / sqrt2;
             }
-            else if (v == 135.0 && w == 270.0)
+            else if (inAngle == 135.0 && outAngle == 270.0)
             {
-                aa[num3] = 0.0 - x;
-                z[num2] = 0.0 - x / num;
-                aa[num2] = x / num;
+                offsetsY[startSlot] = 0.0 - distance;
+                offsetsX[endSlot] = 0.0 - distance / sqrt2;
+                offsetsY[endSlot] = distance / sqrt2;
             }
-            else if (w == 135.0 && v == 270.0)
+            else if (outAngle == 135.0 && inAngle == 270.0)
             {
-                aa[num2] = 0.0 - x;
-                z[num3] = 0.0 - x / num;
-                aa[num3] = x / num;
+                offsetsY[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = 0.0 - distance / sqrt2;
+                offsetsY[startSlot] = distance / sqrt2;
             }
-            else if (v == 180.0 && w == 315.0)
+            else if (inAngle == 180.0 && outAngle == 315.0)
             {
-                z[num2] = 0.0 - x;
-                z[num3] = x / num;
-                aa[num3] = 0.0 - x / num;
+                offsetsX[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = distance / sqrt2;
+                offsetsY[startSlot] = 0.0 - distance / sqrt2;
             }
-            else if (w == 180.0 && v == 315.0)
+            else if (outAngle == 180.0 && inAngle == 315.0)
             {
-                z[num3] = 0.0 - x;
-                z[num2] = x / num;
-                aa[num2] = 0.0 - x / num;
+                offsetsX[startSlot] = 0.0 - distance;
+                offsetsX[endSlot] = distance / sqrt2;
+                offsetsY[endSlot] = 0.0 - distance / sqrt2;
             }
-            else if (v == 225.0 && w == 0.0)
+            else if (inAngle == 225.0 && outAngle == 0.0)
             {
-                z[num3] = x;
-                z[num2] = 0.0 - x / num;
-                aa[num2] = 0.0 - x / num;
+                offsetsX[startSlot] = distance;
+                offsetsX[endSlot] = 0.0 - distance / sqrt2;
+                offsetsY[endSlot] = 0.0 - distance / sqrt2;
             }
-            else if (w == 225.0 && v == 0.0)
+            else if (outAngle == 225.0 && inAngle == 0.0)
             {
-                z[num2] = x;
-                z[num3] = 0.0 - x / num;
-                aa[num3] = 0.0 - x / num;
+                offsetsX[endSlot] = distance;
+                offsetsX[startSlot] = 0.0 - distance / sqrt2;
+                offsetsY[startSlot] = 0.0 - distance / sqrt2;
             }
-            else if (v == 270.0 && w == 45.0)
+            else if (inAngle == 270.0 && outAngle == 45.0)
             {
-                aa[num2] = 0.0 - x;
-                z[num3] = x / num;
-                aa[num3] = x / num;
+                offsetsY[endSlot] = 0.0 - distance;
+                offsetsX[startSlot] = distance / sqrt2;
+                offsetsY[startSlot] = distance / sqrt2;
             }
-            else if (w == 270.0 && v == 45.0)
+            else if (outAngle == 270.0 && inAngle == 45.0)
             {
-                aa[num3] = 0.0 - x;
-                z[num2] = x / num;
-                aa[num2] = x / num;
+                offsetsY[startSlot] = 0.0 - distance;
+                offsetsX[endSlot] = distance / sqrt2;
+                offsetsY[endSlot] = distance / sqrt2;
             }
-            else if (v == 315.0 && w == 90.0)
+            else if (inAngle == 315.0 && outAngle == 90.0)
             {
-                aa[num3] = x;
-                z[num2] = x / num;
-                aa[num2] = 0.0 - x / num;
+                offsetsY[startSlot] = distance;
+                offsetsX[endSlot] = distance / sqrt2;
+                offsetsY[endSlot] = 0.0 - distance / sqrt2;
             }
-            else if (w == 315.0 && v == 90.0)
+            else if (outAngle == 315.0 && inAngle == 90.0)
             {
-                aa[num2] = x;
-                z[num3] = x / num;
-                aa[num3] = 0.0 - x / num;
+                offsetsY[endSlot] = distance;
+                offsetsX[startSlot] = distance / sqrt2;
+                offsetsY[startSlot] = 0.0 - distance / sqrt2;
             }
         }
 
@@ -1310,7 +1310,7 @@ namespace App
                     }
                 }
                 // An in-range index always wins over the size. With the EY() default size 60 and
-                // ColorIndex 5, nominal becomes 50, and a layer-set index of 7 gives 80 whatever
+                // SizeIndex 5, nominal becomes 50, and a layer-set index of 7 gives 80 whatever
                 // the size.
                 if (sizeIndex >= 0 && sizeIndex < nominalSizes.Length)
                 {
@@ -1773,12 +1773,12 @@ namespace App
                 int separator = layerName.IndexOf(Resources.Strings.Iy());
                 if (start >= 0 && separator > start)
                 {
-                    string text = layerName.Substring(start + 5, separator - start - 5).Trim();
-                    string text2 = layerName.Substring(separator + 1).Trim();
+                    string outerText = layerName.Substring(start + 5, separator - start - 5).Trim();
+                    string innerText = layerName.Substring(separator + 1).Trim();
                     // A failed TryParse writes 0 into the ref field, so an unreadable size becomes
                     // 0 instead of keeping the earlier value.
-                    double.TryParse(text, out nominalSize);
-                    double.TryParse(text2, out secondarySize);
+                    double.TryParse(outerText, out nominalSize);
+                    double.TryParse(innerText, out secondarySize);
                     primaryLayer = layerName;
                     // The label joins the two parsed sizes with the Iy() separator, using default
                     // number formatting.
@@ -2085,11 +2085,11 @@ namespace App
         }
 
         /// <summary>
-        /// The flag v selects the bulge side, the prompt wording, the layer-name format and the
+        /// The flag selects the bulge side, the prompt wording, the layer-name format and the
         /// layer colour, 3 or 2. The default width comes from the same registry value names as the
         /// EV() main size, falling back to 100.
         /// </summary>
-        public static void PromptAndDrawOffset(bool v)
+        public static void PromptAndDrawOffset(bool positiveBulge)
         {
             LicenseManager.RecordToolUse();
 
@@ -2097,14 +2097,14 @@ namespace App
             if (mdiActiveDocument == null) return;
             Database database = mdiActiveDocument.Database;
             Editor editor = mdiActiveDocument.Editor;
-            double value = 100.0;
+            double defaultWidth = 100.0;
             try
             {
                 using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(Resources.Strings.GS()))
                 {
                     if (registryKey != null)
                     {
-                        value = ParsePositive(registryKey.GetValue(Resources.Strings.gS(), registryKey.GetValue(Resources.Strings.gs(), 100)), 100.0);
+                        defaultWidth = ParsePositive(registryKey.GetValue(Resources.Strings.gS(), registryKey.GetValue(Resources.Strings.gs(), 100)), 100.0);
                     }
                 }
             }
@@ -2112,16 +2112,16 @@ namespace App
             {
             }
 
-            string text = v ? Resources.Strings.ic() : Resources.Strings.iC();
-            PromptDoubleOptions promptDoubleOptions = new PromptDoubleOptions(string.Format(Resources.Strings.iD(), text, value));
+            string bandName = positiveBulge ? Resources.Strings.ic() : Resources.Strings.iC();
+            PromptDoubleOptions promptDoubleOptions = new PromptDoubleOptions(string.Format(Resources.Strings.iD(), bandName, defaultWidth));
             // Only positive non-zero widths are accepted, and Enter takes the default.
             promptDoubleOptions.AllowNegative = false;
             promptDoubleOptions.AllowZero = false;
-            promptDoubleOptions.DefaultValue = value;
+            promptDoubleOptions.DefaultValue = defaultWidth;
             promptDoubleOptions.UseDefaultValue = true;
             PromptDoubleResult promptDoubleResult = editor.GetDouble(promptDoubleOptions);
             if (promptDoubleResult.Status != PromptStatus.OK) return;
-            double value2 = promptDoubleResult.Value;
+            double width = promptDoubleResult.Value;
             PromptEntityOptions promptEntityOptions = new PromptEntityOptions(Resources.Strings.id());
             promptEntityOptions.SetRejectMessage(Resources.Strings.iE());
             // Any Curve subclass, including derived types, is accepted.
@@ -2142,13 +2142,13 @@ namespace App
                     BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
 
                     // The pick point decides which end the band starts from.
-                    Polyline polyline = CreateOffsetPolyline(curve, value2, v, promptEntityResult.PickedPoint);
+                    Polyline polyline = CreateOffsetPolyline(curve, width, positiveBulge, promptEntityResult.PickedPoint);
                     if (polyline != null)
                     {
                         // The layer name embeds the width, so each width gets its own layer,
                         // created if missing.
-                        string layerName = v ? string.Format(Resources.Strings.iF(), value2) : string.Format(Resources.Strings.ie(), value2);
-                        EnsureLayer(database, transaction, layerName, (short)(v ? 3 : 2), Resources.Strings.E());
+                        string layerName = positiveBulge ? string.Format(Resources.Strings.iF(), width) : string.Format(Resources.Strings.ie(), width);
+                        EnsureLayer(database, transaction, layerName, (short)(positiveBulge ? 3 : 2), Resources.Strings.E());
                         polyline.Layer = layerName;
 
                         blockTableRecord.AppendEntity(polyline);
@@ -2158,7 +2158,7 @@ namespace App
                         // transaction is discarded and a failure message is shown.
                         transaction.Commit();
 
-                        editor.WriteMessage(string.Format(Resources.Strings.@if(), text, value2));
+                        editor.WriteMessage(string.Format(Resources.Strings.@if(), bandName, width));
                     }
                     else
                     {
@@ -2169,30 +2169,31 @@ namespace App
         }
 
         /// <summary>
-        /// Builds one open lightweight polyline that weaves across a band w wide centred on curve
-        /// v, in cells about w/4 long, joined by arcs whose side is set by x. When y is given and
-        /// its closest curve point lies past halfway, building starts at the far end and runs
-        /// backwards. Z is dropped. Lengths or widths of 1 or less, and any exception, return null.
+        /// Builds one open lightweight polyline that weaves across a band width wide centred on the
+        /// curve, in cells about width/4 long, joined by arcs bulging to the side positiveBulge
+        /// sets. When pickPoint is given and its closest curve point lies past halfway, building
+        /// starts at the far end and runs backwards. Z is dropped. Lengths or widths of 1 or less,
+        /// and any exception, return null.
         /// </summary>
-        public static Polyline CreateOffsetPolyline(Curve v, double w, bool x, Point3d? y = null)
+        public static Polyline CreateOffsetPolyline(Curve curve, double width, bool positiveBulge, Point3d? pickPoint = null)
         {
             try
             {
-                double totalLength = v.GetDistanceAtParameter(v.EndParam);
-                if (totalLength <= 1.0 || w <= 1.0) return null;
+                double totalLength = curve.GetDistanceAtParameter(curve.EndParam);
+                if (totalLength <= 1.0 || width <= 1.0) return null;
                 // About four cells per band width. Length 1000 with width 100 gives 40 cells of
                 // 25. Short curves still get at least 2 cells.
-                int count = (int)Math.Floor(4.0 * totalLength / w);
+                int count = (int)Math.Floor(4.0 * totalLength / width);
 
                 if (count < 2) count = 2;
 
                 double step = totalLength / count;
                 double startDistance = 0;
                 int direction = 1;
-                if (y.HasValue)
+                if (pickPoint.HasValue)
                 {
-                    Point3d closest = v.GetClosestPointTo(y.Value, false);
-                    double pickedDistance = v.GetDistAtPoint(closest);
+                    Point3d closest = curve.GetClosestPointTo(pickPoint.Value, false);
+                    double pickedDistance = curve.GetDistAtPoint(closest);
 
                     if (pickedDistance > totalLength / 2.0)
                     {
@@ -2202,14 +2203,14 @@ namespace App
                 }
 
                 // The first chord, from the start to one step along, sets the initial direction.
-                Point3d p0 = v.GetPointAtDist(startDistance);
-                Point3d p1 = v.GetPointAtDist(startDistance + step * direction);
+                Point3d p0 = curve.GetPointAtDist(startDistance);
+                Point3d p1 = curve.GetPointAtDist(startDistance + step * direction);
 
                 double angle = Math.Atan2(p1.Y - p0.Y, p1.X - p0.X);
-                // end1 and end2 sit w/2 right and left of the start point. start1 and start2 are
+                // end1 and end2 sit width/2 either side of the start point. start1 and start2 are
                 // the same pair advanced one step along the first chord.
-                Point3d end1 = Polar(p0, angle - Math.PI / 2.0, w / 2.0);
-                Point3d end2 = Polar(end1, angle + Math.PI / 2.0, w);
+                Point3d end1 = Polar(p0, angle - Math.PI / 2.0, width / 2.0);
+                Point3d end2 = Polar(end1, angle + Math.PI / 2.0, width);
                 Point3d start1 = Polar(end1, angle, step);
                 Point3d start2 = Polar(end2, angle, step);
 
@@ -2222,15 +2223,15 @@ namespace App
 
                 // A bulge of √2-1 is the tangent of 22.5 degrees, which draws a quarter-circle arc
                 // between its vertex and the next; the negative value curves the other way.
-                double bulge = x ? Math.Sqrt(2.0) - 1.0 : -(Math.Sqrt(2.0) - 1.0);
+                double bulge = positiveBulge ? Math.Sqrt(2.0) - 1.0 : -(Math.Sqrt(2.0) - 1.0);
                 for (int n = 2; n <= count; n++)
                 {
                     // Each new cell uses the local chord from the previous sample to this one, so
                     // on a curve the side points follow the chord directions.
-                    Point3d p2 = v.GetPointAtDist(startDistance + n * step * direction);
+                    Point3d p2 = curve.GetPointAtDist(startDistance + n * step * direction);
                     angle = Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
-                    Point3d nextStart1 = Polar(p2, angle - Math.PI / 2.0, w / 2.0);
-                    Point3d nextStart2 = Polar(nextStart1, angle + Math.PI / 2.0, w);
+                    Point3d nextStart1 = Polar(p2, angle - Math.PI / 2.0, width / 2.0);
+                    Point3d nextStart2 = Polar(nextStart1, angle + Math.PI / 2.0, width);
 
                     // Each iteration adds five vertices that link the previous side points to the
                     // new ones with bulged joins, then advances start1, start2 and p1 to this
@@ -2285,12 +2286,12 @@ namespace App
             /// <summary>
             /// Used only for gL(), as the ACI colour of a newly created primary layer.
             /// </summary>
-            public short LineWeight;
+            public short PrimaryLayerColor;
             /// <summary>
-            /// Besides its name, this value acts as the EY() size-table index in block lookup,
+            /// The EY() size-table index in block lookup,
             /// where 0 means not set.
             /// </summary>
-            public int ColorIndex;
+            public int SizeIndex;
             /// <summary>
             /// Polyline vertices of the run in order; at least two are needed before anything is
             /// drawn.
