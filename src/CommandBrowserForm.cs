@@ -31,14 +31,10 @@ namespace App
         /// Binds one category button to its label text and to the owning form, so each button's
         /// Click passes its own label.
         /// </summary>
-        sealed class CommandButtonHandler
+        sealed class CategoryButtonHandler
         {
-            public string CommandName;
+            public string Category;
             public CommandBrowserForm Owner;
-
-            public CommandButtonHandler()
-            {
-            }
 
             /// <summary>
             /// Passes the stored label straight to FilterByCategory. Owner must be set before the
@@ -46,7 +42,7 @@ namespace App
             /// </summary>
             public void OnClick(object sender, EventArgs e)
             {
-                Owner.FilterByCategory(CommandName);
+                Owner.FilterByCategory(Category);
             }
         }
         DataGridView grid;
@@ -60,7 +56,7 @@ namespace App
 
         /*
         <summary>
-        Tablo goruntuleyiciyi ac veya one getir (tek ornek).
+        Opens the table viewer or brings it to the front (single instance).
         </summary>
         */
         public static void ShowWindow()
@@ -154,7 +150,7 @@ namespace App
             ForeColor = Color.White;
             Font = new Font(Resources.Strings.G(), 9.5f);
 
-            // Baslik paneli
+            // Header panel
             Panel header = new Panel();
             header.Dock = DockStyle.Top;
             header.Height = 88;
@@ -178,7 +174,7 @@ namespace App
             header.Controls.Add(subtitleLabel);
             Controls.Add(header);
 
-            // Filtre paneli
+            // Filter panel
             Panel filterPanel = new Panel();
             filterPanel.Dock = DockStyle.Top;
             filterPanel.Height = 48;
@@ -231,16 +227,16 @@ namespace App
                 button.Cursor = Cursors.Hand;
                 // Each button gets its own handler object holding its label, and that label is the
                 // value FilterByCategory later compares and filters on.
-                CommandButtonHandler handler = new CommandButtonHandler();
+                CategoryButtonHandler handler = new CategoryButtonHandler();
                 handler.Owner = this;
-                handler.CommandName = category;
+                handler.Category = category;
                 button.Click += handler.OnClick;
                 filterPanel.Controls.Add(button);
                 buttonX += 106;
             }
             Controls.Add(filterPanel);
 
-            // Alt bilgi paneli
+            // Footer panel
             Panel footer = new Panel();
             footer.Dock = DockStyle.Bottom;
             footer.Height = 52;
@@ -270,7 +266,7 @@ namespace App
             footer.Controls.Add(closeButton);
             Controls.Add(footer);
 
-            // Tablo kontrolu
+            // Grid control
             grid = new DataGridView();
             grid.Dock = DockStyle.Fill;
             grid.BackgroundColor = Color.FromArgb(15, 23, 42);

@@ -275,56 +275,56 @@ namespace App
         /// matches no case does nothing, and any exception raised while opening a form is
         /// swallowed.
         /// </summary>
-        public void RunCommand(string s)
+        public void RunCommand(string command)
         {
             // Null becomes Resources.Strings.E(). The input is then trimmed and compared in upper
             // case, so " abc " is matched as "ABC".
-            string s1 = (s ?? Resources.Strings.E()).Trim().ToUpper();
+            string key = (command ?? Resources.Strings.E()).Trim().ToUpper();
             try
             {
                 // Each case is a pattern guard, and the guards are tested in order, so if two
                 // resource strings were equal the earlier case would win.
-                switch (s1)
+                switch (key)
                 {
-                    case var value when value == Resources.Strings.mB():
+                    case var _ when key == Resources.Strings.mB():
                         LayoutAssistantForm.OpenPalette(); break;
-                    case var value when value == Resources.Strings.MS(): case var value1 when value1 == Resources.Strings.EU(): case var value2 when value2 == Resources.Strings.EV():
+                    case var _ when key == Resources.Strings.MS(): case var _ when key == Resources.Strings.EU(): case var _ when key == Resources.Strings.EV():
                         BlockInsertForm.ShowForm(Resources.Strings.EU()); break;
-                    case var value when value == Resources.Strings.li(): case var value1 when value1 == Resources.Strings.gl(): case var value2 when value2 == Resources.Strings.gL():
+                    case var _ when key == Resources.Strings.li(): case var _ when key == Resources.Strings.gl(): case var _ when key == Resources.Strings.gL():
                         BlockInsertForm.ShowForm(Resources.Strings.li()); break;
-                    case var value when value == Resources.Strings.sw(): case var value1 when value1 == Resources.Strings.Ev(): case var value2 when value2 == Resources.Strings.EW():
+                    case var _ when key == Resources.Strings.sw(): case var _ when key == Resources.Strings.Ev(): case var _ when key == Resources.Strings.EW():
                         BlockInsertForm.ShowForm(Resources.Strings.Ev()); break;
-                    case var value when value == Resources.Strings.sX(): case var value1 when value1 == Resources.Strings.Ew(): case var value2 when value2 == Resources.Strings.EX():
+                    case var _ when key == Resources.Strings.sX(): case var _ when key == Resources.Strings.Ew(): case var _ when key == Resources.Strings.EX():
                         BlockInsertForm.ShowForm(Resources.Strings.Ew()); break;
-                    case var value when value == Resources.Strings.sx(): case var value1 when value1 == Resources.Strings.Ex(): case var value2 when value2 == Resources.Strings.EY():
+                    case var _ when key == Resources.Strings.sx(): case var _ when key == Resources.Strings.Ex(): case var _ when key == Resources.Strings.EY():
                         BlockInsertForm.ShowForm(Resources.Strings.Ex()); break;
-                    case var value when value == Resources.Strings.sY(): case var value1 when value1 == Resources.Strings.ET(): case var value2 when value2 == Resources.Strings.Et():
+                    case var _ when key == Resources.Strings.sY(): case var _ when key == Resources.Strings.ET(): case var _ when key == Resources.Strings.Et():
                         BlockInsertForm.ShowForm(Resources.Strings.ET()); break;
-                    case var value when value == Resources.Strings.sy(): case var value1 when value1 == Resources.Strings.sZ(): case var value2 when value2 == Resources.Strings.ls(): case var value3 when value3 == Resources.Strings.lU():
+                    case var _ when key == Resources.Strings.sy(): case var _ when key == Resources.Strings.sZ(): case var _ when key == Resources.Strings.ls(): case var _ when key == Resources.Strings.lU():
                         SettingsForm5.ShowDialog(); break;
-                    case var value when value == Resources.Strings.sz(): case var value1 when value1 == Resources.Strings.lv():
+                    case var _ when key == Resources.Strings.sz(): case var _ when key == Resources.Strings.lv():
                         SettingsForm2.Open(); break;
-                    case var value when value == Resources.Strings.TA(): case var value1 when value1 == Resources.Strings.lX():
+                    case var _ when key == Resources.Strings.TA(): case var _ when key == Resources.Strings.lX():
                         MacroSettingsForm.ShowModeless(); break;
-                    case var value when value == Resources.Strings.Ta(): case var value1 when value1 == Resources.Strings.MM():
+                    case var _ when key == Resources.Strings.Ta(): case var _ when key == Resources.Strings.MM():
                         SettingsForm.Launch(); break;
-                    case var value when value == Resources.Strings.Mk(): case var value1 when value1 == Resources.Strings.TB(): case var value2 when value2 == Resources.Strings.Tb():
+                    case var _ when key == Resources.Strings.Mk(): case var _ when key == Resources.Strings.TB(): case var _ when key == Resources.Strings.Tb():
                         SettingsForm3.ShowSettingsDialog(); break;
-                    case var value when value == Resources.Strings.TC(): case var value1 when value1 == Resources.Strings.MG():
+                    case var _ when key == Resources.Strings.TC(): case var _ when key == Resources.Strings.MG():
                         SettingsForm4.ShowSettings(); break;
-                    case var value when value == Resources.Strings.Tc(): case var value1 when value1 == Resources.Strings.Mh():
+                    case var _ when key == Resources.Strings.Tc(): case var _ when key == Resources.Strings.Mh():
                         LayerPickerForm.ShowModeless(); break;
-                    case var value when value == Resources.Strings.TD(): case var value1 when value1 == Resources.Strings.MD(): case var value2 when value2 == Resources.Strings.Mb(): case var value3 when value3 == Resources.Strings.Td():
+                    case var _ when key == Resources.Strings.TD(): case var _ when key == Resources.Strings.MD(): case var _ when key == Resources.Strings.Mb(): case var _ when key == Resources.Strings.Td():
                         StartupOptionsForm.ShowModeless(); break;
-                    case var value when value == Resources.Strings.Mn(): case var value1 when value1 == Resources.Strings.TE():
+                    case var _ when key == Resources.Strings.Mn(): case var _ when key == Resources.Strings.TE():
                         BatchPlotForm.ShowForm(); break;
-                    case var value when value == Resources.Strings.MP(): case var value1 when value1 == Resources.Strings.Te(): case var value2 when value2 == Resources.Strings.TF():
+                    case var _ when key == Resources.Strings.MP(): case var _ when key == Resources.Strings.Te(): case var _ when key == Resources.Strings.TF():
                         PageNumberTool.Run(); break;
                     // These two cases share PipeSymbolTool.PromptAndDrawOffset and differ only in
                     // the flag they pass.
-                    case var value when value == Resources.Strings.lp(): case var value1 when value1 == Resources.Strings.Tf():
+                    case var _ when key == Resources.Strings.lp(): case var _ when key == Resources.Strings.Tf():
                         PipeSymbolTool.PromptAndDrawOffset(false); break;
-                    case var value when value == Resources.Strings.lR(): case var value1 when value1 == Resources.Strings.TG(): case var value2 when value2 == Resources.Strings.Tg():
+                    case var _ when key == Resources.Strings.lR(): case var _ when key == Resources.Strings.TG(): case var _ when key == Resources.Strings.Tg():
                         PipeSymbolTool.PromptAndDrawOffset(true); break;
                 }
             }
@@ -338,7 +338,7 @@ namespace App
         /// both checks is the name dispatched. Unlike RunCommand, this method catches no
         /// exceptions.
         /// </summary>
-        private void ExecuteCommand(string s, string e)
+        private void ExecuteCommand(string command, string argument)
         {
             TaskRecord o0 = LicenseManager.GetLicenseStatus();
             MainForm a0;
@@ -356,39 +356,39 @@ namespace App
 
             // Same normalisation as in RunCommand, so the name passed on is already trimmed and
             // upper-case.
-            string s1 = (s ?? Resources.Strings.E()).Trim().ToUpper();
+            string key = (command ?? Resources.Strings.E()).Trim().ToUpper();
             // Names in the first group are handed to RunCommand. Any name that no case here
             // matches, even an alias that only RunCommand lists, falls through to the command-line
             // path after the switch.
-            switch (s1)
+            switch (key)
             {
-                case var value when value == Resources.Strings.mB(): LayoutAssistantForm.OpenPalette(); break;
-                case var value when value == Resources.Strings.MS(): case var value1 when value1 == Resources.Strings.li(): case var value2 when value2 == Resources.Strings.sw():
-                case var value3 when value3 == Resources.Strings.sX(): case var value4 when value4 == Resources.Strings.sx(): case var value5 when value5 == Resources.Strings.sY():
-                case var value6 when value6 == Resources.Strings.sy(): case var value7 when value7 == Resources.Strings.sZ(): case var value8 when value8 == Resources.Strings.sz():
-                case var value9 when value9 == Resources.Strings.TA(): case var value10 when value10 == Resources.Strings.Ta(): case var value11 when value11 == Resources.Strings.TC():
-                case var value12 when value12 == Resources.Strings.TD(): case var value13 when value13 == Resources.Strings.MD(): case var value14 when value14 == Resources.Strings.TB():
-                case var value15 when value15 == Resources.Strings.Tc(): case var value16 when value16 == Resources.Strings.ls(): case var value17 when value17 == Resources.Strings.lU():
-                case var value18 when value18 == Resources.Strings.EU(): case var value19 when value19 == Resources.Strings.gl(): case var value20 when value20 == Resources.Strings.ET():
-                case var value21 when value21 == Resources.Strings.Ev(): case var value22 when value22 == Resources.Strings.Ew(): case var value23 when value23 == Resources.Strings.Ex():
-                case var value24 when value24 == Resources.Strings.lv(): case var value25 when value25 == Resources.Strings.lX(): case var value26 when value26 == Resources.Strings.MM():
-                case var value27 when value27 == Resources.Strings.MG(): case var value28 when value28 == Resources.Strings.Mb(): case var value29 when value29 == Resources.Strings.Td():
-                case var value30 when value30 == Resources.Strings.Tb(): case var value31 when value31 == Resources.Strings.Mh(): case var value32 when value32 == Resources.Strings.Mk():
-                    // RunCommand normalises the name again, which leaves s1 unchanged.
-                    RunCommand(s1);
+                case var _ when key == Resources.Strings.mB(): LayoutAssistantForm.OpenPalette(); break;
+                case var _ when key == Resources.Strings.MS(): case var _ when key == Resources.Strings.li(): case var _ when key == Resources.Strings.sw():
+                case var _ when key == Resources.Strings.sX(): case var _ when key == Resources.Strings.sx(): case var _ when key == Resources.Strings.sY():
+                case var _ when key == Resources.Strings.sy(): case var _ when key == Resources.Strings.sZ(): case var _ when key == Resources.Strings.sz():
+                case var _ when key == Resources.Strings.TA(): case var _ when key == Resources.Strings.Ta(): case var _ when key == Resources.Strings.TC():
+                case var _ when key == Resources.Strings.TD(): case var _ when key == Resources.Strings.MD(): case var _ when key == Resources.Strings.TB():
+                case var _ when key == Resources.Strings.Tc(): case var _ when key == Resources.Strings.ls(): case var _ when key == Resources.Strings.lU():
+                case var _ when key == Resources.Strings.EU(): case var _ when key == Resources.Strings.gl(): case var _ when key == Resources.Strings.ET():
+                case var _ when key == Resources.Strings.Ev(): case var _ when key == Resources.Strings.Ew(): case var _ when key == Resources.Strings.Ex():
+                case var _ when key == Resources.Strings.lv(): case var _ when key == Resources.Strings.lX(): case var _ when key == Resources.Strings.MM():
+                case var _ when key == Resources.Strings.MG(): case var _ when key == Resources.Strings.Mb(): case var _ when key == Resources.Strings.Td():
+                case var _ when key == Resources.Strings.Tb(): case var _ when key == Resources.Strings.Mh(): case var _ when key == Resources.Strings.Mk():
+                    // RunCommand normalises the name again, which leaves key unchanged.
+                    RunCommand(key);
                     return;
                 // These targets are called directly rather than through RunCommand, so exceptions
                 // they raise are not swallowed.
-                case var value when value == Resources.Strings.Mn(): case var value1 when value1 == Resources.Strings.TE():
+                case var _ when key == Resources.Strings.Mn(): case var _ when key == Resources.Strings.TE():
                     BatchPlotForm.ShowForm();
                     return;
-                case var value when value == Resources.Strings.MP(): case var value1 when value1 == Resources.Strings.Te(): case var value2 when value2 == Resources.Strings.TF():
+                case var _ when key == Resources.Strings.MP(): case var _ when key == Resources.Strings.Te(): case var _ when key == Resources.Strings.TF():
                     PageNumberTool.Run();
                     return;
-                case var value when value == Resources.Strings.lp(): case var value1 when value1 == Resources.Strings.Tf():
+                case var _ when key == Resources.Strings.lp(): case var _ when key == Resources.Strings.Tf():
                     PipeSymbolTool.PromptAndDrawOffset(false);
                     return;
-                case var value when value == Resources.Strings.lR(): case var value1 when value1 == Resources.Strings.TG(): case var value2 when value2 == Resources.Strings.Tg():
+                case var _ when key == Resources.Strings.lR(): case var _ when key == Resources.Strings.TG(): case var _ when key == Resources.Strings.Tg():
                     PipeSymbolTool.PromptAndDrawOffset(true);
                     return;
             }
@@ -399,14 +399,14 @@ namespace App
             // The name is wrapped between Resources.Strings.ak() and Resources.Strings.cp() and
             // queued on the command line. The flags activate the document, do not wrap up an
             // inactive document and do not echo the command.
-            acDoc.SendStringToExecute(Resources.Strings.ak() + s1 + Resources.Strings.cp(), true, false, false);
+            acDoc.SendStringToExecute(Resources.Strings.ak() + key + Resources.Strings.cp(), true, false, false);
         }
 
         /// <summary>
         /// Opens the activation dialog on demand; the button is refreshed whatever result the
         /// dialog returns.
         /// </summary>
-        private void OnActivateClick(object s, EventArgs e)
+        private void OnActivateClick(object sender, EventArgs e)
         {
             using (MainForm a = new MainForm())
                 Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(a);
@@ -416,7 +416,7 @@ namespace App
         /// <summary>
         /// Static because it uses no panel state.
         /// </summary>
-        private static void OnBrowseClick(object s, EventArgs e)
+        private static void OnBrowseClick(object sender, EventArgs e)
         {
             CommandBrowserForm.ShowWindow();
         }

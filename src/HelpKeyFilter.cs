@@ -11,7 +11,7 @@ namespace App
 {
     public class HelpKeyFilter : IMessageFilter
     {
-        #region Statik durum
+        #region Static state
 
         /// <summary>
         /// Shared by all instances. When false, PreFilterMessage returns false for every message,
@@ -69,7 +69,7 @@ namespace App
 
         /*
         <summary>
-        Mesaj filtresini aktif et.
+        Turns the message filter on.
         </summary>
         */
         public static void Install()
@@ -89,7 +89,7 @@ namespace App
 
         /*
         <summary>
-        Mesaj filtresini kaldir.
+        Removes the message filter.
         </summary>
         */
         public static void Uninstall()
