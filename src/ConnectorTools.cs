@@ -54,7 +54,7 @@ namespace App
         #region AutoLeaders Commands
 
         /// <summary>
-        /// Seçilen blokları sırayla birbirine bağlayan yönlendirme çizgileri oluşturur
+        /// Draws routing lines that join the selected blocks one after another
         /// </summary>
         public static void ConnectBlocksOrthogonal()
         {
@@ -67,7 +67,7 @@ namespace App
                 AcadDocument doc = GetActiveDocument();
                 AcadUtility utility = doc.Utility;
 
-                // Ayarları oku
+                // Read the settings
                 string routeType = "Sağ";
                 double routeLength = 200.0;
                 bool dynamicLength = false;
@@ -93,7 +93,7 @@ namespace App
                 }
                 catch { }
 
-                // Form göstermeden doğrudan seçim
+                // Pick directly, without showing a form
                 utility.Prompt("\nAutoLeaders için bloklar seçin: ");
 
                 AcadSelectionSet selectionSet = null;
@@ -110,12 +110,12 @@ namespace App
                     selectionSet = doc.SelectionSets.Add("SS1");
                 }
 
-                // Seçim filtresi (sadece blok referansları)
+                // Selection filter (block references only)
                 short[] filterTypes = new short[] { 0 };
                 // Group code 0 paired with "INSERT" limits the on-screen pick to block references.
                 object[] filterData = new object[] { "INSERT" };
 
-                // Ekrandan seçim yap
+                // Pick on screen
                 try
                 {
                     // Cancelling the pick throws, and that is taken as a request to open the
@@ -124,7 +124,7 @@ namespace App
                 }
                 catch
                 {
-                    // Kullanıcı iptal ettiyse ayar formunu göster
+                    // Show the settings form if the user cancelled
                     var settingsForm = new SettingsForm5();
                     Acad.ShowModalDialog(settingsForm);
                     return;
@@ -136,7 +136,7 @@ namespace App
                 {
                     if (selectionSet.Count == 0)
                     {
-                        // Hiç seçim yapılmadıysa ayar formunu göster
+                        // Show the settings form if nothing was picked
                         var settingsForm = new SettingsForm5();
                         Acad.ShowModalDialog(settingsForm);
                     }
@@ -147,7 +147,7 @@ namespace App
                     return;
                 }
 
-                // Blokları listeye ekle
+                // Add the blocks to the list
                 List<AcadBlockReference> blocks = new List<AcadBlockReference>();
                 for (int i = 0; i < selectionSet.Count; i++)
                 {
@@ -221,7 +221,7 @@ namespace App
         }
 
         /// <summary>
-        /// Son blok bazlı yönlendirme çizgileri
+        /// Routing lines based on the last block
         /// </summary>
         public static void ConnectBlocksToPoint()
         {
@@ -251,7 +251,7 @@ namespace App
                 }
                 catch { }
 
-                // Form göstermeden doğrudan seçim
+                // Pick directly, without showing a form
                 utility.Prompt("\nAutoLeaders için bloklar seçin: ");
 
                 AcadSelectionSet selectionSet = null;
@@ -275,7 +275,7 @@ namespace App
                 }
                 catch
                 {
-                    // Kullanıcı iptal ettiyse ayar formunu göster
+                    // Show the settings form if the user cancelled
                     var settingsForm = new SettingsForm5();
                     Acad.ShowModalDialog(settingsForm);
                     return;
@@ -287,7 +287,7 @@ namespace App
                 {
                     if (selectionSet.Count == 0)
                     {
-                        // Hiç seçim yapılmadıysa ayar formunu göster
+                        // Show the settings form if nothing was picked
                         var settingsForm = new SettingsForm5();
                         Acad.ShowModalDialog(settingsForm);
                     }
@@ -323,8 +323,7 @@ namespace App
                 try
                 {
                     // Cancelling the point pick throws and ends the command with nothing drawn.
-                    object pickedPoint = utility.GetPoint(basePoint, "\nYönlendirme noktasını seçin: ");
-                    targetPoint = (double[])pickedPoint;
+                    targetPoint = (double[])utility.GetPoint(basePoint, "\nYönlendirme noktasını seçin: ");
                 }
                 catch
                 {
@@ -367,7 +366,7 @@ namespace App
         }
 
         /// <summary>
-        /// Düz çizgi yönlendirme noktasına kadar
+        /// Straight lines up to the routing point
         /// </summary>
         public static void AddNumberedLeaders()
         {
@@ -401,7 +400,7 @@ namespace App
                 }
                 catch
                 {
-                    // Kullanıcı iptal ettiyse ayar formunu göster
+                    // Show the settings form if the user cancelled
                     var settingsForm = new SettingsForm2();
                     Acad.ShowModalDialog(settingsForm);
                     return;
@@ -411,7 +410,7 @@ namespace App
                 // opens the settings form.
                 if (selectionSet.Count == 0)
                 {
-                    // Hiç seçim yapılmadıysa ayar formunu göster
+                    // Show the settings form if nothing was picked
                     var settingsForm = new SettingsForm2();
                     Acad.ShowModalDialog(settingsForm);
                     return;
@@ -429,8 +428,7 @@ namespace App
 
                 // Type.Missing gives the pick no base point, so no rubber band is shown.
                 // Cancelling throws, and the outer catch ends the command silently.
-                object pointObj = utility.GetPoint(Type.Missing, "\nÇİZGİLERİN BİTECEĞİ NOKTAYI SEÇİN: ");
-                double[] endPoint = (double[])pointObj;
+                double[] endPoint = (double[])utility.GetPoint(Type.Missing, "\nÇİZGİLERİN BİTECEĞİ NOKTAYI SEÇİN: ");
 
                 // Fixed sizes: every leader is 500 units long whatever the distance to the picked
                 // point, and labels are 150 units high.
@@ -470,7 +468,7 @@ namespace App
 
                     // Leader vertices run from the outer point back to the insertion point, both
                     // flattened to Z = 0.
-                    double[] leaderArray = new double[]
+                    double[] leaderVertices = new double[]
                     {
                         startPoint[0],
                         startPoint[1],
@@ -480,7 +478,7 @@ namespace App
                         0.0
                     };
 
-                    var leader = doc.ModelSpace.AddLeader(leaderArray, null, AcLeaderType.acLineWithArrow);
+                    var leader = doc.ModelSpace.AddLeader(leaderVertices, null, AcLeaderType.acLineWithArrow);
 
                     // The label sits 50 units right of and above the insertion point, not at the
                     // leader's outer end.
@@ -504,7 +502,7 @@ namespace App
         }
 
         /// <summary>
-        /// Katlanmalı çizgi yönlendirme noktasına kadar
+        /// Folded lines up to the routing point
         /// </summary>
         public static void AddPolylinesToBlocks()
         {
@@ -550,8 +548,7 @@ namespace App
                     return;
                 }
 
-                object pointObj = utility.GetPoint(Type.Missing, "\nÇİZGİLERİN BİTECEĞİ NOKTAYI SEÇİN: ");
-                double[] endPoint = (double[])pointObj;
+                double[] endPoint = (double[])utility.GetPoint(Type.Missing, "\nÇİZGİLERİN BİTECEĞİ NOKTAYI SEÇİN: ");
 
                 object entityObj;
                 object pickPoint;
@@ -566,10 +563,9 @@ namespace App
                     return;
                 }
 
-                object coordsObj = guide.InsertionPoint;
                 // The text's insertion point is an X, Y, Z array, so coords[1] is its Y. That Y is
                 // the level every horizontal run uses.
-                double[] coords = (double[])coordsObj;
+                double[] coords = (double[])guide.InsertionPoint;
 
                 for (int i = 0; i < selectionSet.Count; i++)
                 {
@@ -606,7 +602,7 @@ namespace App
         #region Helper Methods
 
         /// <summary>
-        /// Bloğun merkezini hesaplar
+        /// Works out the block's centre
         /// </summary>
         private static double[] GetBlockCenter(AcadBlockReference block)
         {
@@ -635,7 +631,7 @@ namespace App
         }
 
         /// <summary>
-        /// Bloğun yarı genişliğini hesaplar
+        /// Works out half the block's width
         /// </summary>
         private static double GetHalfWidth(AcadBlockReference block)
         {
@@ -658,7 +654,7 @@ namespace App
         }
 
         /// <summary>
-        /// Bloğun yarı yüksekliğini hesaplar
+        /// Works out half the block's height
         /// </summary>
         private static double GetHalfHeight(AcadBlockReference block)
         {
@@ -681,7 +677,7 @@ namespace App
         }
 
         /// <summary>
-        /// Çizgiyi oluşturur (yatay veya eğik)
+        /// Draws the line (horizontal or slanted)
         /// </summary>
         private static void DrawDirectLine(AcadDocument doc, double[] startPoint, double startOffset, double[] endPoint, double endOffset,
             double startHeight, double endHeight, AcadBlockReference startBlock, AcadBlockReference endBlock)
@@ -710,7 +706,7 @@ namespace App
         }
 
         /// <summary>
-        /// L şeklinde çizgi oluşturur
+        /// Draws an L-shaped line
         /// </summary>
         private static void DrawElbowLine(AcadDocument doc, double[] startPoint, double startOffset, double[] endPoint, double endOffset,
             double startHeight, double endHeight, AcadBlockReference startBlock, AcadBlockReference endBlock)
@@ -736,7 +732,7 @@ namespace App
         }
 
         /// <summary>
-        /// Sabit açıda çizgi oluşturur
+        /// Draws lines at a fixed angle
         /// </summary>
         private static void DrawAngledLine(AcadDocument doc, double[] startPoint, double startOffset, double[] endPoint, double endOffset,
             double[] targetPoint, double angle)
@@ -764,7 +760,7 @@ namespace App
         }
 
         /// <summary>
-        /// Yeni oluşturulan entity'leri okunabilir katmana taşır
+        /// Moves the newly created entities to the readable layer
         /// </summary>
         private static void MoveNewEntities(AcadDocument doc, int startCount)
         {
@@ -800,7 +796,7 @@ namespace App
         }
 
         /// <summary>
-        /// Blok listesini sıralar - en kısa mesafeli yol hesaplar
+        /// Sorts the block list - finds the shortest path
         /// </summary>
         private static List<AcadBlockReference> SortByShortestPath(List<AcadBlockReference> blocks, double tolerance)
         {
@@ -833,7 +829,7 @@ namespace App
         }
 
         /// <summary>
-        /// Belirli bir düzende listeyi sıralar
+        /// Sorts the list in the given order
         /// </summary>
         private static void SortByOrder(List<AcadBlockReference> blocks, int mode, double tolerance)
         {
@@ -864,7 +860,7 @@ namespace App
         }
 
         /// <summary>
-        /// Liste sırası için toplam mesafeyi hesaplar
+        /// Works out the total distance for the list order
         /// </summary>
         private static double GetTotalDistance(List<AcadBlockReference> blocks)
         {

@@ -173,8 +173,8 @@ namespace DrawAutoNet
             try
             {
                 string addinDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string dvbInum = Path.Combine(addinDir, Strings.DvbFileName);
-                if(File.Exists(dvbInum)) return dvbInum;
+                string dvbInAddin = Path.Combine(addinDir, Strings.DvbFileName);
+                if(File.Exists(dvbInAddin)) return dvbInAddin;
 
                 // If the add-in sits at a drive root, GetParent returns null and reading FullName
                 // throws. The catch below then sends the result to the default path.
@@ -211,7 +211,7 @@ namespace DrawAutoNet
                 return;
             }
 
-            // 0. Đảm bảo Security Policy Autocad không chặn DVB
+            // 0. Make sure AutoCAD's security policy does not block the DVB
             try
             {
                 // CreateSubKey opens the current-user key, or creates it if it is missing. Both
@@ -224,7 +224,7 @@ namespace DrawAutoNet
                 }
             } catch { }
 
-            // 1. THỬ LOAD NGẦM ĐỊNH BẰNG COM API CỦA ACAD APPLICATION
+            // 1. Try loading it silently through the AutoCAD application's COM API
             try {
                 // A late-bound call through reflection on the COM application object: the method
                 // name comes from resources and the only argument is dvbPath. Failures are ignored
@@ -236,7 +236,7 @@ namespace DrawAutoNet
                 }
             } catch {}
 
-            // 2. GỬI LỆNH CHẠY MACRO QUA COMMANDLINE
+            // 2. Send the macro run command through the command line
             string dvbPathForAutocad = dvbPath.Replace(Strings.ForwardSlash, Strings.DoubleBackslash);
             // Each Strings.ForwardSlash in the path is replaced with Strings.DoubleBackslash
             // before the path goes into the template. The escaped path is argument 0 and macroName
@@ -610,7 +610,7 @@ namespace DrawAutoNet
         [CommandMethod("HL")]
         public void Command_BanQuyen()
         {
-            // Hiển thị ID máy + trạng thái, không yêu cầu license để user có thể copy ID gửi admin.
+            // Shows the machine ID and status without requiring a licence, so the user can copy the ID and send it to the admin.
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             if (doc == null) return;
             Editor ed = doc.Editor;
