@@ -15,31 +15,31 @@ using AcDb = Autodesk.AutoCAD.DatabaseServices;
 namespace App
 {
     /// <summary>
-    /// 图层选择窗口。
-    /// 根据按钮调用 AutoCAD 已有命令，不新增独立绘图流程。
+    /// Layer picker window.
+    /// The buttons call existing AutoCAD commands; no separate drawing routine is added.
     /// </summary>
     public class LayerPickerForm : Form
     {
-        /// <summary>图层下拉框：当前图中已有图层列表。</summary>
+        /// <summary>Layer dropdown: the layers already in the current drawing.</summary>
         private ComboBox layerComboBox;
 
-        /// <summary>第一个命令按钮。</summary>
+        /// <summary>First command button.</summary>
         private Button firstCommandButton;
 
-        /// <summary>第二个命令按钮。</summary>
+        /// <summary>Second command button.</summary>
         private Button secondCommandButton;
 
-        /// <summary>第三个命令按钮。</summary>
+        /// <summary>Third command button.</summary>
         private Button thirdCommandButton;
 
-        /// <summary>按所选图层执行命令的按钮。</summary>
+        /// <summary>Button that runs the command for the selected layer.</summary>
         private Button layerCommandButton;
 
-        /// <summary>关闭窗口按钮。</summary>
+        /// <summary>Button that closes the window.</summary>
         private Button closeButton;
 
         /// <summary>
-        /// 非阻塞显示图层选择窗口。
+        /// Shows the layer picker window without blocking.
         /// </summary>
         public static void ShowModeless()
         {
@@ -70,7 +70,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化窗口：创建控件后加载当前 DWG 图层。
+        /// Initializes the window: creates the controls, then loads the current DWG's layers.
         /// </summary>
         public LayerPickerForm()
         {
@@ -80,7 +80,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化 AutoCAD 原生样式窗口和按钮。
+        /// Sets up the window and buttons in native AutoCAD style.
         /// </summary>
         private void InitializeComponent()
         {
@@ -154,7 +154,7 @@ namespace App
         }
 
         /// <summary>
-        /// 从当前 AutoCAD 文档读取图层表，填充图层下拉框。
+        /// Reads the layer table of the current AutoCAD document and fills the layer dropdown.
         /// </summary>
         private void LoadLayers()
         {
@@ -201,14 +201,14 @@ namespace App
             }
             catch
             {
-                // 图层读取失败时窗口仍可打开。
+                // The window still opens when reading the layers fails.
             }
         }
 
         /// <summary>
-        /// 将按钮点击映射为 AutoCAD 命令并执行。
+        /// Maps a button click to an AutoCAD command and runs it.
         /// </summary>
-        /// <param name="action">按钮传入的标记。</param>
+        /// <param name="action">The token passed by the button.</param>
         private void RunAction(string action)
         {
             // The layer name is read before the form closes, since closing disposes the combo

@@ -13,36 +13,36 @@ using Acad = Autodesk.AutoCAD.ApplicationServices.Application;
 namespace App
 {
     /// <summary>
-    /// 宏设置窗口。
-    /// 说明：
-    ///   1. 采用 AutoCAD 原生窗口样式：FixedDialog + 系统标题栏；
-    ///   2. 用户设置保存在当前用户注册表，执行时向 AutoCAD 发送命令。
+    /// Macro settings window.
+    /// Notes:
+    ///   1. Uses the native AutoCAD window style: FixedDialog with the system title bar;
+    ///   2. User settings are kept in the current-user registry, and running sends a command to AutoCAD.
     /// </summary>
     public class MacroSettingsForm : Form
     {
-        /// <summary>用户设置所在的注册表路径。</summary>
+        /// <summary>Registry path holding the user settings.</summary>
         private const string SettingsKeyPath = "Software\\VB and VBA Program Settings\\MyMacro\\Settings";
 
-        /// <summary>选项下拉框。</summary>
+        /// <summary>Option dropdown.</summary>
         private ComboBox modeComboBox;
 
-        /// <summary>数值输入框。</summary>
+        /// <summary>Value input box.</summary>
         private TextBox valueTextBox;
 
-        /// <summary>第一个选项复选框。</summary>
+        /// <summary>First option checkbox.</summary>
         private CheckBox primaryCheckBox;
 
-        /// <summary>第二个选项复选框。</summary>
+        /// <summary>Second option checkbox.</summary>
         private CheckBox secondaryCheckBox;
 
-        /// <summary>保存设置并执行命令。</summary>
+        /// <summary>Saves the settings and runs the command.</summary>
         private Button executeButton;
 
-        /// <summary>关闭窗口按钮。</summary>
+        /// <summary>Button that closes the window.</summary>
         private Button closeButton;
 
         /// <summary>
-        /// 非阻塞显示设置窗口。
+        /// Shows the settings window without blocking.
         /// </summary>
         public static void ShowModeless()
         {
@@ -74,7 +74,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化设置窗口：先创建控件，再从注册表恢复上次保存的用户配置。
+        /// Creates the controls first, then restores the last saved user settings from the registry.
         /// </summary>
         public MacroSettingsForm()
         {
@@ -85,7 +85,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化 AutoCAD 原生样式窗口和控件。
+        /// Sets up the window and controls in native AutoCAD style.
         /// </summary>
         private void InitializeComponent()
         {
@@ -98,12 +98,12 @@ namespace App
             FormTheme.CreateHeaderPanel(this, Resources.Strings.JR(), Resources.Strings.Jr(), Resources.Strings.JS(), 64);
 
             int top = 80;
-            var lblA = new Label
+            var modeLabel = new Label
             {
                 Text = Resources.Strings.Js(),
                 Bounds = new Rectangle(20, top + 3, 145, 24)
             };
-            Controls.Add(lblA);
+            Controls.Add(modeLabel);
 
             modeComboBox = new ComboBox
             {
@@ -115,12 +115,12 @@ namespace App
             Controls.Add(modeComboBox);
 
             top += 36;
-            var lblB = new Label
+            var valueLabel = new Label
             {
                 Text = Resources.Strings.JU(),
                 Bounds = new Rectangle(20, top + 3, 145, 24)
             };
-            Controls.Add(lblB);
+            Controls.Add(valueLabel);
 
             valueTextBox = new TextBox
             {
@@ -168,8 +168,8 @@ namespace App
         }
 
         /// <summary>
-        /// 从当前用户注册表读取设置。
-        /// 仅访问 HKEY_CURRENT_USER，不写入 HKEY_LOCAL_MACHINE。
+        /// Reads the settings from the current-user registry.
+        /// Only HKEY_CURRENT_USER is accessed; nothing is written to HKEY_LOCAL_MACHINE.
         /// </summary>
         private void LoadSettings()
         {
@@ -212,12 +212,12 @@ namespace App
             }
             catch
             {
-                // 注册表读取异常不影响窗口继续操作。
+                // A registry read error does not stop the window from working.
             }
         }
 
         /// <summary>
-        /// 将用户本次设置保存到当前用户注册表。
+        /// Saves the user's current settings to the current-user registry.
         /// </summary>
         private void SaveSettings()
         {
@@ -243,12 +243,12 @@ namespace App
             }
             catch
             {
-                // 注册表写入异常不影响窗口继续操作。
+                // A registry write error does not stop the window from working.
             }
         }
 
         /// <summary>
-        /// 关闭设置窗口并执行 AutoCAD 命令。
+        /// Closes the settings window and runs the AutoCAD command.
         /// </summary>
         private void RunCommand()
         {

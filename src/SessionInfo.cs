@@ -11,7 +11,7 @@ namespace App
     {
         private AccessLevel level;
         private string title;
-        private DateTime created;//дата добавления
+        private DateTime created;//date added
         private int priority;
         private string owner;
         private string notes;

@@ -39,18 +39,18 @@ namespace App
         {
             try
             {
-                SettingsForm mainForm = new SettingsForm();
-                mainForm.StartPosition = FormStartPosition.CenterScreen;
-                mainForm.TopMost = true;
+                SettingsForm form = new SettingsForm();
+                form.StartPosition = FormStartPosition.CenterScreen;
+                form.TopMost = true;
                 
                 try
                 {
-                    Application.ShowModelessDialog(mainForm);
+                    Application.ShowModelessDialog(form);
                 }
                 catch
                 {
-                    mainForm.Show();
-                    mainForm.BringToFront();
+                    form.Show();
+                    form.BringToFront();
                 }
             }
             catch (Exception ex)
@@ -89,8 +89,8 @@ namespace App
 
             int y = 78;
 
-            var label1 = new Label { Text = Resources.Strings.jP(), Bounds = new Rectangle(18, y + 3, 145, 24) };
-            Controls.Add(label1);
+            var modeLabel = new Label { Text = Resources.Strings.jP(), Bounds = new Rectangle(18, y + 3, 145, 24) };
+            Controls.Add(modeLabel);
             // DropDownList restricts the mode to the four listed items.
             modeComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(168, y, 302, 26) };
             modeComboBox.Items.AddRange(new object[] { Resources.Strings.jp(), Resources.Strings.CU(), Resources.Strings.jQ(), Resources.Strings.jq() });
@@ -101,30 +101,30 @@ namespace App
             Controls.Add(modeComboBox);
             y += 34;
 
-            var label2 = new Label { Text = Resources.Strings.jR(), Bounds = new Rectangle(18, y + 3, 145, 24) };
-            Controls.Add(label2);
+            var directionLabel = new Label { Text = Resources.Strings.jR(), Bounds = new Rectangle(18, y + 3, 145, 24) };
+            Controls.Add(directionLabel);
             directionComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(168, y, 302, 26) };
             directionComboBox.Items.AddRange(new object[] { Resources.Strings.JT(), Resources.Strings.Jt() });
             directionComboBox.SelectedIndex = 0;
             Controls.Add(directionComboBox);
             y += 34;
 
-            var label3 = new Label { Text = Resources.Strings.jr(), Bounds = new Rectangle(18, y + 3, 145, 24) };
-            Controls.Add(label3);
+            var dimStyleLabel = new Label { Text = Resources.Strings.jr(), Bounds = new Rectangle(18, y + 3, 145, 24) };
+            Controls.Add(dimStyleLabel);
             // DropDown, unlike the two lists above, lets the user type a style or layer name that
             // is not in the drawing, and that typed text is what gets saved.
             dimStyleComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDown, Bounds = new Rectangle(168, y, 302, 26) };
             Controls.Add(dimStyleComboBox);
             y += 34;
 
-            var label4 = new Label { Text = Resources.Strings.jS(), Bounds = new Rectangle(18, y + 3, 145, 24) };
-            Controls.Add(label4);
+            var layerLabel = new Label { Text = Resources.Strings.jS(), Bounds = new Rectangle(18, y + 3, 145, 24) };
+            Controls.Add(layerLabel);
             layerComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDown, Bounds = new Rectangle(168, y, 302, 26) };
             Controls.Add(layerComboBox);
             y += 34;
 
-            var label5 = new Label { Text = Resources.Strings.js(), Bounds = new Rectangle(18, y + 3, 150, 24) };
-            Controls.Add(label5);
+            var spacingLabel = new Label { Text = Resources.Strings.js(), Bounds = new Rectangle(18, y + 3, 150, 24) };
+            Controls.Add(spacingLabel);
             spacingTextBox = new TextBox { Text = Resources.Strings.jT(), Bounds = new Rectangle(168, y, 140, 26) };
             Controls.Add(spacingTextBox);
             y += 38;
@@ -138,8 +138,8 @@ namespace App
             autoNumberCheckBox = new CheckBox { Text = Resources.Strings.ju(), Bounds = new Rectangle(16, 50, 350, 24) };
             groupBox.Controls.Add(autoNumberCheckBox);
 
-            var label6 = new Label { Text = Resources.Strings.jV(), Bounds = new Rectangle(16, 79, 75, 24) };
-            groupBox.Controls.Add(label6);
+            var headerFileLabel = new Label { Text = Resources.Strings.jV(), Bounds = new Rectangle(16, 79, 75, 24) };
+            groupBox.Controls.Add(headerFileLabel);
             headerFileTextBox = new TextBox { Bounds = new Rectangle(94, 76, 268, 25) };
             groupBox.Controls.Add(headerFileTextBox);
             browseButton = new Button { Text = Resources.Strings.jv(), Bounds = new Rectangle(368, 74, 72, 28) };
