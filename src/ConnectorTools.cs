@@ -171,7 +171,7 @@ namespace App
                 // connector, which MoveNewEntities relies on.
                 int startCount = doc.ModelSpace.Count;
 
-                doc.SendCommand(string.Format("_.OSNAP _OFF ", routeLength));
+                doc.SendCommand("_.OSNAP _OFF ");
 
                 // Pairs neighbours only: n blocks give n - 1 connections, each joining block i to
                 // block i + 1.
@@ -336,7 +336,7 @@ namespace App
                 double angle = utility.AngleFromXAxis(basePoint, targetPoint);
                 int startCount = doc.ModelSpace.Count;
 
-                doc.SendCommand(string.Format("_.OSNAP _OFF ", routeLength));
+                doc.SendCommand("_.OSNAP _OFF ");
 
                 for (int i = 0; i < blocks.Count - 1; i++)
                 {

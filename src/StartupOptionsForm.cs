@@ -10,24 +10,24 @@ using System.Windows.Forms;
 namespace App
 {
     /// <summary>
-    /// 启动选项窗口：单个选项保存在当前用户注册表。
+    /// Startup options window: the single option is kept in the current user's registry.
     /// </summary>
     public class StartupOptionsForm : Form
     {
-        /// <summary>用户设置所在的注册表路径。</summary>
+        /// <summary>Registry path of the user's settings.</summary>
         private const string SettingsKeyPath = "Software\\VB and VBA Program Settings\\MyMacro\\Settings";
 
-        /// <summary>启动选项复选框。</summary>
+        /// <summary>Startup option check box.</summary>
         private CheckBox optionCheckBox;
 
-        /// <summary>保存并关闭按钮。</summary>
+        /// <summary>Save and close button.</summary>
         private Button saveButton;
 
-        /// <summary>关闭窗口按钮。</summary>
+        /// <summary>Close window button.</summary>
         private Button closeButton;
 
         /// <summary>
-        /// 非阻塞显示启动选项窗口。
+        /// Shows the startup options window without blocking.
         /// </summary>
         public static void ShowModeless()
         {
@@ -57,7 +57,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化窗口并读取已保存的选项。
+        /// Sets up the window and reads the saved option.
         /// </summary>
         public StartupOptionsForm()
         {
@@ -67,7 +67,7 @@ namespace App
         }
 
         /// <summary>
-        /// 初始化 AutoCAD 原生样式窗口和控件。
+        /// Sets up the window and its controls in the AutoCAD native style.
         /// </summary>
         private void InitializeComponent()
         {
@@ -122,7 +122,7 @@ namespace App
         }
 
         /// <summary>
-        /// 从当前用户注册表读取选项；读取失败或未保存时默认勾选。
+        /// Reads the option from the current user's registry; checked when reading fails or nothing is saved.
         /// </summary>
         private void LoadSettings()
         {
@@ -149,7 +149,7 @@ namespace App
         }
 
         /// <summary>
-        /// 将选项保存到当前用户注册表。
+        /// Saves the option to the current user's registry.
         /// </summary>
         private void SaveSettings()
         {
